@@ -47,7 +47,10 @@ namespace CloudDrive.Monitoring
                 // Cancellation is checked between stages. It returns before LastUpdateTimeUtc is
                 // set, so the pass counts as still due.
                 if (cancelToken.IsCancellationRequested)
+                {
+                    syncStatus.SetWaitingStage();
                     return;
+                }
 
                 string organizationName = ServerOrganizationParser.GetOrganizationFromServer(
                     driveWkInfo.RepositoryInfo.Server);
@@ -77,7 +80,10 @@ namespace CloudDrive.Monitoring
                 // refresh.
                 bool bContentDownloaded = TryUpdateUvcsConnectionMetadataFromServer(driveWkInfo);
                 if (cancelToken.IsCancellationRequested)
+                {
+                    syncStatus.SetWaitingStage();
                     return;
+                }
 
                 List<ErrorMessage> uploadSyncIssues;
                 CheckinLocalChanges(

@@ -93,6 +93,21 @@ namespace CloudDrive.Monitoring
                 return ReadFromFile(vcsSnapshot);
             }
 
+            /// <summary>
+            /// Saves the snapshot as the one snapshot file of the Cloud Drive workspace, named
+            /// after the connected workspace's id; any other snapshot file is removed.
+            /// </summary>
+            internal static void Save(WorkspaceInfo cloudDriveWk, UvcsConnectionSnapshot snapshot)
+            {
+                string dir = WorkspaceConfigFile.GetPlasticWkConfigPath(cloudDriveWk);
+                Directory.CreateDirectory(dir);
+
+                foreach (string file in Directory.GetFiles(dir, UVCS_CONNECTION_SNAPSHOT_FILE_PREFIX + "*"))
+                    File.Delete(file);
+
+                SaveToFile(snapshot, System.IO.Path.Combine(dir, UVCS_CONNECTION_SNAPSHOT_FILE_PREFIX + snapshot.Id));
+            }
+
             internal static void SaveToFile(UvcsConnectionSnapshot snapshot, string path)
             {
                 // OpenOrCreate does not truncate, so a shorter new snapshot leaves old trailing

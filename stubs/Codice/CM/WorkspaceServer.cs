@@ -25,7 +25,7 @@ namespace Codice.CM.WorkspaceServer
         static string mName = "plastic.workspaces";
     }
 
-    public static class WorkspaceConfigFile
+    public static partial class WorkspaceConfigFile
     {
         public static void EnableWorkspaceMetadataOutsideWorkspaceFolder(string baseDir)
         {
@@ -45,7 +45,7 @@ namespace Codice.CM.WorkspaceServer
         internal static string mMetadataBaseDir;
     }
 
-    public class WorkspaceDataStore
+    public partial class WorkspaceDataStore
     {
         public static WorkspaceDataStore Get()
         {

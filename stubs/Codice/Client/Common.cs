@@ -120,7 +120,7 @@ namespace Codice.Client.Common
     /// <summary>
     /// The client configuration: plain key=value lines in client.conf, in the user config folder.
     /// </summary>
-    public class ClientConfig
+    public partial class ClientConfig
     {
         public static void UseCloudDriveWorkingDir()
         {

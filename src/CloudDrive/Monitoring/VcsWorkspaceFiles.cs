@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+
+using Codice.Utils;
+
+namespace CloudDrive.Monitoring
+{
+    /// <summary>
+    /// The files of a regular version-control workspace, in its hidden metadata folder
+    /// ".plastic" inside the workspace folder.
+    /// </summary>
+    internal static class VcsWorkspaceFiles
+    {
+        internal static string GetWorkspaceFilePath(string wkPath)
+        {
+            return GetFile(wkPath, "plastic.workspace");
+        }
+
+        internal static string GetSelectorFilePath(string wkPath)
+        {
+            return GetFile(wkPath, "plastic.selector");
+        }
+
+        internal static string GetWorkspaceTreeFilePath(string wkPath)
+        {
+            return GetFile(wkPath, "plastic.wktree");
+        }
+
+        internal static string GetChangedTreeFilePath(string wkPath)
+        {
+            return GetFile(wkPath, "plastic.changes");
+        }
+
+        internal static string GetTreeLockFilePath(string wkPath)
+        {
+            return GetFile(wkPath, "plastic.wktree.lock");
+        }
+
+        internal static string GetFullUpdateFlagFilePath(string wkPath)
+        {
+            return GetFile(wkPath, "plastic.fullupdate");
+        }
+
+        /// <summary>
+        /// A new temporary file name each call.
+        /// </summary>
+        internal static string GetTmpFile(string wkPath)
+        {
+            return GetFile(wkPath, "tmp." + Guid.NewGuid().ToString("N"));
+        }
+
+        internal static string GetMetadataDirectory(string wkPath)
+        {
+            return Path.Combine(wkPath, METADATA_DIR);
+        }
+
+        static string GetFile(string wkPath, string name)
+        {
+            return Path.Combine(GetMetadataDirectory(wkPath), name);
+        }
+
+        const string METADATA_DIR = ".plastic";
+    }
+
+    /// <summary>
+    /// The config files of the desktop version-control client, in its own config folder
+    /// ("plastic4") beside this program's user config folder.
+    /// </summary>
+    internal static class VcsConfigFileLocation
+    {
+        internal static string Get(string fileName)
+        {
+            return Path.Combine(
+                Path.GetDirectoryName(UserConfigFolder.GetFolder().TrimEnd(Path.DirectorySeparatorChar)),
+                "plastic4",
+                fileName);
+        }
+    }
+}

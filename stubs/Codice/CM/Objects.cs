@@ -1,0 +1,347 @@
+// Stand-in for the maker's Codice.CM.Common library: the repository objects (repositories,
+// branches, changesets, labels), server names, errors, file stamps, local change kinds, workspace
+// shares, selectors and mount points. Only the members the project calls.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.RegularExpressions;
+
+namespace Codice.CM.Common
+{
+    public record RepId(uint Id, uint DeprecatedModuleId);
+
+    /// <summary>
+    /// A repository named on a server: "name@server".
+    /// </summary>
+    public class RepositorySpec
+    {
+        public string Name;
+        public string Server;
+
+        public override string ToString()
+        {
+            return Name + "@" + Server;
+        }
+    }
+
+    public class RepositoryInfo
+    {
+        public RepId Id;
+        public string Name;
+        public string Server;
+
+        public RepositoryInfo(RepId id, string name, string server)
+        {
+            Id = id;
+            Name = name;
+            Server = server;
+        }
+
+        public RepositorySpec GetRepSpec()
+        {
+            return new RepositorySpec { Name = Name, Server = Server };
+        }
+
+        public void SetExplicitResolvedServer(string server)
+        {
+            Server = server;
+        }
+    }
+
+    public class BranchInfo
+    {
+        public long Id;
+        public string Name;
+        public Guid GUID;
+        public string Owner;
+        public DateTime LocalTimeStamp;
+        public long Changeset;
+        public string Comment;
+    }
+
+    public class ChangesetInfo
+    {
+        public long Id;
+        public long BranchId;
+    }
+
+    public class MarkerInfo
+    {
+        public long Id;
+        public string Name;
+        public long Changeset;
+    }
+
+    public class ErrorMessage
+    {
+        public string Path { get; private set; }
+        public string Error { get; private set; }
+
+        public ErrorMessage(string path, string error)
+        {
+            Path = path;
+            Error = error;
+        }
+
+        public void UpdatePath(string path)
+        {
+            Path = path;
+        }
+    }
+
+    public class ItemError
+    {
+        public readonly string Path;
+        public readonly Exception Error;
+
+        public ItemError(string path, Exception error)
+        {
+            Path = path;
+            Error = error;
+        }
+    }
+
+    public class CmException : Exception
+    {
+        public readonly string KeyMessage;
+
+        public CmException(string keyMessage, string message) : base(message)
+        {
+            KeyMessage = keyMessage;
+        }
+    }
+
+    /// <summary>
+    /// A cloud server is named "organization@alias"; a server name with no '@' has no
+    /// organization.
+    /// </summary>
+    public static class ServerOrganizationParser
+    {
+        public static string GetOrganizationFromServer(string server)
+        {
+            if (string.IsNullOrEmpty(server))
+                return null;
+
+            int index = server.IndexOf('@');
+            return index > 0 ? server.Substring(0, index) : null;
+        }
+    }
+
+    /// <summary>
+    /// A file's last write time and size; a missing file has a zero stamp.
+    /// </summary>
+    public class FileStamp
+    {
+        public readonly long TimeTicks;
+        public readonly long Size;
+
+        public FileStamp() : this(0, 0) { }
+
+        public FileStamp(long timeTicks, long size)
+        {
+            TimeTicks = timeTicks;
+            Size = size;
+        }
+
+        public FileStamp(string path)
+        {
+            FileInfo info = new FileInfo(path);
+            if (!info.Exists)
+                return;
+
+            TimeTicks = info.LastWriteTimeUtc.Ticks;
+            Size = info.Length;
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is FileStamp other && other.TimeTicks == TimeTicks && other.Size == Size;
+        }
+
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(TimeTicks, Size);
+        }
+    }
+
+    public class SpecGenerator
+    {
+        /// <summary>
+        /// Parses "name@server"; the server is all after the first '@'. Null when either part is
+        /// missing.
+        /// </summary>
+        public RepositorySpec GenRepositorySpec(bool bUseDefaultServer, string spec, string defaultServer)
+        {
+            int index = spec == null ? -1 : spec.IndexOf('@');
+            if (index <= 0 || index == spec.Length - 1)
+                return null;
+
+            return new RepositorySpec
+            {
+                Name = spec.Substring(0, index),
+                Server = spec.Substring(index + 1)
+            };
+        }
+    }
+
+    [Flags]
+    public enum ChangeTypes
+    {
+        None = 0,
+        Added = 1,
+        Private = 2,
+        CheckedOut = 4,
+        Changed = 8,
+        Deleted = 16,
+        LocallyDeleted = 32,
+        Ignored = 64,
+        Cloaked = 128,
+        Moved = 256
+    }
+
+    /// <summary>
+    /// A local change: paths are workspace-relative with '/' separators and a leading '/'.
+    /// SrcPath is set for moves; Hash is the new content's hash (null for deletes).
+    /// </summary>
+    public class ChangeInfo
+    {
+        public ChangeTypes ChangeType;
+        public string Path;
+        public string SrcPath;
+        public string Hash;
+        public long Size;
+    }
+
+    public class MovedMatchingOptions
+    {
+        public double AllowedChangesPerUnit;
+        public bool bTxtMatchingOnlySameExtension;
+        public bool bBinMatchingOnlySameExtension;
+        public bool bIgnoreEolAndWhitespaces;
+    }
+}
+
+namespace Codice.CM.Common.Workspaces
+{
+    public class WorkspaceShareInfo
+    {
+        public RepId RepositoryId;
+        public string Name;
+    }
+
+    public enum UvcsConnectionTargetType : byte { Branch, Changeset, Label, Shelve }
+
+    public enum UvcsConnectionWorkspaceType { Changeset, EmptyBranch, FullyChecked }
+
+    /// <summary>
+    /// The server's record of a drive repository's connection to a regular workspace: its id,
+    /// name and path inside the drive folder, its target, and the changeset its metadata is at
+    /// (-1 for none).
+    /// </summary>
+    public record UvcsConnectionInfo(
+        Guid Id,
+        string Name,
+        string Path,
+        string TargetServer,
+        RepId TargetRepId,
+        int TargetId,
+        UvcsConnectionTargetType TargetType,
+        int MetadataId);
+}
+
+namespace Codice.CM.Common.Selectors
+{
+    public class WorkspaceSelector
+    {
+        public RepositorySelector[] Selectors;
+    }
+
+    public class RepositorySelector
+    {
+        public string name;
+        public ItemSelector[] items;
+    }
+
+    public class ItemSelector
+    {
+        public BranchSelector branch;
+        public NamedSelector label;
+        public NamedSelector shelve;
+    }
+
+    public class BranchSelector
+    {
+        public string name;
+        public string changeset;
+    }
+
+    public class NamedSelector
+    {
+        public string name;
+    }
+
+    /// <summary>
+    /// Reads selectors written as: repository "name@server", path "/", then one rule:
+    /// smartbranch|branch|br "name" [changeset "id"], label "name" or shelve "id".
+    /// </summary>
+    public static class SelectorManager
+    {
+        public static WorkspaceSelector ParseSelector(string text)
+        {
+            List<RepositorySelector> repositories = new List<RepositorySelector>();
+            List<ItemSelector> items = null;
+
+            foreach (Match match in Regex.Matches(text ?? string.Empty, "(\\w+)\\s+\"([^\"]*)\""))
+            {
+                string keyword = match.Groups[1].Value;
+                string value = match.Groups[2].Value;
+
+                if (keyword == "repository" || keyword == "rep")
+                {
+                    items = new List<ItemSelector>();
+                    repositories.Add(new RepositorySelector { name = value });
+                    continue;
+                }
+
+                if (items == null)
+                    return null;
+
+                switch (keyword)
+                {
+                    case "path":
+                        break;
+                    case "smartbranch":
+                    case "branch":
+                    case "br":
+                        items.Add(new ItemSelector { branch = new BranchSelector { name = value } });
+                        break;
+                    case "changeset":
+                        if (items.Count == 0 || items[items.Count - 1].branch == null)
+                            return null;
+                        items[items.Count - 1].branch.changeset = value;
+                        break;
+                    case "label":
+                        items.Add(new ItemSelector { label = new NamedSelector { name = value } });
+                        break;
+                    case "shelve":
+                        items.Add(new ItemSelector { shelve = new NamedSelector { name = value } });
+                        break;
+                    default:
+                        return null;
+                }
+
+                repositories[repositories.Count - 1].items = items.ToArray();
+            }
+
+            return new WorkspaceSelector { Selectors = repositories.ToArray() };
+        }
+    }
+}
+
+namespace Codice.CM.Common.Mount
+{
+    public class MountPointId
+    {
+        public static readonly MountPointId WORKSPACE_ROOT = new MountPointId();
+    }
+}

@@ -1,0 +1,18 @@
+// Stand-in for the maker's PlasticPipe library: a server name taken apart. A cloud server is
+// named "organization@alias".
+namespace PlasticPipe
+{
+    public class PlasticServer
+    {
+        public static readonly PlasticServer Invalid = new PlasticServer(null, null);
+
+        public readonly string Server;
+        public readonly string Organization;
+
+        public PlasticServer(string server, string organization)
+        {
+            Server = server;
+            Organization = organization;
+        }
+    }
+}
