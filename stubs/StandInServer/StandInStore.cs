@@ -18,8 +18,15 @@
 //       repository.txt             id, guid
 //       branches.txt               id, name, guid, owner, date, head changeset, comment
 //       changesets.txt             id, branch, parent, date, owner, comment
-//       trees/<changeset id>.txt   path, content hash, size
-//       content/<hash>             the file's bytes
+//       trees/<changeset id>.txt   path ("/dir/file"), content hash, size
+//       content/<hash>             the file's bytes; the hash is SHA-1, lowercase hex
+//       labels.txt                 id, name, changeset
+//       uvcsconnection.txt         the connection to a regular workspace: id (guid), name,
+//                                  path, target server, target repository id, target type
+//                                  (Branch, Changeset, Label, Shelve), target id, metadata
+//                                  changeset (-1 for none)
+//     With no branches.txt the main branch "/main" is at changeset 0, whose tree is empty; a
+//     checkin makes the next changeset on /main and moves its head.
 // Dates are written in the round-trip format ("o").
 using System;
 using System.Collections.Generic;

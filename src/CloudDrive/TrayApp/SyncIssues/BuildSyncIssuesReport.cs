@@ -15,7 +15,7 @@ using Codice.Client.Common;
 
 using PlasticGui;
 
-using SyncStatus;
+using static CloudDrive.SyncStatus;
 
 namespace CloudDrive.TrayApp.SyncIssues
 {

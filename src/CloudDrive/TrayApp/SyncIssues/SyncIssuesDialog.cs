@@ -14,7 +14,7 @@ using Codice.CM.Common;
 
 using PlasticGui;
 
-using SyncStatus;
+using static CloudDrive.SyncStatus;
 
 namespace CloudDrive.TrayApp.SyncIssues
 {

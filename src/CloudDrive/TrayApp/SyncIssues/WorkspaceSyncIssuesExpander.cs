@@ -13,7 +13,7 @@ using Codice.CM.Common;
 
 using PlasticGui;
 
-using SyncStatus;
+using static CloudDrive.SyncStatus;
 using Avalonia;
 
 namespace CloudDrive.TrayApp.SyncIssues
