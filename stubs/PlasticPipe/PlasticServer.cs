@@ -6,12 +6,10 @@ namespace PlasticPipe
     {
         public static readonly PlasticServer Invalid = new PlasticServer(null, null);
 
-        public readonly string Server;
         public readonly string Organization;
 
         public PlasticServer(string server, string organization)
         {
-            Server = server;
             Organization = organization;
         }
     }

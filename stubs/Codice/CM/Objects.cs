@@ -209,7 +209,6 @@ namespace Codice.CM.Common
         public string Path;
         public string SrcPath;
         public string Hash;
-        public long Size;
     }
 
     public class MovedMatchingOptions

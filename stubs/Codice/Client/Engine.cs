@@ -64,9 +64,9 @@ namespace Codice.Client.Commands
                 diskFiles[path] = revInfo;
 
                 if (loaded == null)
-                    added.Add(new ChangeInfo { ChangeType = ChangeTypes.Added, Path = path, Hash = hash, Size = info.Length });
+                    added.Add(new ChangeInfo { ChangeType = ChangeTypes.Added, Path = path, Hash = hash });
                 else if (loaded.Hash != hash)
-                    result.Add(new ChangeInfo { ChangeType = ChangeTypes.Changed, Path = path, Hash = hash, Size = info.Length });
+                    result.Add(new ChangeInfo { ChangeType = ChangeTypes.Changed, Path = path, Hash = hash });
             }
 
             foreach (KeyValuePair<string, RevisionInfo> loaded in metadata.Revisions)
