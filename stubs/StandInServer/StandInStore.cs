@@ -13,6 +13,8 @@
 //   organizations.txt              name, datacenter, members (comma-separated): the cloud
 //                                                      organizations created by subscriptions
 //   newversion.txt                 key=value lines: version, link, text (\n for line breaks)
+//                                  and, optional, date and noteslink (the release notes page);
+//                                  links in text are written [text](link:address)
 //   organizations/<org>/shares.txt repository, users (comma-separated): the workspace shares
 //   organizations/<org>/repositories/<repository>/
 //       repository.txt             id, guid

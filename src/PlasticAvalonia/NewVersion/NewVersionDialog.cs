@@ -295,6 +295,7 @@ namespace PlasticAvalonia.NewVersion
             NewVersionResponse newVersion = mNewVersionUpdater.GetCachedNewVersion();
             if (newVersion != null)
             {
+                mNewVersion = newVersion;
                 ShowNewVersionPanel(newVersion);
                 return;
             }

@@ -1,0 +1,158 @@
+// Stand-in for the maker's AppUiFramework.ControlBuilder: factories of plain Avalonia controls in
+// the framework's look.
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Input;
+using Avalonia.Layout;
+using Avalonia.Media;
+
+using AppUiFramework.Theme;
+
+namespace AppUiFramework.ControlBuilder
+{
+    public static class Margin
+    {
+        public static readonly Thickness DefaultTop = new Thickness(0, 10, 0, 0);
+        public static readonly Thickness DefaultBottom = new Thickness(0, 0, 0, 10);
+        public static readonly Thickness DefaultVertical = new Thickness(0, 10, 0, 10);
+    }
+
+    public static class TextBoxes
+    {
+        /// <summary>
+        /// A read-only, borderless text box that wraps: a label whose text can be selected.
+        /// </summary>
+        public static TextBox CreateSelectableMultilineLabel()
+        {
+            return new TextBox
+            {
+                IsReadOnly = true,
+                TextWrapping = TextWrapping.Wrap,
+                BorderThickness = new Thickness(0),
+                Background = Brushes.Transparent,
+                Padding = new Thickness(0),
+                MinHeight = 0
+            };
+        }
+
+        /// <summary>
+        /// Starts with an empty text, so reading it before typing gives "" and not null.
+        /// </summary>
+        public static TextBox CreatePasswordTextBox()
+        {
+            return new TextBox { PasswordChar = '\u2022', Text = string.Empty };
+        }
+    }
+
+    public static class TextBlocks
+    {
+        public static TextBlock CreateTextBlock(string text)
+        {
+            return new TextBlock { Text = text, VerticalAlignment = VerticalAlignment.Center };
+        }
+
+        public static TextBlock CreateMultilineTextBlock(string text)
+        {
+            return new TextBlock { Text = text, TextWrapping = TextWrapping.Wrap };
+        }
+
+        public static TextBlock CreateBoldTextBlock(string text)
+        {
+            TextBlock result = CreateTextBlock(text);
+            result.FontWeight = FontWeight.Bold;
+            return result;
+        }
+
+        public static TextBlock CreateLabelTextBlock(string text)
+        {
+            TextBlock result = CreateMultilineTextBlock(text);
+            result.Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.Normal);
+            return result;
+        }
+
+        public static void AddH2Class(TextBlock textBlock)
+        {
+            textBlock.Classes.Add("h2");
+            textBlock.FontSize = 20;
+        }
+    }
+
+    public static class Buttons
+    {
+        public static Button CreateButton(string text)
+        {
+            return new Button { Content = text, MinWidth = 80, HorizontalContentAlignment = HorizontalAlignment.Center };
+        }
+
+        /// <summary>
+        /// The Fluent theme's accent button.
+        /// </summary>
+        public static Button CreatePrimaryButton(string text)
+        {
+            Button result = CreateButton(text);
+            result.Classes.Add("accent");
+            return result;
+        }
+
+        /// <summary>
+        /// A button that looks like a link: no border or background, link colour, hand cursor.
+        /// </summary>
+        public static Button CreateLinkLabel(string text)
+        {
+            return new Button
+            {
+                Content = text,
+                Padding = new Thickness(0),
+                BorderThickness = new Thickness(0),
+                Background = Brushes.Transparent,
+                Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.Link),
+                Cursor = new Cursor(StandardCursorType.Hand)
+            };
+        }
+    }
+
+    public static class ProgressBars
+    {
+        public static ProgressBar CreateProgressRing()
+        {
+            return CreateRing(16);
+        }
+
+        public static ProgressBar CreateMediumProgressRing()
+        {
+            return CreateRing(32);
+        }
+
+        static ProgressBar CreateRing(double size)
+        {
+            return new ProgressBar
+            {
+                IsIndeterminate = true,
+                Width = size,
+                MinWidth = size,
+                VerticalAlignment = VerticalAlignment.Center
+            };
+        }
+    }
+
+    public static class Images
+    {
+        public static Image CreateImage(IImage image, double size)
+        {
+            return new Image { Source = image, Width = size, Height = size };
+        }
+    }
+
+    public static class Separators
+    {
+        public static Control CreateVerticalSeparator()
+        {
+            return new Border
+            {
+                Width = 1,
+                Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.BorderTextEdit),
+                VerticalAlignment = VerticalAlignment.Stretch
+            };
+        }
+    }
+}

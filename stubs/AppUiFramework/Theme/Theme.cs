@@ -1,0 +1,51 @@
+// Stand-in for the maker's AppUiFramework.Theme: the theme's brushes and paddings as plain values.
+using System.Collections.Generic;
+
+using Avalonia;
+using Avalonia.Media;
+
+namespace AppUiFramework.Theme
+{
+    public static class ThemeBrushes
+    {
+        public enum Name
+        {
+            Normal,
+            Error,
+            Warning,
+            WindowBackground,
+            BorderTextEdit,
+            PrimaryButtonBackground,
+            Link
+        }
+
+        /// <summary>
+        /// The same brush instance on every call, so callers can compare a control's brush with it.
+        /// </summary>
+        public static IBrush GetBrush(Name name)
+        {
+            return mBrushes[name];
+        }
+
+        static readonly Dictionary<Name, IBrush> mBrushes = new Dictionary<Name, IBrush>
+        {
+            { Name.Normal, new SolidColorBrush(Color.Parse("#1F1F1F")) },
+            { Name.Error, new SolidColorBrush(Color.Parse("#C42B1C")) },
+            { Name.Warning, new SolidColorBrush(Color.Parse("#9D5D00")) },
+            { Name.WindowBackground, new SolidColorBrush(Color.Parse("#F3F3F3")) },
+            { Name.BorderTextEdit, new SolidColorBrush(Color.Parse("#C8C8C8")) },
+            { Name.PrimaryButtonBackground, new SolidColorBrush(Color.Parse("#0067C0")) },
+            { Name.Link, new SolidColorBrush(Color.Parse("#0067C0")) }
+        };
+    }
+
+    public static class ThemePaddings
+    {
+        public enum Name { DefaultPanel }
+
+        public static Thickness GetPadding(Name name)
+        {
+            return new Thickness(8);
+        }
+    }
+}
