@@ -153,17 +153,15 @@ namespace PlasticGui.WorkspaceWindow.NotificationBar
 
 namespace PlasticGui.EventTracking
 {
-    public static class TrackFeatureUseEvent
+    public static class GetCloudOrganization
     {
         /// <summary>
-        /// The stand-in sends no usage events anywhere; they go to the log.
+        /// The organization usage events are told under: the organization itself.
         /// </summary>
-        public static void For(string organization, string feature)
+        public static string FromOrganizationInfo(string organization, string server, bool isCloud)
         {
-            mLog.DebugFormat("Feature used: {0} (organization: {1})", feature, organization);
+            return organization;
         }
-
-        static readonly ILog mLog = LogManager.GetLogger("TrackFeatureUseEvent");
     }
 }
 

@@ -857,6 +857,11 @@ namespace Codice.Client.Common.EventTracking
             mLog.DebugFormat("Feature used on {0}: {1}", repSpec, eventName);
         }
 
+        public static void For(string organization, string eventName)
+        {
+            mLog.DebugFormat("Feature used: {0} (organization: {1})", eventName, organization);
+        }
+
         static readonly ILog mLog = LogManager.GetLogger("TrackFeatureUseEvent");
     }
 }
