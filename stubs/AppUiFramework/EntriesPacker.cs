@@ -21,6 +21,26 @@ namespace AppUiFramework
             }
         }
 
+        /// <summary>
+        /// An entry row: the first control (the label) in a column of the given width, the
+        /// others after it, the last one filling the rest of the row.
+        /// </summary>
+        public static Panel CreateEntriesHPanel(int firstColumnWidth, params Control[] controls)
+        {
+            Grid result = new Grid { ColumnSpacing = 8 };
+
+            for (int i = 0; i < controls.Length; i++)
+            {
+                result.ColumnDefinitions.Add(new ColumnDefinition(
+                    i == 0 ? new GridLength(firstColumnWidth) :
+                    i == controls.Length - 1 ? GridLength.Star : GridLength.Auto));
+                Grid.SetColumn(controls[i], i);
+                result.Children.Add(controls[i]);
+            }
+
+            return result;
+        }
+
         public static Panel CreateHPanel(double spacing, params Control[] controls)
         {
             StackPanel result = new StackPanel { Orientation = Orientation.Horizontal, Spacing = spacing };
@@ -45,6 +65,12 @@ namespace AppUiFramework
 
             if (center != null)
                 panel.Children.Add(center);
+        }
+
+        public static void AddChildren(this DockPanel panel,
+            Control top, Control left, Control center, Control right, Control bottom)
+        {
+            panel.AddChildren(new[] { top }, new[] { left }, center, new[] { right }, new[] { bottom });
         }
 
         static void Dock(DockPanel panel, Control[] controls, Dock dock)

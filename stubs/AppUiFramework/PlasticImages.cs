@@ -9,7 +9,22 @@ namespace AppUiFramework
 {
     public static class PlasticImages
     {
-        public enum Name { SmallAllOk }
+        public enum Name
+        {
+            SmallAllOk,
+            Refresh,
+            BranchBlack,
+            MoreAction,
+            EmptyTransparent16,
+            PlasticLogo,
+            SecurityUser,
+            SecurityGroup
+        }
+
+        public static IImage GetImage(Name name)
+        {
+            return GetImage(name, ThemeBrushes.Name.Normal);
+        }
 
         /// <summary>
         /// A blank image; the tint has nothing to colour.

@@ -1,7 +1,10 @@
 // Stand-in for the maker's PlasticGui.Plastic.API entry point and the workspace window's progress
-// data: only the members the project calls.
+// data: only the members the project calls. Queries and user names are answered by the
+// stand-in store.
 using Codice.CM.Common;
 using Codice.CM.WorkspaceServer;
+using PlasticGui.WorkspaceWindow.QueryViews;
+using StandInServer;
 
 namespace PlasticGui
 {
@@ -18,6 +21,54 @@ namespace PlasticGui
         public RepositorySpec GetRepositorySpec(WorkspaceInfo wkInfo)
         {
             return WorkspaceMetadata.GetSelectorRepSpec(wkInfo);
+        }
+
+        /// <summary>
+        /// The name of the user or group the server knows by this SEID; the SEID's id when the
+        /// server doesn't know it, and empty for none.
+        /// </summary>
+        public string GetUserName(string server, SEID seid)
+        {
+            if (seid == null)
+                return string.Empty;
+
+            return StandInUsers.GetNameById(seid.Data, seid.IsGroup) ?? seid.Data;
+        }
+
+        /// <summary>
+        /// The branch the workspace's selector loads ("/main" when it names none), from the
+        /// server; null when the workspace has no selector or the server has no such branch.
+        /// </summary>
+        public BranchInfo GetWorkingBranch(WorkspaceInfo wkInfo)
+        {
+            RepositorySpec repSpec = GetRepositorySpec(wkInfo);
+            string organization = repSpec == null ? null :
+                ServerOrganizationParser.GetOrganizationFromServer(repSpec.Server);
+            StandInRepositories.Repository repository = organization == null ? null :
+                StandInRepositories.FindByName(organization, repSpec.Name);
+
+            if (repository == null)
+                return null;
+
+            string branchName = WorkspaceMetadata.GetSelectorBranchName(wkInfo) ?? StandInRepositories.MAIN_BRANCH;
+            return branchName == StandInRepositories.MAIN_BRANCH ?
+                StandInRepositories.GetMainBranch(repository) :
+                StandInRepositories.GetBranches(repository).Find(b => b.Name == branchName);
+        }
+
+        /// <summary>
+        /// Runs a query on the server; a query that names no repository runs on the workspace's.
+        /// </summary>
+        public ViewQueryResult FindQuery(WorkspaceInfo wkInfo, string query)
+        {
+            StandInQueries.BranchesResult branches = StandInQueries.FindBranches(
+                query, wkInfo == null ? null : GetRepositorySpec(wkInfo));
+
+            ViewQueryResult result = new ViewQueryResult();
+            foreach (BranchInfo branch in branches.Branches)
+                result.Objects.Add(new ViewQueryResult.ExtendedRepObjectInfo(branch, branches.RepSpec));
+
+            return result;
         }
     }
 }

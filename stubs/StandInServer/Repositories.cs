@@ -72,7 +72,7 @@ namespace StandInServer
                     Id = long.Parse(record[0]),
                     Name = record[1],
                     GUID = Guid.Parse(record[2]),
-                    Owner = record[3],
+                    Owner = StandInUsers.GetOwner(record[3]),
                     LocalTimeStamp = ParseDate(record[4]),
                     Changeset = long.Parse(record[5]),
                     Comment = record.Length > 6 ? record[6] : string.Empty
@@ -94,7 +94,7 @@ namespace StandInServer
 
             return new BranchInfo
             {
-                Id = 1, Name = MAIN_BRANCH, GUID = Guid.Empty, Owner = string.Empty,
+                Id = 1, Name = MAIN_BRANCH, GUID = Guid.Empty, Owner = null,
                 LocalTimeStamp = DateTime.Now, Changeset = 0, Comment = string.Empty
             };
         }

@@ -19,6 +19,11 @@ namespace AppUiFramework.ControlBuilder
 
     public static class TextBoxes
     {
+        public static TextBox CreateTextBox()
+        {
+            return new TextBox { Text = string.Empty };
+        }
+
         /// <summary>
         /// A read-only, borderless text box that wraps: a label whose text can be selected.
         /// </summary>
@@ -85,6 +90,16 @@ namespace AppUiFramework.ControlBuilder
         }
 
         /// <summary>
+        /// A button that shows an image, with a tooltip.
+        /// </summary>
+        public static Button CreateButton(IImage image, string tooltip)
+        {
+            Button result = new Button { Content = new Image { Source = image, Width = 16, Height = 16 } };
+            ToolTip.SetTip(result, tooltip);
+            return result;
+        }
+
+        /// <summary>
         /// The Fluent theme's accent button.
         /// </summary>
         public static Button CreatePrimaryButton(string text)
@@ -108,6 +123,14 @@ namespace AppUiFramework.ControlBuilder
                 Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.Link),
                 Cursor = new Cursor(StandardCursorType.Hand)
             };
+        }
+    }
+
+    public static class ButtonGroups
+    {
+        public static AppUiFramework.Controls.ButtonGroup CreateButtonGroup()
+        {
+            return new AppUiFramework.Controls.ButtonGroup();
         }
     }
 

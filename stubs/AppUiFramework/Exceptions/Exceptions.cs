@@ -4,9 +4,11 @@ using System;
 using System.Collections.Generic;
 
 using Avalonia.Controls;
+using Avalonia.Controls.Selection;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 
+using AppUiFramework.Controls;
 using Codice.Client.Common.Threading;
 
 namespace AppUiFramework.Exceptions
@@ -87,6 +89,45 @@ namespace AppUiFramework.Exceptions
             this Control control, EventHandler<PointerEventArgs> handler, ProtectedEventsTranslator translator)
         {
             control.PointerMoved -= translator.Release(control, handler);
+        }
+
+        public static void SetDoubleTappedEvent(
+            this Control control, EventHandler<RoutedEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            control.DoubleTapped += new EventHandler<TappedEventArgs>(translator.Protect(control, handler));
+        }
+
+        public static void UnsetDoubleTappedEvent(
+            this Control control, EventHandler<RoutedEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            EventHandler<RoutedEventArgs> protectedHandler = translator.Release(control, handler);
+            if (protectedHandler != null)
+                control.DoubleTapped -= new EventHandler<TappedEventArgs>(protectedHandler);
+        }
+
+        public static void SetSelectionChangedEvent(
+            ITreeSelectionModel selection,
+            EventHandler<TreeSelectionModelSelectionChangedEventArgs> handler,
+            ProtectedEventsTranslator translator)
+        {
+            selection.SelectionChanged += translator.Protect(selection, handler);
+        }
+
+        public static void UnsetSelectionChangedEvent(
+            ITreeSelectionModel selection,
+            EventHandler<TreeSelectionModelSelectionChangedEventArgs> handler,
+            ProtectedEventsTranslator translator)
+        {
+            selection.SelectionChanged -= translator.Release(selection, handler);
+        }
+
+        /// <summary>
+        /// Unhooked by the button group's Dispose.
+        /// </summary>
+        public static void SetSelectedSegmentChangedEvent(
+            ButtonGroup buttonGroup, EventHandler<EventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            buttonGroup.SelectedSegmentChanged += translator.Protect(buttonGroup, handler);
         }
     }
 }

@@ -48,15 +48,22 @@ namespace Codice.CM.Common
         }
     }
 
-    public class BranchInfo
+    /// <summary>
+    /// What every repository object has: id, guid, owner, creation date and comment.
+    /// </summary>
+    public class RepObjectInfo
     {
         public long Id;
-        public string Name;
         public Guid GUID;
-        public string Owner;
+        public SEID Owner;
         public DateTime LocalTimeStamp;
-        public long Changeset;
         public string Comment;
+    }
+
+    public class BranchInfo : RepObjectInfo
+    {
+        public string Name;
+        public long Changeset;
     }
 
     public class ChangesetInfo

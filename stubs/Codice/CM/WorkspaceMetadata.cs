@@ -346,6 +346,20 @@ namespace Codice.CM.WorkspaceServer
             return new SpecGenerator().GenRepositorySpec(false, selector.Selectors[0].name, null);
         }
 
+        /// <summary>
+        /// The branch the selector's first rule names, or null for none.
+        /// </summary>
+        internal static string GetSelectorBranchName(WorkspaceInfo wkInfo)
+        {
+            WorkspaceSelector selector = SelectorManager.ParseSelector(
+                WorkspaceDataStore.ReadSelectorFromFile(GetFile(wkInfo, SELECTOR_FILE)));
+
+            if (selector == null || selector.Selectors.Length == 0 || selector.Selectors[0].items == null)
+                return null;
+
+            return Array.Find(selector.Selectors[0].items, i => i.branch != null)?.branch.name;
+        }
+
         internal WorkspaceTreeNode GetTree()
         {
             return TreePaths.BuildTree(RepSpec, Revisions, LocalInfos);

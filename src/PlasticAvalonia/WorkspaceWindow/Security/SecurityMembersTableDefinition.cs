@@ -54,11 +54,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Security
             result.Add(
                 PlasticLocalization.GetString(PlasticLocalization.Name.Name),
                 BuildPlasticTableComparer<SecurityMember>.Build(
-                    PlasticTableColumn.Type.Long,
+                    PlasticTableColumn.Type.String,
                     delegate (SecurityMember r) {
-                        // The Name column sorts on the member object itself, not on its displayed
-                        // text, so the order depends on how SecurityMember compares.
-                        return r;
+                        return r.Name;
                     }));
 
             result.Add(

@@ -13,6 +13,11 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
         AttributesView,
         CodeReviewsView,
         ShelvesView,
-        HistoryView
+        HistoryView,
+        IncomingChangesView,
+
+        // The filter configurations read the Branch Explorer's filters under these names.
+        BranchesExplorer = BranchExplorerView,
+        MainView = BranchExplorerView
     }
 }

@@ -1,0 +1,58 @@
+// Stand-in for the maker's AppUiFramework table columns: a column's title, width and what its
+// cells show, and the comparers that sort a column by the value it is keyed on.
+using System;
+using System.Collections.Generic;
+
+namespace AppUiFramework
+{
+    public class PlasticTableColumn
+    {
+        /// <summary>
+        /// What a column's cells show: Icon and IconAndText show the cell's image, the others
+        /// only its text.
+        /// </summary>
+        public enum Render { Icon, Text, CenterText, IconAndText }
+
+        /// <summary>
+        /// How a column's values compare: as text (ignoring case) or as dates.
+        /// </summary>
+        public enum Type { String, Date, text = String }
+
+        public readonly string Name;
+        public readonly int Width;
+        public readonly Render[] Renders;
+
+        public PlasticTableColumn(string name, int width, params Render[] renders)
+        {
+            Name = name;
+            Width = width;
+            Renders = renders;
+        }
+
+        public bool ShowsImages()
+        {
+            return Array.Exists(Renders, r => r == Render.Icon || r == Render.IconAndText);
+        }
+
+        public static List<string> GetColumnNames(PlasticTableColumn[] columns)
+        {
+            return new List<string>(Array.ConvertAll(columns, c => c.Name));
+        }
+    }
+
+    public static class BuildPlasticTableComparer<T>
+    {
+        public static IComparer<T> Build(PlasticTableColumn.Type type, Func<T, object> getValue)
+        {
+            return Comparer<T>.Create((x, y) => Compare(type, getValue(x), getValue(y)));
+        }
+
+        static int Compare(PlasticTableColumn.Type type, object x, object y)
+        {
+            if (type == PlasticTableColumn.Type.Date)
+                return Convert.ToDateTime(x).CompareTo(Convert.ToDateTime(y));
+
+            return string.Compare(x?.ToString(), y?.ToString(), StringComparison.CurrentCultureIgnoreCase);
+        }
+    }
+}
