@@ -18,7 +18,8 @@
 //   organizations/<org>/shares.txt repository, users (comma-separated): the workspace shares
 //   organizations/<org>/repositories/<repository>/
 //       repository.txt             id, guid
-//       branches.txt               id, name, guid, owner, date, head changeset, comment
+//       branches.txt               id, name, guid, owner (user name), date, head changeset,
+//                                  comment
 //       changesets.txt             id, branch, parent, date, owner, comment
 //       trees/<changeset id>.txt   path ("/dir/file"), content hash, size
 //       content/<hash>             the file's bytes; the hash is SHA-1, lowercase hex
