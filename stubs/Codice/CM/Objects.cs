@@ -58,6 +58,19 @@ namespace Codice.CM.Common
         public SEID Owner;
         public DateTime LocalTimeStamp;
         public string Comment;
+
+        /// <summary>
+        /// The same object of a repository: same kind and id.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            return obj != null && obj.GetType() == GetType() && ((RepObjectInfo)obj).Id == Id;
+        }
+
+        public override int GetHashCode()
+        {
+            return Id.GetHashCode();
+        }
     }
 
     public class BranchInfo : RepObjectInfo
