@@ -1,6 +1,9 @@
+using System;
+
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Markup.Xaml.Styling;
 using Avalonia.Themes.Fluent;
 
 using Codice.Utils;
@@ -16,6 +19,11 @@ namespace CloudDrive.Startup
         public override void Initialize()
         {
             Styles.Add(new FluentTheme());
+            // The text editor of the library's dialogs (new version) needs its own styles.
+            Styles.Add(new StyleInclude(new Uri("avares://CloudDrive/"))
+            {
+                Source = new Uri("avares://AvaloniaEdit/Themes/Fluent/AvaloniaEdit.xaml")
+            });
         }
 
         public override void OnFrameworkInitializationCompleted()

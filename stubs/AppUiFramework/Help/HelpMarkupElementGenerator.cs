@@ -43,7 +43,7 @@ namespace AppUiFramework.Help
             foreach (HelpLink link in mLinks)
             {
                 if (link.Offset == offset)
-                    return new LinkElement(CurrentContext.VisualLine, Clip(link.Length, offset, lineEnd), link.Link, mOnLinkClicked);
+                    return new MarkupElement(CurrentContext.VisualLine, Clip(link.Length, offset, lineEnd), link.Link, mOnLinkClicked);
             }
 
             foreach (HelpFormattedBlock block in mFormattedBlocks)
@@ -51,10 +51,7 @@ namespace AppUiFramework.Help
                 if (block.Offset != offset)
                     continue;
 
-                VisualLineText result = new VisualLineText(CurrentContext.VisualLine, Clip(block.Length, offset, lineEnd));
-                result.TextRunProperties.SetTypeface(new Typeface(
-                    result.TextRunProperties.Typeface.FontFamily, FontStyle.Normal, FontWeight.Bold));
-                return result;
+                return new MarkupElement(CurrentContext.VisualLine, Clip(block.Length, offset, lineEnd), null, null);
             }
 
             return null;
@@ -73,9 +70,12 @@ namespace AppUiFramework.Help
             return Math.Max(1, Math.Min(length, lineEnd - offset));
         }
 
-        class LinkElement : VisualLineText
+        /// <summary>
+        /// A link when it has one, else a bold part.
+        /// </summary>
+        class MarkupElement : VisualLineText
         {
-            internal LinkElement(VisualLine line, int length, string link, Action<string> onClicked)
+            internal MarkupElement(VisualLine line, int length, string link, Action<string> onClicked)
                 : base(line, length)
             {
                 mLink = link;
@@ -85,6 +85,13 @@ namespace AppUiFramework.Help
             public override Avalonia.Media.TextFormatting.TextRun CreateTextRun(
                 int startVisualColumn, ITextRunConstructionContext context)
             {
+                if (mLink == null)
+                {
+                    TextRunProperties.SetTypeface(new Typeface(
+                        TextRunProperties.Typeface.FontFamily, FontStyle.Normal, FontWeight.Bold));
+                    return base.CreateTextRun(startVisualColumn, context);
+                }
+
                 TextRunProperties.SetForegroundBrush(ThemeBrushes.GetBrush(ThemeBrushes.Name.Link));
                 TextRunProperties.SetTextDecorations(TextDecorations.Underline);
                 return base.CreateTextRun(startVisualColumn, context);
@@ -92,6 +99,9 @@ namespace AppUiFramework.Help
 
             protected override void OnQueryCursor(PointerEventArgs e)
             {
+                if (mLink == null)
+                    return;
+
                 if (e.Source is InputElement element)
                     element.Cursor = new Cursor(StandardCursorType.Hand);
                 e.Handled = true;
@@ -99,6 +109,9 @@ namespace AppUiFramework.Help
 
             protected override void OnPointerPressed(PointerPressedEventArgs e)
             {
+                if (mLink == null)
+                    return;
+
                 mOnClicked(mLink);
                 e.Handled = true;
             }
