@@ -88,6 +88,7 @@ namespace CloudDrive.Tests
             RunJobsUntil(() => dialog.NoNewVersionPanel != null);
             Assert.Null(dialog.NewVersionPanel);
             dialog.Close(); // an open dialog keeps the headless session from ending
+            Environment.SetEnvironmentVariable("CLOUDDRIVE_SERVER_DIR", null);
         }
 
         [AvaloniaFact]
