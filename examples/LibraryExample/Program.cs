@@ -11,12 +11,17 @@ using Avalonia.Threading;
 
 using Codice.Client.Common;
 using Codice.Client.Common.WebApi;
+using Codice.CM.Common;
 using Codice.Utils;
+using PlasticGui;
 using PlasticGui.NewVersion.NewVersionUpdater;
+using PlasticGui.WorkspaceWindow.Security;
 
 using PlasticAvalonia;
 using PlasticAvalonia.NewVersion;
 using PlasticAvalonia.Ui;
+using PlasticAvalonia.WorkspaceWindow.ExplorerDialogs;
+using PlasticAvalonia.WorkspaceWindow.Security;
 
 namespace LibraryExample
 {
@@ -99,6 +104,10 @@ namespace LibraryExample
                     } },
                 { "newversion", ShowNewVersion },
                 { "encryption", ShowEncryptionConfiguration },
+                { "branch", async (owner, repSpec) => Console.WriteLine(await BranchesExplorerDialog.AskForBranchAsync(
+                    owner, "find branch on repository '" + repSpec + "'", null) is BranchInfo b ? b.Name + " " + b.Id : "cancelled") },
+                { "user", (owner, server) => { UserGroupData user = SelectUserGroupDialog.SelectUser(server, owner);
+                    Console.WriteLine(user.Result ? Plastic.API.GetUserName(server, user.User) : "cancelled"); return Task.CompletedTask; } },
             };
 
         class App : Application
