@@ -67,14 +67,11 @@ namespace AppUiFramework.Controls
             if (mbUpdating)
                 return;
 
-            if (segment.IsChecked != true)
-            {
-                SelectedSegment = mSegments.IndexOf(segment);
-                return;
-            }
-
+            bool bIsNewSelection = segment.IsChecked == true;
             SelectedSegment = mSegments.IndexOf(segment);
-            SelectedSegmentChanged?.Invoke(this, EventArgs.Empty);
+
+            if (bIsNewSelection)
+                SelectedSegmentChanged?.Invoke(this, EventArgs.Empty);
         }
 
         bool mbUpdating;
