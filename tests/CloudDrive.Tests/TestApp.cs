@@ -6,6 +6,8 @@ using Avalonia.Markup.Xaml.Styling;
 using Avalonia.Themes.Fluent;
 
 [assembly: AvaloniaTestApplication(typeof(CloudDrive.Tests.TestApp))]
+// The config folder, the client config and the store folder are process-wide.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace CloudDrive.Tests
 {
