@@ -21,9 +21,6 @@ using PlasticAvalonia.WorkspaceWindow.Security;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches;
 using StandInServer;
 
-// The tests share the stand-in store's folder, named by an environment variable.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace CloudDrive.Tests
 {
     public class PickerTests
