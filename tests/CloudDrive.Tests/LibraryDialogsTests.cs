@@ -12,6 +12,8 @@ using Avalonia.LogicalTree;
 using Avalonia.Threading;
 using Xunit;
 
+using static CloudDrive.Tests.Ui;
+
 using Codice.Client.Common;
 using Codice.Client.Common.WebApi;
 using Codice.Utils;
@@ -143,34 +145,6 @@ namespace CloudDrive.Tests
         static void ClickLater(Window parent, string buttonText)
         {
             Dispatcher.UIThread.Post(() => Click(FindButton(parent.OwnedWindows.Single(), buttonText)));
-        }
-
-        static Button FindButton(Window window, string text)
-        {
-            return window.GetLogicalDescendants().OfType<Button>().Single(b => (b.Content as string) == text);
-        }
-
-        static void Click(Button button)
-        {
-            button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        }
-
-        static string[] Texts(Window window)
-        {
-            return window.GetLogicalDescendants().OfType<TextBlock>().Select(t => t.Text)
-                .Concat(window.GetLogicalDescendants().OfType<TextBox>().Select(t => t.Text)).ToArray();
-        }
-
-        static void RunJobsUntil(Func<bool> condition)
-        {
-            DateTime limit = DateTime.UtcNow.AddSeconds(10);
-            while (!condition() && DateTime.UtcNow < limit)
-            {
-                Dispatcher.UIThread.RunJobs();
-                Thread.Sleep(20);
-            }
-
-            Assert.True(condition());
         }
     }
 }

@@ -1,0 +1,47 @@
+using System;
+using System.Linq;
+using System.Threading;
+
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using Avalonia.Threading;
+using Xunit;
+
+namespace CloudDrive.Tests
+{
+    /// <summary>
+    /// What the headless UI tests do to a window: find and click buttons, read its texts and let
+    /// the dispatcher run until a condition holds.
+    /// </summary>
+    static class Ui
+    {
+        internal static Button FindButton(Window window, string text)
+        {
+            return window.GetLogicalDescendants().OfType<Button>().Single(b => (b.Content as string) == text);
+        }
+
+        internal static void Click(Button button)
+        {
+            button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        }
+
+        internal static string[] Texts(Window window)
+        {
+            return window.GetLogicalDescendants().OfType<TextBlock>().Select(t => t.Text)
+                .Concat(window.GetLogicalDescendants().OfType<TextBox>().Select(t => t.Text)).ToArray();
+        }
+
+        internal static void RunJobsUntil(Func<bool> condition)
+        {
+            DateTime limit = DateTime.UtcNow.AddSeconds(10);
+            while (!condition() && DateTime.UtcNow < limit)
+            {
+                Dispatcher.UIThread.RunJobs();
+                Thread.Sleep(20);
+            }
+
+            Assert.True(condition());
+        }
+    }
+}
