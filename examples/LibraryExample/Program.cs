@@ -10,6 +10,7 @@ using Avalonia.Themes.Fluent;
 using Avalonia.Threading;
 
 using Codice.Client.Common;
+using Codice.Client.Common.Connection.AskCredentialsToUser;
 using Codice.Client.Common.WebApi;
 using Codice.CM.Common;
 using Codice.Utils;
@@ -18,6 +19,7 @@ using PlasticGui.NewVersion.NewVersionUpdater;
 using PlasticGui.WorkspaceWindow.Security;
 
 using PlasticAvalonia;
+using PlasticAvalonia.Home.Repositories.Accounts.CreateAccount;
 using PlasticAvalonia.NewVersion;
 using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow.ExplorerDialogs;
@@ -41,6 +43,7 @@ namespace LibraryExample
             }
 
             UserConfigFolder.Initialize("branomex");
+            ClientConfig.UseCloudDriveWorkingDir();
 
             AppBuilder.Configure(() => new App(args))
                 .UsePlatformDetect()
@@ -93,6 +96,37 @@ namespace LibraryExample
             await Task.CompletedTask;
         }
 
+        static async Task ShowCreateAccount(Window owner, string unused)
+        {
+            CreateAccountDialog.CreateAccountResult result = await CreateAccountDialog.CreateAccountAsync(
+                string.Empty, new PlasticWebRestApi(), owner);
+
+            Console.WriteLine(result == null ? "cancelled" : result.Type + " " + result.UserName);
+        }
+
+        /// <summary>
+        /// The argument is "SERVER [WORKING MODE]", e.g. "localhost:8087 UPWorkingMode".
+        /// </summary>
+        static Task AskForCredentials(Window owner, string argument)
+        {
+            string[] words = (argument ?? "localhost:8087").Split(' ');
+            SEIDWorkingMode mode = words.Length > 1 ?
+                Enum.Parse<SEIDWorkingMode>(words[1]) : SEIDWorkingMode.SEIDWorkingModeDefaultOnPremMode;
+
+            DialogData data = new CredentialsUIImpl(() => owner).AskUserForCredentials(words[0], mode);
+
+            Console.WriteLine(data.Result ?
+                "signed in " + data.Credentials.User.Data + " " + data.Credentials.Mode : "failed " + data.Mode);
+            return Task.CompletedTask;
+        }
+
+        static async Task DiscoverServers(Window owner, string unused)
+        {
+            DiscoveredServer server = await DiscoverServersDialog.DiscoverServersAsync(owner);
+
+            Console.WriteLine(server == null ? "cancelled" : server.Address + ":" + server.Port + " " + server.Version);
+        }
+
         static readonly Dictionary<string, Func<Window, string, Task>> DIALOGS =
             new Dictionary<string, Func<Window, string, Task>>
             {
@@ -108,6 +142,9 @@ namespace LibraryExample
                     owner, "find branch on repository '" + repSpec + "'", null) is BranchInfo b ? b.Name + " " + b.Id : "cancelled") },
                 { "user", (owner, server) => { UserGroupData user = SelectUserGroupDialog.SelectUser(server, owner);
                     Console.WriteLine(user.Result ? Plastic.API.GetUserName(server, user.User) : "cancelled"); return Task.CompletedTask; } },
+                { "account", ShowCreateAccount },
+                { "credentials", AskForCredentials },
+                { "discover", DiscoverServers },
             };
 
         class App : Application
@@ -144,7 +181,7 @@ namespace LibraryExample
                 // Posted, so the dialog runs once the lifetime has shown the window.
                 owner.Opened += (s, e) => Dispatcher.UIThread.Post(async () =>
                 {
-                    await DIALOGS[mArgs[0]](owner, mArgs.Length > 1 ? mArgs[1] : null);
+                    await DIALOGS[mArgs[0]](owner, mArgs.Length > 1 ? string.Join(" ", mArgs, 1, mArgs.Length - 1) : null);
                     desktop.Shutdown();
                 });
 

@@ -41,6 +41,18 @@ namespace AppUiFramework
             return result;
         }
 
+        public static Panel CreateVPanel(params Control[] controls)
+        {
+            return CreateVPanel(0, controls);
+        }
+
+        public static Panel CreateVPanel(double div, params Control[] controls)
+        {
+            StackPanel result = new StackPanel { Spacing = div };
+            result.Children.AddRange(controls);
+            return result;
+        }
+
         public static Panel CreateHPanel(double spacing, params Control[] controls)
         {
             StackPanel result = new StackPanel { Orientation = Orientation.Horizontal, Spacing = spacing };
@@ -73,6 +85,13 @@ namespace AppUiFramework
             panel.AddChildren(new[] { top }, new[] { left }, center, new[] { right }, new[] { bottom });
         }
 
+        public static void AddChildren(this DockPanel panel,
+            Control[] top, Control[] left, Control center, Control[] right)
+        {
+            panel.LastChildFill = center != null;
+            panel.AddChildren(top, left, center, right, null);
+        }
+
         static void Dock(DockPanel panel, Control[] controls, Dock dock)
         {
             if (controls == null)
@@ -86,6 +105,22 @@ namespace AppUiFramework
                 DockPanel.SetDock(control, dock);
                 panel.Children.Add(control);
             }
+        }
+    }
+}
+
+namespace AppUiFramework
+{
+    public static class InputElementExtensions
+    {
+        /// <summary>
+        /// Gives the element the focus once the layout has run, so it works on a control that is
+        /// not shown yet.
+        /// </summary>
+        public static System.Threading.Tasks.Task FocusAsync(this Avalonia.Input.InputElement element)
+        {
+            return Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(
+                () => { element.Focus(); }, Avalonia.Threading.DispatcherPriority.Loaded).GetTask();
         }
     }
 }

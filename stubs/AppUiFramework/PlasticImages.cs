@@ -1,6 +1,9 @@
 // Stand-in for the maker's AppUiFramework images: the images can't be had, so each one is a blank
 // placeholder of its size.
 using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Media.Imaging;
+using Avalonia.Platform;
 using Avalonia.Media;
 
 using AppUiFramework.Theme;
@@ -18,7 +21,23 @@ namespace AppUiFramework
             EmptyTransparent16,
             PlasticLogo,
             SecurityUser,
-            SecurityGroup
+            SecurityGroup,
+            ProviderGenericLogin,
+            ProviderUnityLogin,
+            ProviderGoogleLogin,
+            ProviderEmailLogin,
+            Folder
+        }
+
+        public static WindowIcon GetApplicationWindowIcon()
+        {
+            return new WindowIcon(new WriteableBitmap(
+                new PixelSize(16, 16), new Vector(96, 96), PixelFormat.Bgra8888, AlphaFormat.Premul));
+        }
+
+        public static IImage GetUnityVCSLogo()
+        {
+            return GetImage(Name.PlasticLogo);
         }
 
         public static IImage GetImage(Name name)

@@ -1,7 +1,10 @@
 // Stand-in for the maker's PlasticGui.Plastic.API entry point and the workspace window's progress
 // data: only the members the project calls. Queries and user names are answered by the
 // stand-in store.
+using System;
+
 using Codice.CM.Common;
+using Codice.CM.Common.Serialization;
 using Codice.CM.WorkspaceServer;
 using PlasticGui.WorkspaceWindow.QueryViews;
 using StandInServer;
@@ -15,6 +18,21 @@ namespace PlasticGui
 
     public class PlasticAPI
     {
+        /// <summary>
+        /// Asks the server, through the proxy, for the objects' data. The stand-in serves no
+        /// objects: it only checks that the proxy is a server of the store (else whatever answers
+        /// there does not support the method) and that the server is known.
+        /// </summary>
+        public void GetObjectsData(string proxy, string server, RepositoryInfo repInfo,
+            LongArray items, EnumDataType[] dataTypes, ULongArray revisions)
+        {
+            if (StandInAccounts.FindServer(proxy) == null)
+                throw new NotSupportedException(string.Format("'{0}' does not support this method.", proxy));
+
+            if (StandInAccounts.FindServer(server) == null)
+                throw new Exception(string.Format("The server '{0}' is not available.", server));
+        }
+
         /// <summary>
         /// The repository a workspace's selector loads; null when it has no selector.
         /// </summary>

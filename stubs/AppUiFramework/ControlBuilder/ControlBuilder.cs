@@ -15,6 +15,7 @@ namespace AppUiFramework.ControlBuilder
         public static readonly Thickness DefaultTop = new Thickness(0, 10, 0, 0);
         public static readonly Thickness DefaultBottom = new Thickness(0, 0, 0, 10);
         public static readonly Thickness DefaultVertical = new Thickness(0, 10, 0, 10);
+        public static readonly Thickness DefaultLeft = new Thickness(10, 0, 0, 0);
     }
 
     public static class TextBoxes
@@ -22,6 +23,11 @@ namespace AppUiFramework.ControlBuilder
         public static TextBox CreateTextBox()
         {
             return new TextBox { Text = string.Empty };
+        }
+
+        public static TextBox CreateTextBox(string text)
+        {
+            return new TextBox { Text = text ?? string.Empty };
         }
 
         /// <summary>
@@ -51,6 +57,11 @@ namespace AppUiFramework.ControlBuilder
 
     public static class TextBlocks
     {
+        public static TextBlock CreateTextBlock()
+        {
+            return CreateTextBlock(null);
+        }
+
         public static TextBlock CreateTextBlock(string text)
         {
             return new TextBlock { Text = text, VerticalAlignment = VerticalAlignment.Center };
@@ -80,10 +91,55 @@ namespace AppUiFramework.ControlBuilder
             textBlock.Classes.Add("h2");
             textBlock.FontSize = 20;
         }
+
+        public static void AddH4Class(TextBlock textBlock)
+        {
+            textBlock.Classes.Add("h4");
+            textBlock.FontSize = 16;
+            textBlock.FontWeight = FontWeight.SemiBold;
+        }
     }
 
     public static class Buttons
     {
+        public static Button CreateButton()
+        {
+            return CreateButton((string)null);
+        }
+
+        /// <summary>
+        /// The sign-in buttons of the providers: GitHub, Azure DevOps and the like are outlined,
+        /// Unity is dark, Google is white, email is plain.
+        /// </summary>
+        public static void SetSignInWithProviderStyle(Button button)
+        {
+            SetSignInStyle(button, Brushes.White, Brushes.Black, ThemeBrushes.GetBrush(ThemeBrushes.Name.BorderTextEdit));
+        }
+
+        public static void SetSignInWithUnityStyle(Button button)
+        {
+            SetSignInStyle(button, Brushes.Black, Brushes.White, Brushes.Black);
+        }
+
+        public static void SetSignInWithGoogleStyle(Button button)
+        {
+            SetSignInStyle(button, Brushes.White, Brushes.Black, ThemeBrushes.GetBrush(ThemeBrushes.Name.BorderTextEdit));
+        }
+
+        public static void SetSignInWithEmailStyle(Button button)
+        {
+            SetSignInStyle(button, ThemeBrushes.GetBrush(ThemeBrushes.Name.WindowBackground), Brushes.Black,
+                ThemeBrushes.GetBrush(ThemeBrushes.Name.BorderTextEdit));
+        }
+
+        static void SetSignInStyle(Button button, IBrush background, IBrush foreground, IBrush border)
+        {
+            button.Background = background;
+            button.Foreground = foreground;
+            button.BorderBrush = border;
+            button.BorderThickness = new Thickness(1);
+        }
+
         public static Button CreateButton(string text)
         {
             return new Button { Content = text, MinWidth = 80, HorizontalContentAlignment = HorizontalAlignment.Center };
@@ -160,14 +216,42 @@ namespace AppUiFramework.ControlBuilder
 
     public static class Images
     {
+        public static Image CreateImage(IImage image)
+        {
+            return new Image { Source = image };
+        }
+
+        public static Image CreateImage(IImage image, double width, double height)
+        {
+            return new Image { Source = image, Width = width, Height = height };
+        }
+
         public static Image CreateImage(IImage image, double size)
         {
             return new Image { Source = image, Width = size, Height = size };
         }
     }
 
+    public static class Checkboxes
+    {
+        public static CheckBox CreateCheckBox(string text)
+        {
+            return new CheckBox { Content = text };
+        }
+    }
+
     public static class Separators
     {
+        public static Panel CreateHorizontalSeparator()
+        {
+            return new Panel
+            {
+                Height = 1,
+                Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.BorderTextEdit),
+                HorizontalAlignment = HorizontalAlignment.Stretch
+            };
+        }
+
         public static Control CreateVerticalSeparator()
         {
             return new Border

@@ -17,6 +17,12 @@ namespace AppUiFramework.DataGrid.CellPanels
         public readonly IImage Image;
         public readonly StyleType Style;
 
+        public PlasticTableCell(string text)
+            : this(text, null, null, StyleType.Normal) { }
+
+        public PlasticTableCell(string text, IImage image)
+            : this(text, null, image, StyleType.Normal) { }
+
         public PlasticTableCell(string text, StyleType style)
             : this(text, null, null, style) { }
 

@@ -71,7 +71,8 @@ namespace AppUiFramework.DataGrid
         }
 
         /// <summary>
-        /// One column for each PlasticTableColumn: its cells are built from the cell function,
+        /// One column for each PlasticTableColumn (a width of int.MaxValue fills what the other
+        /// columns leave): its cells are built from the cell function,
         /// it sorts with the comparer of its title (none: it doesn't sort), and typing on the
         /// table finds a row by the search text.
         /// </summary>
@@ -105,7 +106,8 @@ namespace AppUiFramework.DataGrid
                     new FuncDataTemplate<TModel>((model, scope) => model == null ? null :
                         PlasticTableCellBuilder.Build(getCells(column.Name, model), column.ShowsImages())),
                     null,
-                    new GridLength(column.Width, GridUnitType.Pixel),
+                    column.Width == int.MaxValue ? GridLength.Star :
+                        new GridLength(column.Width, GridUnitType.Pixel),
                     options));
             }
 

@@ -2,6 +2,7 @@
 // type over a TreeDataGrid, with columns, sorting, a text filter and the selection.
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 
 using Avalonia;
 using Avalonia.Controls;
@@ -52,6 +53,39 @@ namespace AppUiFramework.DataGrid.Table
             mOnSelectionChanged = onSelectionChanged;
             if (mOnSelectionChanged != null)
                 mSource.RowSelection.SelectionChanged += RowSelection_SelectionChanged;
+        }
+
+        /// <summary>
+        /// The same, with a callback handed the selected rows whenever the selection changes.
+        /// </summary>
+        public PlasticTable(
+            PlasticTableColumn[] columns,
+            Func<string, T, PlasticTableCell> getCell,
+            Func<T, string> getSearchText,
+            IEqualityComparer<T> equalityComparer,
+            Dictionary<string, IComparer<T>> comparers,
+            Func<string, IList<T>, IList<T>> filter,
+            int columnStateRequest,
+            string emptyText,
+            bool hideHeaders,
+            string name,
+            Thickness borderThickness,
+            Action<IEnumerable<T>> onSelectionChanged)
+            : this(columns, getCell, getSearchText, equalityComparer, comparers, filter,
+                columnStateRequest, emptyText, hideHeaders, name, borderThickness, (Action)null)
+        {
+            mSource.RowSelection.SelectionChanged +=
+                (s, e) => onSelectionChanged(mSource.RowSelection.SelectedItems);
+        }
+
+        /// <summary>
+        /// Shows the entries of a collection that changes: the table follows its changes.
+        /// </summary>
+        public void FillEntriesAndSelectRows(ObservableCollection<T> entries, List<T> rowsToSelect, string filterText)
+        {
+            entries.CollectionChanged += (s, e) =>
+                FillEntriesAndSelectRows(new List<T>(entries), null, mFilterText);
+            FillEntriesAndSelectRows(new List<T>(entries), rowsToSelect, filterText);
         }
 
         /// <summary>

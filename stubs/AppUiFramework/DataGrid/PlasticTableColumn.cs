@@ -11,12 +11,12 @@ namespace AppUiFramework
         /// What a column's cells show: Icon and IconAndText show the cell's image, the others
         /// only its text.
         /// </summary>
-        public enum Render { Icon, Text, CenterText, IconAndText }
+        public enum Render { Icon, Text, CenterText, IconAndText, Image = IconAndText }
 
         /// <summary>
-        /// How a column's values compare: as text (ignoring case) or as dates.
+        /// How a column's values compare: as text (ignoring case), as dates or as numbers.
         /// </summary>
-        public enum Type { String, Date, text = String }
+        public enum Type { String, Date, text = String, Text = String, Numeric }
 
         public readonly string Name;
         public readonly int Width;
@@ -51,6 +51,9 @@ namespace AppUiFramework
         {
             if (type == PlasticTableColumn.Type.Date)
                 return Convert.ToDateTime(x).CompareTo(Convert.ToDateTime(y));
+
+            if (type == PlasticTableColumn.Type.Numeric)
+                return Convert.ToDouble(x).CompareTo(Convert.ToDouble(y));
 
             return string.Compare(x?.ToString(), y?.ToString(), StringComparison.CurrentCultureIgnoreCase);
         }

@@ -2,7 +2,9 @@
 // reports the exception through GuiMessage, so a failing handler never reaches the dispatcher.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Selection;
 using Avalonia.Input;
@@ -59,6 +61,28 @@ namespace AppUiFramework.Exceptions
             Delegate result = mProtected[index].Protected;
             mProtected.RemoveAt(index);
             return (EventHandler<T>)result;
+        }
+
+        /// <summary>
+        /// Keeps the form hooked for a handler that is not an event handler (see
+        /// SetObservableTextProperty), so Take gives it back to unhook.
+        /// </summary>
+        internal void Keep(object source, Delegate handler, Delegate hooked)
+        {
+            mProtected.Add((source, handler, hooked));
+        }
+
+        internal Delegate Take(object source, Delegate handler)
+        {
+            int index = mProtected.FindIndex(
+                p => ReferenceEquals(p.Source, source) && Equals(p.Handler, handler));
+
+            if (index < 0)
+                return null;
+
+            Delegate result = mProtected[index].Protected;
+            mProtected.RemoveAt(index);
+            return result;
         }
 
         readonly List<(object Source, Delegate Handler, Delegate Protected)> mProtected =
@@ -119,6 +143,58 @@ namespace AppUiFramework.Exceptions
             ProtectedEventsTranslator translator)
         {
             selection.SelectionChanged -= translator.Release(selection, handler);
+        }
+
+        public static void SetClosingEvent(
+            Window window, EventHandler<CancelEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            window.Closing += new EventHandler<WindowClosingEventArgs>(translator.Protect(window, handler));
+        }
+
+        public static void UnsetClosingEvent(
+            Window window, EventHandler<CancelEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            EventHandler<CancelEventArgs> protectedHandler = translator.Release(window, handler);
+            if (protectedHandler != null)
+                window.Closing -= new EventHandler<WindowClosingEventArgs>(protectedHandler);
+        }
+
+        public static void SetKeyDownEvent(
+            InputElement element, EventHandler<KeyEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            element.KeyDown += translator.Protect(element, handler);
+        }
+
+        public static void UnsetKeyDownEvent(
+            InputElement element, EventHandler<KeyEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            element.KeyDown -= translator.Release(element, handler);
+        }
+
+        /// <summary>
+        /// Runs the action with the new text each time the text box's text changes (not for the
+        /// text it has now), inside the same catch as the event handlers.
+        /// </summary>
+        public static void SetObservableTextProperty(
+            this TextBox textBox, Action<string> onTextChanged, ProtectedEventsTranslator translator)
+        {
+            EventHandler<AvaloniaPropertyChangedEventArgs> handler = (sender, args) =>
+            {
+                if (args.Property == TextBox.TextProperty)
+                    onTextChanged((string)args.NewValue);
+            };
+
+            EventHandler<AvaloniaPropertyChangedEventArgs> protectedHandler = translator.Protect(textBox, handler);
+            translator.Release(textBox, handler);
+            translator.Keep(textBox, onTextChanged, protectedHandler);
+            textBox.PropertyChanged += protectedHandler;
+        }
+
+        public static void UnsetObservableTextProperty(
+            this TextBox textBox, Action<string> onTextChanged, ProtectedEventsTranslator translator)
+        {
+            if (translator.Take(textBox, onTextChanged) is EventHandler<AvaloniaPropertyChangedEventArgs> protectedHandler)
+                textBox.PropertyChanged -= protectedHandler;
         }
 
         /// <summary>

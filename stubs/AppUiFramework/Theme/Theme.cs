@@ -16,7 +16,11 @@ namespace AppUiFramework.Theme
             WindowBackground,
             BorderTextEdit,
             PrimaryButtonBackground,
-            Link
+            Link,
+            CreateAccountDialogBackground,
+            TextBox_Text_Error,
+            Text,
+            ProviderGoogleBackground
         }
 
         /// <summary>
@@ -35,7 +39,11 @@ namespace AppUiFramework.Theme
             { Name.WindowBackground, new SolidColorBrush(Color.Parse("#F3F3F3")) },
             { Name.BorderTextEdit, new SolidColorBrush(Color.Parse("#C8C8C8")) },
             { Name.PrimaryButtonBackground, new SolidColorBrush(Color.Parse("#0067C0")) },
-            { Name.Link, new SolidColorBrush(Color.Parse("#0067C0")) }
+            { Name.Link, new SolidColorBrush(Color.Parse("#0067C0")) },
+            { Name.CreateAccountDialogBackground, new SolidColorBrush(Color.Parse("#FFFFFF")) },
+            { Name.TextBox_Text_Error, new SolidColorBrush(Color.Parse("#C42B1C")) },
+            { Name.Text, new SolidColorBrush(Color.Parse("#5C5C5C")) },
+            { Name.ProviderGoogleBackground, new SolidColorBrush(Color.Parse("#FFFFFF")) }
         };
     }
 
@@ -46,6 +54,37 @@ namespace AppUiFramework.Theme
         public static Thickness GetPadding(Name name)
         {
             return new Thickness(8);
+        }
+    }
+
+    public static class ThemeFontSizes
+    {
+        public enum Name { EntriesLabel, EntriesText, SigninPageInput, SigninPageButton, Small, Tiny }
+
+        public static double GetFontSize(Name name)
+        {
+            switch (name)
+            {
+                case Name.SigninPageInput:
+                case Name.SigninPageButton:
+                    return 15;
+                case Name.Small:
+                    return 12;
+                case Name.Tiny:
+                    return 10;
+                default:
+                    return 14;
+            }
+        }
+    }
+
+    public static class ThemeMetrics
+    {
+        public enum Name { LinkLabel_HeightOneLine, LinkLabelFontSize, TextBlockMinHeight }
+
+        public static double GetMetric(Name name)
+        {
+            return name == Name.LinkLabelFontSize ? 14 : 20;
         }
     }
 }

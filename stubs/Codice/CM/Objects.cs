@@ -37,6 +37,11 @@ namespace Codice.CM.Common
             Server = server;
         }
 
+        public RepositoryInfo(RepId id, string name, string server, Guid guid, RepositoryType type)
+            : this(id, name, server)
+        {
+        }
+
         public RepositorySpec GetRepSpec()
         {
             return new RepositorySpec { Name = Name, Server = Server };

@@ -13,10 +13,20 @@ namespace Codice.CM.Common
         public readonly string Data;
         public readonly bool IsGroup;
 
+        /// <summary>
+        /// The password (or token) that goes with the user when it signs in; not part of equality.
+        /// </summary>
+        public readonly string Password;
+
         public SEID(string data, bool isGroup)
         {
             Data = data;
             IsGroup = isGroup;
+        }
+
+        public SEID(string data, bool isGroup, string password) : this(data, isGroup)
+        {
+            Password = password;
         }
 
         public override bool Equals(object obj)

@@ -12,6 +12,26 @@ namespace Codice.Client.Common.WebApi
     public interface IPlasticWebRestApi
     {
         NewVersionResponse GetLastVersion();
+        OAuthTokenResponse GetOAuthToken(string server, string sessionId);
+        void SetToken(WebApiToken token);
+        OrganizationsResponse GetCloudServers();
+    }
+
+    /// <summary>
+    /// Who the web services' calls are made for.
+    /// </summary>
+    public class WebApiToken
+    {
+        public string User;
+        public string Password;
+    }
+
+    public static class BuildWebApiToken
+    {
+        public static WebApiToken FromUserPassword(string user, string password)
+        {
+            return new WebApiToken { User = user, Password = password };
+        }
     }
 
     public class PlasticWebRestApi : IPlasticWebRestApi
@@ -46,10 +66,68 @@ namespace Codice.Client.Common.WebApi
             };
         }
 
+        /// <summary>
+        /// The result of a browser sign-in session: an "InvalidSessionId" error while it waits,
+        /// then the user it signed in as and an access token.
+        /// </summary>
+        public OAuthTokenResponse GetOAuthToken(string server, string sessionId)
+        {
+            string user = StandInAccounts.GetSessionUser(sessionId);
+
+            if (user == null)
+            {
+                return new OAuthTokenResponse
+                {
+                    Error = new ErrorResponse.ErrorFields
+                    {
+                        ErrorCode = "InvalidSessionId",
+                        Message = "The sign-in session is not validated yet."
+                    }
+                };
+            }
+
+            return new OAuthTokenResponse { User = user, AccessToken = Guid.NewGuid().ToString("N") };
+        }
+
+        public void SetToken(WebApiToken token)
+        {
+            mToken = token;
+        }
+
+        /// <summary>
+        /// The cloud organizations of the token's user and their servers; a "UserNotFound" error
+        /// when the store doesn't know the user.
+        /// </summary>
+        public OrganizationsResponse GetCloudServers()
+        {
+            string user = StandInAccounts.FindUser(mToken?.User);
+
+            if (user == null)
+            {
+                return new OrganizationsResponse
+                {
+                    Error = new ErrorResponse.ErrorFields
+                    {
+                        ErrorCode = "UserNotFound",
+                        Message = string.Format("The user '{0}' does not exist.", mToken?.User)
+                    }
+                };
+            }
+
+            OrganizationsResponse result = new OrganizationsResponse
+            {
+                Organizations = StandInAccounts.GetOrganizations(user)
+            };
+            result.CloudServers = result.Organizations.ConvertAll(StandInAccounts.GetCloudServer);
+            return result;
+        }
+
         static string Get(Dictionary<string, string> values, string key)
         {
             return values.TryGetValue(key, out string value) ? value : string.Empty;
         }
+
+        WebApiToken mToken;
 
         const string NEW_VERSION_FILE = "newversion.txt";
     }
@@ -64,5 +142,28 @@ namespace Codice.Client.Common.WebApi.Responses
         public string ReleaseNotes { get; set; }
         public string ReleaseDate { get; set; }
         public string ReleaseNotesLink { get; set; }
+    }
+
+    public class ErrorResponse
+    {
+        public class ErrorFields
+        {
+            public string ErrorCode;
+            public string Message;
+        }
+    }
+
+    public class OAuthTokenResponse
+    {
+        public string User;
+        public string AccessToken;
+        public ErrorResponse.ErrorFields Error;
+    }
+
+    public class OrganizationsResponse
+    {
+        public List<string> Organizations = new List<string>();
+        public List<string> CloudServers = new List<string>();
+        public ErrorResponse.ErrorFields Error;
     }
 }

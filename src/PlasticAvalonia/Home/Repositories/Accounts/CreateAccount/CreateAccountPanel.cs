@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Avalonia;
 using Avalonia.Interactivity;
 using Avalonia.Controls;
+using Avalonia.Input;
 using Avalonia.Layout;
 
 using AppUiFramework;

@@ -291,12 +291,10 @@ namespace PlasticAvalonia.Home.Repositories.Accounts.CreateAccount
 
             AddButtons(mOkButton, mCancelButton, null);
 
-            // Built last, because it needs the filter entry and overlay created above, which stay
-            // visible while progress is shown.
+            // No action controls: the filter entry and the table stay usable while the search
+            // shows progress.
             mProgressControls = new ProgressControlsForDialogs(
-                validationArea.Progress, validationArea.Label,
-                controlsToShowWhileProgress:
-                    new Control[] { mFilterEntry, overlayProgressControl });
+                validationArea.Progress, validationArea.Label);
         }
 
         void ShowFinishedInfo()
