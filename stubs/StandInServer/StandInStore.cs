@@ -5,13 +5,24 @@
 // different config folders and the same CLOUDDRIVE_SERVER_DIR sync through it.
 //
 // Layout (text files are UTF-8 lines, fields separated by tabs; a missing file is an empty list):
-//   users.txt                      name, id            the users the server knows; browser
-//                                                      sign-in signs in as the first one
+//   users.txt                      name, id            the users the server knows (a cloud
+//                                                      user's name is its email); browser
+//                                                      sign-in signs in as the first one; no
+//                                                      passwords are kept or checked
 //   groups.txt                     name, id, members   members comma-separated
 //   unityorganizations.txt         name, id           the signed-in user's Unity organizations
 //   datacenters.txt                name, server
 //   organizations.txt              name, datacenter, members (comma-separated): the cloud
-//                                                      organizations created by subscriptions
+//                                                      organizations created by subscriptions;
+//                                                      a user's cloud sign-in lists those that
+//                                                      name it. Its server "<org>@cloud" is
+//                                                      available when organizations/<org> exists
+//   servers.txt                    address (host:port), working mode (NameWorkingMode,
+//                                  UPWorkingMode or SSOWorkingMode), version, auth providers
+//                                  (comma-separated, for SSOWorkingMode: GitHub, AzureDevOps,
+//                                  Google, Email, Cloud): the on-premises servers. A server is
+//                                  known when it is listed here (or is an available cloud
+//                                  server); discovery on the local network finds every line
 //   newversion.txt                 key=value lines: version, link, text (\n for line breaks)
 //                                  and, optional, date and noteslink (the release notes page);
 //                                  links in text are written [text](link:address)

@@ -132,13 +132,6 @@ namespace CloudDrive.Tests
             return (NewVersionDialog)parent.OwnedWindows.Single();
         }
 
-        static Window ShowParent()
-        {
-            Window result = new Window();
-            result.Show();
-            return result;
-        }
-
         /// <summary>
         /// Clicks the button of the dialog that the next synchronous call shows.
         /// </summary>

@@ -156,17 +156,6 @@ namespace CloudDrive.Tests
                 () => action(parent.OwnedWindows[0]));
         }
 
-        static void When(Func<bool> condition, Action action)
-        {
-            DispatcherTimer.RunOnce(() =>
-            {
-                if (condition())
-                    action();
-                else
-                    When(condition, action);
-            }, TimeSpan.FromMilliseconds(20));
-        }
-
         static TreeDataGrid Table(Window dialog)
         {
             return dialog.GetLogicalDescendants().OfType<TreeDataGrid>().Single();
@@ -175,13 +164,6 @@ namespace CloudDrive.Tests
         static TextBox[] EditableTextBoxes(Window dialog)
         {
             return dialog.GetLogicalDescendants().OfType<TextBox>().Where(t => !t.IsReadOnly).ToArray();
-        }
-
-        static Window ShowParent()
-        {
-            Window result = new Window();
-            result.Show();
-            return result;
         }
     }
 }

@@ -43,5 +43,27 @@ namespace CloudDrive.Tests
 
             Assert.True(condition());
         }
+
+        /// <summary>
+        /// Runs the action once the condition holds, checking from the dispatcher's loop: for
+        /// dialogs that a synchronous call shows and waits for.
+        /// </summary>
+        internal static void When(Func<bool> condition, Action action)
+        {
+            DispatcherTimer.RunOnce(() =>
+            {
+                if (condition())
+                    action();
+                else
+                    When(condition, action);
+            }, TimeSpan.FromMilliseconds(20));
+        }
+
+        internal static Window ShowParent()
+        {
+            Window result = new Window();
+            result.Show();
+            return result;
+        }
     }
 }
