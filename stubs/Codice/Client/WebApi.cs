@@ -95,7 +95,7 @@ namespace Codice.Client.Common.WebApi
         }
 
         /// <summary>
-        /// The cloud organizations of the token's user and their servers; a "UserNotFound" error
+        /// The cloud organizations of the token's user; a "UserNotFound" error
         /// when the store doesn't know the user.
         /// </summary>
         public OrganizationsResponse GetCloudServers()
@@ -114,12 +114,7 @@ namespace Codice.Client.Common.WebApi
                 };
             }
 
-            OrganizationsResponse result = new OrganizationsResponse
-            {
-                Organizations = StandInAccounts.GetOrganizations(user)
-            };
-            result.CloudServers = result.Organizations.ConvertAll(StandInAccounts.GetCloudServer);
-            return result;
+            return new OrganizationsResponse { Organizations = StandInAccounts.GetOrganizations(user) };
         }
 
         static string Get(Dictionary<string, string> values, string key)
@@ -163,7 +158,6 @@ namespace Codice.Client.Common.WebApi.Responses
     public class OrganizationsResponse
     {
         public List<string> Organizations = new List<string>();
-        public List<string> CloudServers = new List<string>();
         public ErrorResponse.ErrorFields Error;
     }
 }
