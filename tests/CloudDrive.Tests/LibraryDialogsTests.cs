@@ -68,7 +68,7 @@ namespace CloudDrive.Tests
         public void NewVersionDialogShowsTheStoreVersionOrUpToDate()
         {
             string store = StartupTests.NewFolder();
-            Environment.SetEnvironmentVariable("CLOUDDRIVE_SERVER_DIR", store);
+            Environment.SetEnvironmentVariable(StandInServer.StandInStore.DIR_ENV_VARIABLE, store);
             File.WriteAllText(Path.Combine(store, "newversion.txt"), "version=999.1\nlink=\ntext=Faster **sync**.\n");
             Window parent = ShowParent();
             NewVersionUpdater updater = new NewVersionUpdater(new PlasticWebRestApi());
@@ -90,7 +90,7 @@ namespace CloudDrive.Tests
             RunJobsUntil(() => dialog.NoNewVersionPanel != null);
             Assert.Null(dialog.NewVersionPanel);
             dialog.Close(); // an open dialog keeps the headless session from ending
-            Environment.SetEnvironmentVariable("CLOUDDRIVE_SERVER_DIR", null);
+            Environment.SetEnvironmentVariable(StandInServer.StandInStore.DIR_ENV_VARIABLE, null);
         }
 
         [AvaloniaFact]

@@ -46,7 +46,7 @@ namespace AppUiFramework.Controls
                     break;
             }
 
-            return Show(parent, title, message, icon, choices, null, out _);
+            return Show(parent, title, message, choices, null);
         }
 
         /// <summary>
@@ -58,9 +58,9 @@ namespace AppUiFramework.Controls
             string positiveButtonText, string neutralButtonText, string negativeButtonText,
             MessageBoxIcon icon)
         {
-            return Show(parent, title, message, icon,
+            return Show(parent, title, message,
                 CustomChoices(positiveButtonText, neutralButtonText, negativeButtonText),
-                null, out _);
+                null);
         }
 
         public static DialogResult ShowCustomMessageWithLearnMore(
@@ -68,9 +68,9 @@ namespace AppUiFramework.Controls
             string positiveButtonText, string neutralButtonText, string negativeButtonText,
             MessageBoxIcon icon, Control learnMoreContent = null)
         {
-            return Show(parent, title, message, icon,
+            return Show(parent, title, message,
                 CustomChoices(positiveButtonText, neutralButtonText, negativeButtonText),
-                learnMoreContent, out _);
+                learnMoreContent);
         }
 
         public static DialogResult ShowCustomMessageWithDontShowAgainCheckBox(
@@ -81,9 +81,9 @@ namespace AppUiFramework.Controls
         {
             CheckBox checkBox = new CheckBox { Content = checkBoxControl };
 
-            DialogResult result = Show(parent, title, message, icon,
+            DialogResult result = Show(parent, title, message,
                 CustomChoices(positiveButtonText, neutralButtonText, negativeButtonText),
-                checkBox, out _);
+                checkBox);
 
             checkBoxValue = checkBox.IsChecked == true;
             return result;
@@ -109,8 +109,8 @@ namespace AppUiFramework.Controls
         /// the caller gets the answer synchronously. Closing the window answers Cancel.
         /// </summary>
         static DialogResult Show(
-            Window parent, string title, string message, MessageBoxIcon icon,
-            List<(string, DialogResult)> choices, Control extraContent, out Window window)
+            Window parent, string title, string message,
+            List<(string, DialogResult)> choices, Control extraContent)
         {
             DialogResult result = DialogResult.Cancel;
 
@@ -140,10 +140,8 @@ namespace AppUiFramework.Controls
                 CanResize = false,
                 MinWidth = 280,
                 WindowStartupLocation = parent != null ?
-                    WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen,
-                Tag = icon
+                    WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen
             };
-            window = box;
 
             foreach ((string text, DialogResult value) in choices)
             {
