@@ -15,7 +15,7 @@ using Codice.Client.Common.WebApi;
 using Codice.CM.Common;
 using Codice.Utils;
 using PlasticGui;
-using PlasticGui.NewVersion.NewVersionUpdater;
+using PlasticGui.NewVersion;
 using PlasticGui.WorkspaceWindow.Security;
 
 using PlasticAvalonia;

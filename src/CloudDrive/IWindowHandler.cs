@@ -3,7 +3,7 @@ using Avalonia.Controls;
 using CloudDrive.TrayApp;
 using CloudDrive.TrayApp.Activity;
 using PlasticGui.NewVersion;
-using PlasticGui.NewVersion.NewVersionUpdater;
+using static PlasticGui.NewVersion.NewVersionUpdater;
 
 namespace CloudDrive
 {

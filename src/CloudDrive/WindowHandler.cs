@@ -17,7 +17,7 @@ using CloudDrive.Welcome;
 
 using PlasticGui.Help;
 using PlasticGui.NewVersion;
-using PlasticGui.NewVersion.NewVersionUpdater;
+using static PlasticGui.NewVersion.NewVersionUpdater;
 
 namespace CloudDrive
 {

@@ -53,6 +53,21 @@ namespace AppUiFramework
             return result;
         }
 
+        /// <summary>
+        /// A row of buttons at the right, in the order given.
+        /// </summary>
+        public static Panel CreateRightAlignedButtonsPanel(params Button[] buttons)
+        {
+            StackPanel result = new StackPanel
+            {
+                Orientation = Orientation.Horizontal,
+                Spacing = 8,
+                HorizontalAlignment = HorizontalAlignment.Right
+            };
+            result.Children.AddRange(buttons);
+            return result;
+        }
+
         public static Panel CreateHPanel(double spacing, params Control[] controls)
         {
             StackPanel result = new StackPanel { Orientation = Orientation.Horizontal, Spacing = spacing };
@@ -61,6 +76,11 @@ namespace AppUiFramework
         }
     }
 
+    /// <summary>
+    /// The order the sides are docked in; the center always comes last and fills what is left.
+    /// </summary>
+    public enum DockPanelChildrenOrder { LastAddedToCenter, LeftRightTopBottom }
+
     public static class DockPanelExtensions
     {
         /// <summary>
@@ -68,12 +88,31 @@ namespace AppUiFramework
         /// fill what is left; null entries are skipped.
         /// </summary>
         public static void AddChildren(this DockPanel panel,
-            Control[] top, Control[] left, Control center, Control[] right, Control[] bottom)
+            Control[] topChildren = null, Control[] leftChildren = null, Control center = null,
+            Control[] rightChildren = null, Control[] bottomChildren = null)
         {
-            Dock(panel, top, Avalonia.Controls.Dock.Top);
-            Dock(panel, left, Avalonia.Controls.Dock.Left);
-            Dock(panel, right, Avalonia.Controls.Dock.Right);
-            Dock(panel, bottom, Avalonia.Controls.Dock.Bottom);
+            Dock(panel, topChildren, Avalonia.Controls.Dock.Top);
+            Dock(panel, leftChildren, Avalonia.Controls.Dock.Left);
+            Dock(panel, rightChildren, Avalonia.Controls.Dock.Right);
+            Dock(panel, bottomChildren, Avalonia.Controls.Dock.Bottom);
+
+            if (center != null)
+                panel.Children.Add(center);
+        }
+
+        public static void AddChildren(this DockPanel panel,
+            Control top, Control left, Control center, Control right, Control bottom, DockPanelChildrenOrder order)
+        {
+            if (order == DockPanelChildrenOrder.LastAddedToCenter)
+            {
+                panel.AddChildren(top, left, center, right, bottom);
+                return;
+            }
+
+            Dock(panel, new[] { left }, Avalonia.Controls.Dock.Left);
+            Dock(panel, new[] { right }, Avalonia.Controls.Dock.Right);
+            Dock(panel, new[] { top }, Avalonia.Controls.Dock.Top);
+            Dock(panel, new[] { bottom }, Avalonia.Controls.Dock.Bottom);
 
             if (center != null)
                 panel.Children.Add(center);

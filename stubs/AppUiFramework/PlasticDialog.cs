@@ -94,13 +94,21 @@ namespace AppUiFramework
         /// <summary>
         /// Adds the buttons given, in their order, leaving out the null ones.
         /// </summary>
-        public void AddButtons(Button primary, Button second, Button third)
+        public void AddButtons(Button primary, Button second, Button third = null)
         {
             foreach (Button button in new[] { primary, second, third })
             {
                 if (button != null)
                     mButtonsPanel.Children.Add(button);
             }
+        }
+
+        /// <summary>
+        /// Adds the buttons to the panel in the order given.
+        /// </summary>
+        public static void AddButtonsToPanelInSpecificOrder(Panel panel, params Button[] buttons)
+        {
+            panel.Children.AddRange(buttons);
         }
 
         public void Close(DialogResult result)

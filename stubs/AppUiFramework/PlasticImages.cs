@@ -26,13 +26,57 @@ namespace AppUiFramework
             ProviderUnityLogin,
             ProviderGoogleLogin,
             ProviderEmailLogin,
-            Folder
+            Folder,
+            UnityLogo,
+            AnimatedCloudIcon,
+            IcoInfo,
+            IcoError,
+            IcoEmptyStateSyncIssues,
+            WhiteHelp,
+            CloudDriveLogo,
+            Delete
         }
 
         public static WindowIcon GetApplicationWindowIcon()
         {
             return new WindowIcon(new WriteableBitmap(
                 new PixelSize(16, 16), new Vector(96, 96), PixelFormat.Bgra8888, AlphaFormat.Premul));
+        }
+
+        public static WindowIcon GetCloudDriveWindowIcon()
+        {
+            return GetApplicationWindowIcon();
+        }
+
+        /// <summary>
+        /// A flat square, so the tray shows where the icon is: dark while syncing, light while
+        /// paused, blue when an upgrade is available.
+        /// </summary>
+        public static WindowIcon GetCloudDriveTrayWindowIcon(bool isUpgradeAvailable, bool isSyncing)
+        {
+            uint color = isUpgradeAvailable ? 0xFF0067C0 : isSyncing ? 0xFF404040 : 0xFFB0B0B0;
+
+            WriteableBitmap bitmap = new WriteableBitmap(
+                new PixelSize(32, 32), new Vector(96, 96), PixelFormat.Bgra8888, AlphaFormat.Premul);
+
+            using (ILockedFramebuffer buffer = bitmap.Lock())
+            {
+                int[] pixels = new int[32 * 32];
+                System.Array.Fill(pixels, unchecked((int)color));
+                System.Runtime.InteropServices.Marshal.Copy(pixels, 0, buffer.Address, pixels.Length);
+            }
+
+            return new WindowIcon(bitmap);
+        }
+
+        public static IImage GetDirectoryIcon()
+        {
+            return GetImage(Name.Folder);
+        }
+
+        public static IImage GetFileIcon(string path)
+        {
+            return GetImage(Name.EmptyTransparent16);
         }
 
         public static IImage GetUnityVCSLogo()

@@ -55,6 +55,22 @@ namespace Codice.Utils
         }
     }
 
+    public static class Platform
+    {
+        public static string GetHomePath()
+        {
+            return Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+        }
+    }
+
+    public static class HttpUtility
+    {
+        public static string UrlDecode(string text)
+        {
+            return System.Net.WebUtility.UrlDecode(text);
+        }
+    }
+
     public static class ApplicationLocation
     {
         public static string GetAppPath()
@@ -69,10 +85,19 @@ namespace Codice.Utils
     public static class OpenBrowser
     {
         /// <summary>
-        /// Hands the address to the desktop's default handler; a failure is only logged.
+        /// Hands the address (a page or a folder) to the desktop's default handler; a failure is
+        /// only logged. The stand-in server's pages are opened by the stand-in browser.
         /// </summary>
         public static void TryOpen(string url)
         {
+            Codice.LogWrapper.LogManager.GetLogger("OpenBrowser").InfoFormat("Opening '{0}'", url);
+
+            if (StandInServer.StandInAccounts.IsStandInPage(url))
+            {
+                StandInServer.StandInAccounts.OpenPage(url);
+                return;
+            }
+
             try
             {
                 System.Diagnostics.Process.Start(

@@ -29,6 +29,23 @@ namespace PlasticGui
             {
                 public static string Get() { return "https://dashboard.example/plastic"; }
             }
+
+            public static class CloudDrive
+            {
+                /// <summary>
+                /// The organization's drive workspaces page of the cloud dashboard.
+                /// </summary>
+                public static string GetWorkspaces(string organization)
+                {
+                    return "https://dashboard.example/organizations/" +
+                        Uri.EscapeDataString(organization) + "/cloud-drive/workspaces";
+                }
+            }
+        }
+
+        public static class UnityWebsite
+        {
+            public static string DevOps() { return "https://website.example/devops"; }
         }
     }
 
@@ -118,7 +135,7 @@ namespace PlasticGui.WorkspaceWindow.Home
                 });
         }
 
-        static void Save(string server, string user)
+        internal static void Save(string server, string user)
         {
             ClientConfigData data = ClientConfig.Get().GetClientConfigData();
             data.SetValue(USER_KEY, user);

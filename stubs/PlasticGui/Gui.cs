@@ -1,5 +1,6 @@
 // Stand-in for the maker's PlasticGui basic types: the progress controls interface, the view
-// types, the flavors and the main menu actions.
+// types, the flavors, the main menu actions, opening a folder in the file manager and the
+// program's version for the about data.
 namespace PlasticGui
 {
     public interface IProgressControls
@@ -67,5 +68,27 @@ namespace PlasticGui
         PreferencesGlobalAction,
         PreferencesProjectAction,
         FindInFilesAction
+    }
+}
+
+namespace PlasticGui
+{
+    public static class FileSystemOperation
+    {
+        /// <summary>
+        /// Hands the folder to the desktop's file manager.
+        /// </summary>
+        public static void OpenInExplorer(string path)
+        {
+            Codice.Utils.OpenBrowser.TryOpen(path);
+        }
+    }
+
+    public static class GetAboutDialogData
+    {
+        public static string PlasticSCMVersion()
+        {
+            return PlasticGui.NewVersion.RunningVersion.Get().ToString();
+        }
     }
 }

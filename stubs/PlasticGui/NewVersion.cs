@@ -1,16 +1,22 @@
 // Stand-in for the maker's PlasticGui new-version logic: the check for a newer version against the
-// web services (the stand-in store), its cached result and the texts the dialog shows.
+// web services (the stand-in store), its cached result, the texts the dialog shows, and the
+// tray's notifications, download and upgrade.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 
 using Avalonia.Threading;
 
+using AppUiFramework.Threading;
+
 using Codice.Client.Common.WebApi;
 using Codice.Client.Common.WebApi.Responses;
 using Codice.LogWrapper;
+using Codice.Utils;
+using StandInServer;
 
 namespace PlasticGui.NewVersion
 {
@@ -22,21 +28,186 @@ namespace PlasticGui.NewVersion
         void OnNewVersion(NewVersionResponse newVersion, bool isNewVersionDownloaded);
     }
 
-    public class NewVersionNotificationLogic
+    /// <summary>
+    /// Tells the tray about the newest version and runs its download and upgrade. The download is
+    /// a plain stand-in: the package file that the store names for the newest version is copied
+    /// into the user config folder in steps; the upgrade runs no installer, it only closes the
+    /// program.
+    /// </summary>
+    public class NewVersionNotificationLogic : INewVersionNotify, IDisposable
     {
+        public interface IPushNotification
+        {
+            void ShowForUpdate();
+            void ShowForInstall(Action installNewVersionAction);
+            void Hide();
+            void NotifyDownloadNewVersionStarted();
+        }
+
+        public interface IDownloadNewVersionBar
+        {
+            bool IsVisible { get; set; }
+            void ShowError(string text);
+            void UpdateProgressText(string progressText, bool isFinishedDownloading);
+            void UpdateProgressPercentage(int progressPercentage);
+            void ShowRestartAndUpgradeButton();
+            void Reset();
+            void SetNewVersionNotificationLogic(NewVersionNotificationLogic newVersionNotificationLogic);
+        }
+
+        public interface IApplicationCloser
+        {
+            bool Close();
+        }
+
+        public NewVersionNotificationLogic(
+            IPushNotification pushNotification,
+            IDownloadNewVersionBar downloadNewVersionBar,
+            IApplicationCloser applicationCloser,
+            NewVersionUpdater.INewVersionUpdater newVersionUpdater)
+        {
+            mPushNotification = pushNotification;
+            mDownloadNewVersionBar = downloadNewVersionBar;
+            mApplicationCloser = applicationCloser;
+            mNewVersionUpdater = newVersionUpdater;
+
+            mDownloadNewVersionBar?.SetNewVersionNotificationLogic(this);
+            mNewVersionUpdater.RegisterNotify(this);
+        }
+
         /// <summary>
-        /// The stand-in has no installer to download and run, so a new version is always fetched
-        /// through its download link.
+        /// Supported when the store's newest version names a package file that the store holds.
         /// </summary>
         public static bool IsAutoUpgradeSupported()
         {
-            return false;
+            return File.Exists(GetPackageFile(new PlasticWebRestApi().GetLastVersion()));
         }
 
+        void INewVersionNotify.OnNewVersion(NewVersionResponse newVersion, bool isNewVersionDownloaded)
+        {
+            if (mDownloadedFile != null)
+                mPushNotification.ShowForInstall(RestartAndUpgrade);
+            else if (newVersion != null)
+                mPushNotification.ShowForUpdate();
+            else
+                mPushNotification.Hide();
+        }
+
+        /// <summary>
+        /// Copies the package in steps on a background thread; each step reports to the download
+        /// bar on the UI thread. Once copied, the install is offered.
+        /// </summary>
         public void DownloadNewVersion()
         {
-            throw new NotSupportedException("Automatic upgrade is not supported.");
+            string package = GetPackageFile(mNewVersionUpdater.GetCachedNewVersion() ??
+                new PlasticWebRestApi().GetLastVersion());
+
+            if (!File.Exists(package))
+                throw new NotSupportedException("Automatic upgrade is not supported.");
+
+            CancelDownload();
+            CancellationTokenSource cancel = mDownloadCancel = new CancellationTokenSource();
+            string target = Path.Combine(UserConfigFolder.GetSubFolder("downloads"), Path.GetFileName(package));
+
+            if (mDownloadNewVersionBar != null)
+            {
+                mDownloadNewVersionBar.Reset();
+                mDownloadNewVersionBar.IsVisible = true;
+            }
+
+            mPushNotification.NotifyDownloadNewVersionStarted();
+
+            Task.Run(() => CopyInSteps(package, target, cancel.Token)).ContinueWith(task =>
+                Dispatcher.UIThread.Post(() => EndDownload(task, target, cancel.Token)));
         }
+
+        public void CancelDownload()
+        {
+            mDownloadCancel?.Cancel();
+            mDownloadCancel = null;
+        }
+
+        /// <summary>
+        /// No installer runs: the downloaded package is only logged, and the program is closed.
+        /// </summary>
+        public void RestartAndUpgrade()
+        {
+            mLog.InfoFormat("Restart and upgrade with {0}", mDownloadedFile);
+            mApplicationCloser.Close();
+        }
+
+        public void Dispose()
+        {
+            CancelDownload();
+            mNewVersionUpdater.UnregisterNotify(this);
+        }
+
+        void CopyInSteps(string package, string target, CancellationToken cancel)
+        {
+            byte[] content = File.ReadAllBytes(package);
+
+            using (FileStream output = File.Create(target))
+            {
+                for (int step = 1; step <= DOWNLOAD_STEPS; step++)
+                {
+                    cancel.ThrowIfCancellationRequested();
+
+                    int from = content.Length * (step - 1) / DOWNLOAD_STEPS;
+                    output.Write(content, from, content.Length * step / DOWNLOAD_STEPS - from);
+
+                    int percentage = 100 * step / DOWNLOAD_STEPS;
+                    Dispatcher.UIThread.Post(() =>
+                    {
+                        if (!cancel.IsCancellationRequested)
+                            mDownloadNewVersionBar?.UpdateProgressPercentage(percentage);
+                    });
+
+                    Thread.Sleep(DOWNLOAD_STEP_MS);
+                }
+            }
+        }
+
+        void EndDownload(Task download, string target, CancellationToken cancel)
+        {
+            if (cancel.IsCancellationRequested)
+            {
+                File.Delete(target);
+
+                if (mDownloadNewVersionBar != null)
+                    mDownloadNewVersionBar.IsVisible = false;
+                return;
+            }
+
+            if (download.IsFaulted)
+            {
+                mLog.ErrorFormat("The download failed: {0}", download.Exception.InnerException.Message);
+                mDownloadNewVersionBar?.ShowError(download.Exception.InnerException.Message);
+                return;
+            }
+
+            mDownloadedFile = target;
+            mDownloadNewVersionBar?.UpdateProgressText("Update downloaded", true);
+            mDownloadNewVersionBar?.ShowRestartAndUpgradeButton();
+            mPushNotification.ShowForInstall(RestartAndUpgrade);
+        }
+
+        static string GetPackageFile(NewVersionResponse newVersion)
+        {
+            return string.IsNullOrEmpty(newVersion?.Package) ? null : StandInStore.GetPath(newVersion.Package);
+        }
+
+        string mDownloadedFile;
+        CancellationTokenSource mDownloadCancel;
+
+        readonly IPushNotification mPushNotification;
+        readonly IDownloadNewVersionBar mDownloadNewVersionBar;
+        readonly IApplicationCloser mApplicationCloser;
+        readonly NewVersionUpdater.INewVersionUpdater mNewVersionUpdater;
+
+        const int DOWNLOAD_STEPS = 20;
+        const int DOWNLOAD_STEP_MS = 100;
+
+        static readonly ILog mLog = LogManager.GetLogger("NewVersionNotificationLogic");
     }
 
     public static class NewVersionTextParameters
@@ -61,23 +232,50 @@ namespace PlasticGui.NewVersion
             return Assembly.GetEntryAssembly()?.GetName().Version ?? new Version(0, 0);
         }
     }
-}
 
-namespace PlasticGui.NewVersion.NewVersionUpdater
-{
-    public interface INewVersionUpdater
+    /// <summary>
+    /// Checks the web services for a newer version: once when started, then periodically on the
+    /// builder's timer.
+    /// </summary>
+    public class NewVersionUpdater : NewVersionUpdater.INewVersionUpdater
     {
-        NewVersionResponse GetCachedNewVersion();
-        void RegisterNotify(INewVersionNotify notify);
-        void UnregisterNotify(INewVersionNotify notify);
-        void CheckNewVersion(CancellationToken cancellationToken);
-    }
+        public interface INewVersionUpdater
+        {
+            NewVersionResponse GetCachedNewVersion();
+            void RegisterNotify(INewVersionNotify notify);
+            void UnregisterNotify(INewVersionNotify notify);
+            void CheckNewVersion(CancellationToken cancellationToken);
+            void Start();
+            void Dispose();
+        }
 
-    public class NewVersionUpdater : INewVersionUpdater
-    {
         public NewVersionUpdater(IPlasticWebRestApi restApi)
         {
             mRestApi = restApi;
+        }
+
+        public NewVersionUpdater(IPlasticWebRestApi restApi, PlasticTimerBuilder timerBuilder)
+            : this(restApi)
+        {
+            mTimerBuilder = timerBuilder;
+        }
+
+        public void Start()
+        {
+            CheckNewVersion(mStop.Token);
+
+            if (mTimerBuilder == null)
+                return;
+
+            mTimer = mTimerBuilder.Build(CHECK_PERIOD_MS);
+            mTimer.Tick += (sender, e) => CheckNewVersion(mStop.Token);
+            mTimer.Start();
+        }
+
+        public void Dispose()
+        {
+            mStop.Cancel();
+            mTimer?.Stop();
         }
 
         /// <summary>
@@ -136,8 +334,14 @@ namespace PlasticGui.NewVersion.NewVersionUpdater
 
         NewVersionResponse mCachedNewVersion;
 
+        PlasticDispatcherTimer mTimer;
+        readonly PlasticTimerBuilder mTimerBuilder;
+        readonly CancellationTokenSource mStop = new CancellationTokenSource();
+
         readonly List<INewVersionNotify> mNotifies = new List<INewVersionNotify>();
         readonly IPlasticWebRestApi mRestApi;
+
+        const int CHECK_PERIOD_MS = 60 * 60 * 1000;
 
         static readonly ILog mLog = LogManager.GetLogger("NewVersionUpdater");
     }
@@ -153,20 +357,6 @@ namespace PlasticGui.WorkspaceWindow.NotificationBar
 
 namespace PlasticGui.EventTracking
 {
-    public static class GetCloudOrganization
-    {
-        /// <summary>
-        /// The organization usage events are told under: the organization itself.
-        /// </summary>
-        public static string FromOrganizationInfo(string organization, string server, bool isCloud)
-        {
-            return organization;
-        }
-    }
-}
-
-namespace Codice.Client.Common.EventTracking
-{
     public static class GetEventCloudOrganization
     {
         /// <summary>
@@ -175,6 +365,25 @@ namespace Codice.Client.Common.EventTracking
         public static string Default()
         {
             return string.Empty;
+        }
+
+        /// <summary>
+        /// The organization a user's event is told under.
+        /// </summary>
+        public static string FromData(string user, string organization)
+        {
+            return organization;
+        }
+    }
+
+    public static class GetCloudOrganization
+    {
+        /// <summary>
+        /// The organization usage events are told under: the organization itself.
+        /// </summary>
+        public static string FromOrganizationInfo(string organization, string server, bool isCloud)
+        {
+            return organization;
         }
     }
 }

@@ -2,7 +2,9 @@
 // data: only the members the project calls. Queries and user names are answered by the
 // stand-in store.
 using System;
+using System.Linq;
 
+using Codice.Client.Common;
 using Codice.CM.Common;
 using Codice.CM.Common.Serialization;
 using Codice.CM.WorkspaceServer;
@@ -16,7 +18,7 @@ namespace PlasticGui
         public static readonly PlasticAPI API = new PlasticAPI();
     }
 
-    public class PlasticAPI
+    public partial class PlasticAPI
     {
         /// <summary>
         /// Asks the server, through the proxy, for the objects' data. The stand-in serves no
@@ -31,6 +33,25 @@ namespace PlasticGui
 
             if (StandInAccounts.FindServer(server) == null)
                 throw new Exception(string.Format("The server '{0}' is not available.", server));
+        }
+
+        public WorkspaceInfo[] GetAllWorkspacesArray()
+        {
+            return WorkspaceDataStore.Get().GetWorkspaces().ToArray();
+        }
+
+        /// <summary>
+        /// The repositories of the server's organization.
+        /// </summary>
+        public RepositoryInfo[] GetAllRepositories(string server, bool full)
+        {
+            return StandInRepositories.GetRepositories(ServerOrganizationParser.GetOrganizationFromServer(server))
+                .Select(r => new RepositoryInfo(new RepId(r.Id, 0), r.Name, server)).ToArray();
+        }
+
+        public BranchInfo GetMainBranch(RepositorySpec repSpec)
+        {
+            return StandInRepositories.GetMainBranch(RepositoryServer.GetRepository(repSpec));
         }
 
         /// <summary>

@@ -167,7 +167,6 @@ namespace PlasticGui
             NoItemsToShow,
             NoServersFound,
             Notifications,
-            OKButton,
             OkButton,
             OpenInExplorer,
             OpenInFinder,

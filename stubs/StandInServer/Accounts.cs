@@ -5,7 +5,9 @@
 // "<organization>@cloud", which is available when the organization has its folder in the store.
 // The on-premises servers are the lines of servers.txt. Browser sign-in:
 // the browser stand-in hands the authorize page's address to OpenPage, and the session it names
-// is then signed in as the first user of users.txt; sessions are kept in memory.
+// is then signed in as the first user of users.txt; sessions and the tokens issued for them are
+// kept in memory. Subscriptions create cloud organizations in organizations.txt; the Unity
+// organizations and the datacenters are read from their files.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -142,6 +144,12 @@ namespace StandInServer
             mSignedInSessions[match.Groups[1].Value] = users[0].Name;
         }
 
+        public static bool IsStandInPage(string url)
+        {
+            return Uri.TryCreate(url, UriKind.Absolute, out Uri uri) &&
+                uri.Host.EndsWith(WEB_DOMAIN, StringComparison.OrdinalIgnoreCase);
+        }
+
         /// <summary>
         /// The user a browser sign-in session signed in as, or null while the session waits.
         /// </summary>
@@ -150,7 +158,72 @@ namespace StandInServer
             return mSignedInSessions.TryGetValue(sessionId, out string user) ? user : null;
         }
 
-        static string GetWebAddress(string server)
+        /// <summary>
+        /// A new access token for the user; tokens are kept in memory.
+        /// </summary>
+        public static string IssueToken(string user)
+        {
+            string token = Guid.NewGuid().ToString("N");
+            mTokens[token] = user;
+            return token;
+        }
+
+        /// <summary>
+        /// The user a token was issued for; an unknown token is an error.
+        /// </summary>
+        public static string GetTokenUser(string token)
+        {
+            if (token != null && mTokens.TryGetValue(token, out string user))
+                return user;
+
+            throw new Exception("The token is not valid.");
+        }
+
+        /// <summary>
+        /// datacenters.txt: name, description.
+        /// </summary>
+        public static List<string[]> GetDatacenters()
+        {
+            return StandInStore.ReadRecords(DATACENTERS_FILE);
+        }
+
+        /// <summary>
+        /// unityorganizations.txt: name, id.
+        /// </summary>
+        public static List<string[]> GetUnityOrganizations()
+        {
+            return StandInStore.ReadRecords(UNITY_ORGANIZATIONS_FILE);
+        }
+
+        /// <summary>
+        /// An organization of organizations.txt or with its folder in the store, ignoring case.
+        /// </summary>
+        public static bool OrganizationExists(string name)
+        {
+            return StandInStore.ReadRecords(ORGANIZATIONS_FILE).Exists(
+                r => string.Equals(r[0], name, StringComparison.OrdinalIgnoreCase)) ||
+                StandInRepositories.OrganizationExists(name);
+        }
+
+        public static bool IsValidOrganizationName(string name)
+        {
+            return ORGANIZATION_NAME.IsMatch(name ?? string.Empty);
+        }
+
+        /// <summary>
+        /// Adds the organization to organizations.txt, with the user as its member, and makes
+        /// its folder, which makes its server available.
+        /// </summary>
+        public static void CreateOrganization(string name, string datacenter, string user)
+        {
+            List<string[]> records = StandInStore.ReadRecords(ORGANIZATIONS_FILE);
+            records.Add(new[] { name, datacenter, user });
+            StandInStore.WriteRecords(records, ORGANIZATIONS_FILE);
+
+            System.IO.Directory.CreateDirectory(StandInStore.GetPath("organizations", name));
+        }
+
+        public static string GetWebAddress(string server)
         {
             string host = string.IsNullOrEmpty(server) ? CLOUD_ALIAS : StripSsl(server);
             int port = host.LastIndexOf(':');
@@ -173,6 +246,10 @@ namespace StandInServer
         static readonly ConcurrentDictionary<string, string> mSignedInSessions =
             new ConcurrentDictionary<string, string>();
 
+        static readonly ConcurrentDictionary<string, string> mTokens =
+            new ConcurrentDictionary<string, string>();
+
+        static readonly Regex ORGANIZATION_NAME = new Regex("^[A-Za-z0-9_-]+$");
         static readonly Regex AUTHORIZE_PAGE = new Regex("/api/oauth/[^/]+/authorize/session/([^/?#]+)");
 
         // The stand-in's web pages are never fetched over the network; .invalid never resolves.
@@ -180,5 +257,7 @@ namespace StandInServer
         const string CLOUD_WORKING_MODE = "EMAIL";
         const string ORGANIZATIONS_FILE = "organizations.txt";
         const string SERVERS_FILE = "servers.txt";
+        const string DATACENTERS_FILE = "datacenters.txt";
+        const string UNITY_ORGANIZATIONS_FILE = "unityorganizations.txt";
     }
 }

@@ -51,6 +51,40 @@ namespace StandInServer
             return result;
         }
 
+        /// <summary>
+        /// Makes a new, empty repository in the organization, with the next free id; a name that
+        /// is taken is an error.
+        /// </summary>
+        public static Repository CreateRepository(string organization, string name)
+        {
+            if (FindByName(organization, name) != null)
+                throw new CmException("REP_ALREADY_EXISTS",
+                    string.Format("The repository '{0}' already exists.", name));
+
+            uint id = GetRepositories(organization).Select(r => r.Id).DefaultIfEmpty(0u).Max() + 1;
+            StandInStore.WriteRecords(
+                new[] { new[] { id.ToString(), Guid.NewGuid().ToString() } },
+                "organizations", organization, "repositories", name, "repository.txt");
+
+            return new Repository { Organization = organization, Name = name, Id = id };
+        }
+
+        /// <summary>
+        /// Adds the user to the users the organization shares the repository with.
+        /// </summary>
+        public static void ShareRepository(string organization, string name, string user)
+        {
+            List<string[]> shares = StandInStore.ReadRecords("organizations", organization, "shares.txt");
+            string[] share = shares.Find(s => s[0] == name);
+
+            if (share == null)
+                shares.Add(new[] { name, user });
+            else if (!GetSharedRepositories(organization, user).Contains(name))
+                share[share.Length - 1] = share.Length < 2 || share[1].Length == 0 ? user : share[1] + "," + user;
+
+            StandInStore.WriteRecords(shares, "organizations", organization, "shares.txt");
+        }
+
         public static Repository FindById(string organization, uint id)
         {
             return GetRepositories(organization).Find(r => r.Id == id);
@@ -227,7 +261,7 @@ namespace StandInServer
                 return Convert.ToHexString(SHA1.HashData(stream)).ToLowerInvariant();
         }
 
-        static List<Repository> GetRepositories(string organization)
+        public static List<Repository> GetRepositories(string organization)
         {
             List<Repository> result = new List<Repository>();
             string dir = StandInStore.GetPath("organizations", organization, "repositories");

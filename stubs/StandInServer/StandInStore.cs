@@ -11,7 +11,7 @@
 //                                                      passwords are kept or checked
 //   groups.txt                     name, id, members   members comma-separated
 //   unityorganizations.txt         name, id           the signed-in user's Unity organizations
-//   datacenters.txt                name, server
+//   datacenters.txt                name, description (the first one is the default)
 //   organizations.txt              name, datacenter, members (comma-separated): the cloud
 //                                                      organizations created by subscriptions;
 //                                                      a user's cloud sign-in lists those that
@@ -24,7 +24,8 @@
 //                                  known when it is listed here (or is an available cloud
 //                                  server); discovery on the local network finds every line
 //   newversion.txt                 key=value lines: version, link, text (\n for line breaks)
-//                                  and, optional, date and noteslink (the release notes page);
+//                                  and, optional, date, noteslink (the release notes page) and
+//                                  package (the upgrade package: a file's path in the store);
 //                                  links in text are written [text](link:address)
 //   organizations/<org>/shares.txt repository, users (comma-separated): the workspace shares
 //   organizations/<org>/repositories/<repository>/

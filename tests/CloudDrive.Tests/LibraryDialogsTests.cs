@@ -18,7 +18,7 @@ using Codice.Client.Common;
 using Codice.Client.Common.WebApi;
 using Codice.Utils;
 using PlasticGui;
-using PlasticGui.NewVersion.NewVersionUpdater;
+using PlasticGui.NewVersion;
 using PlasticAvalonia;
 using PlasticAvalonia.NewVersion;
 using PlasticAvalonia.Ui;

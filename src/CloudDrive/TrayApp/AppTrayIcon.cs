@@ -15,11 +15,11 @@ using Codice.Utils;
 using PlasticGui;
 using PlasticGui.EventTracking;
 using PlasticGui.NewVersion;
-using PlasticGui.UnityUrl;
+using static PlasticGui.UnityUrl;
 using PlasticGui.WorkspaceWindow;
 
 using CloudDrive.Monitoring;
-using CloudDrive.TrayApp.Activity.ProgressFlyout;
+using static CloudDrive.TrayApp.Activity.ProgressFlyout;
 
 using CloudDrive.TrayApp.SyncIssues;
 using AppUiFramework;

@@ -353,7 +353,7 @@ namespace CloudDrive.Welcome
             mDatacenterNotificationLabel.Text = string.Empty;
             mGetDatacentersRetryButton.IsVisible = false;
 
-            GetDatacenters.Run(mPlasticWebRestApi, mProgressControls, this);
+            GetDatacenters.Run(mPlasticWebRestApi, mUser, mAccessToken, mProgressControls, this);
         }
 
         void CleanNotificationLabels()

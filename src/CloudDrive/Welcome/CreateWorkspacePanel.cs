@@ -18,7 +18,7 @@ using AppUiFramework.Exceptions;
 using static CloudDrive.Welcome.Operations.CreateWorkspace;
 using static Codice.Client.Common.Threading.ExceptionsHandler;
 using static Codice.Client.Common.Threading.ThreadWaiter;
-using static PlasticAvalonia.Help.GuiMessage;
+using AppUiFramework;
 using static PlasticAvalonia.Ui.PanelPacker;
 using static PlasticAvalonia.Ui.ProgressControlsForDialogs;
 using static AppUiFramework.EntriesPacker;

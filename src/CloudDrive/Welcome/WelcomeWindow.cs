@@ -402,7 +402,7 @@ namespace CloudDrive.Welcome
 
         Panel CreateButtonsPanel()
         {
-            mOkButton = Buttons.CreatePrimaryButton(PlasticLocalization.GetString(PlasticLocalization.Name.OKButton));
+            mOkButton = Buttons.CreatePrimaryButton(PlasticLocalization.GetString(PlasticLocalization.Name.OkButton));
             mOkButton.IsDefault = true;
 
             EventExceptionsCatcher.SetClickEvent(

@@ -27,7 +27,7 @@ using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.EventTracking;
 using PlasticGui.NewVersion;
-using PlasticGui.NewVersion.NewVersionUpdater;
+using static PlasticGui.NewVersion.NewVersionUpdater;
 using PlasticGui.WorkspaceWindow.NotificationBar;
 
 namespace PlasticAvalonia.NewVersion

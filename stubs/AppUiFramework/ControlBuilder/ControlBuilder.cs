@@ -92,6 +92,25 @@ namespace AppUiFramework.ControlBuilder
             textBlock.FontSize = 20;
         }
 
+        public static TextBlock CreateTitle(string text)
+        {
+            TextBlock result = CreateTextBlock(text);
+            AddH2Class(result);
+            return result;
+        }
+
+        /// <summary>
+        /// The message of an empty view: larger, centered.
+        /// </summary>
+        public static TextBlock CreateEmptyStateMessage(string text)
+        {
+            TextBlock result = CreateMultilineTextBlock(text);
+            result.FontSize = 16;
+            result.TextAlignment = TextAlignment.Center;
+            result.HorizontalAlignment = HorizontalAlignment.Center;
+            return result;
+        }
+
         public static void AddH4Class(TextBlock textBlock)
         {
             textBlock.Classes.Add("h4");
@@ -156,6 +175,50 @@ namespace AppUiFramework.ControlBuilder
         }
 
         /// <summary>
+        /// The image of a small button, 16 by 16.
+        /// </summary>
+        public static Control CreateSmallButtonImage(IImage image)
+        {
+            return Images.CreateImage(image, SMALL_IMAGE_SIZE);
+        }
+
+        /// <summary>
+        /// An image button with no border or background, with a tooltip.
+        /// </summary>
+        public static Button CreateSmallLinkButton(IImage image, string tooltip)
+        {
+            Button result = CreateSmallFlatButton(image, tooltip);
+            result.Cursor = new Cursor(StandardCursorType.Hand);
+            return result;
+        }
+
+        public static Button CreateSmallFlatButton(IImage image, string tooltip)
+        {
+            Button result = new Button
+            {
+                Content = CreateSmallButtonImage(image),
+                Padding = new Thickness(2),
+                BorderThickness = new Thickness(0),
+                Background = Brushes.Transparent
+            };
+            ToolTip.SetTip(result, tooltip);
+            return result;
+        }
+
+        /// <summary>
+        /// A flat image button that opens the menu below it when clicked.
+        /// </summary>
+        public static Button CreateSmallFlatDropDownButton(IImage image, ContextMenu menu)
+        {
+            Button result = CreateSmallFlatButton(image, null);
+            result.ContextMenu = menu;
+            result.Click += (sender, e) => menu.Open(result);
+            return result;
+        }
+
+        const double SMALL_IMAGE_SIZE = 16;
+
+        /// <summary>
         /// The Fluent theme's accent button.
         /// </summary>
         public static Button CreatePrimaryButton(string text)
@@ -192,6 +255,11 @@ namespace AppUiFramework.ControlBuilder
 
     public static class ProgressBars
     {
+        public static ProgressBar CreateProgressBar()
+        {
+            return new ProgressBar { Minimum = 0, Maximum = 100 };
+        }
+
         public static ProgressBar CreateProgressRing()
         {
             return CreateRing(16);
@@ -216,6 +284,11 @@ namespace AppUiFramework.ControlBuilder
 
     public static class Images
     {
+        public static Image CreateImage()
+        {
+            return new Image();
+        }
+
         public static Image CreateImage(IImage image)
         {
             return new Image { Source = image };
@@ -229,6 +302,30 @@ namespace AppUiFramework.ControlBuilder
         public static Image CreateImage(IImage image, double size)
         {
             return new Image { Source = image, Width = size, Height = size };
+        }
+    }
+
+    public static class ComboBoxes
+    {
+        public static ComboBox CreateComboBox(bool isEditable)
+        {
+            return new ComboBox { IsEditable = isEditable, MinWidth = 200, HorizontalAlignment = HorizontalAlignment.Stretch };
+        }
+    }
+
+    public static class Panels
+    {
+        /// <summary>
+        /// Centers the content both ways in the space it is given.
+        /// </summary>
+        public static Panel CreateCenteredContentPanel(Control content)
+        {
+            content.HorizontalAlignment = HorizontalAlignment.Center;
+            content.VerticalAlignment = VerticalAlignment.Center;
+
+            Grid result = new Grid();
+            result.Children.Add(content);
+            return result;
         }
     }
 

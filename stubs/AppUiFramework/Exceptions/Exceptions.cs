@@ -6,6 +6,7 @@ using System.ComponentModel;
 
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Selection;
 using Avalonia.Input;
 using Avalonia.Interactivity;
@@ -31,20 +32,34 @@ namespace AppUiFramework.Exceptions
     {
         internal EventHandler<T> Protect<T>(object source, EventHandler<T> handler)
         {
-            EventHandler<T> result = (sender, args) =>
-            {
-                try
-                {
-                    handler(sender, args);
-                }
-                catch (Exception ex)
-                {
-                    GUIExceptionHandler.HandleException(ex);
-                }
-            };
+            EventHandler<T> result = (sender, args) => Run(() => handler(sender, args));
 
             mProtected.Add((source, handler, result));
             return result;
+        }
+
+        static void Run(Action handle)
+        {
+            try
+            {
+                handle();
+            }
+            catch (Exception ex)
+            {
+                GUIExceptionHandler.HandleException(ex);
+            }
+        }
+
+        internal EventHandler Protect(object source, EventHandler handler)
+        {
+            EventHandler result = (sender, args) => Run(() => handler(sender, args));
+            Keep(source, handler, result);
+            return result;
+        }
+
+        internal EventHandler Release(object source, EventHandler handler)
+        {
+            return (EventHandler)Take(source, handler);
         }
 
         /// <summary>
@@ -101,6 +116,68 @@ namespace AppUiFramework.Exceptions
             this Button button, EventHandler<RoutedEventArgs> handler, ProtectedEventsTranslator translator)
         {
             button.Click -= translator.Release(button, handler);
+        }
+
+        public static void SetClickEvent(
+            NativeMenuItem item, EventHandler handler, ProtectedEventsTranslator translator)
+        {
+            item.Click += translator.Protect(item, handler);
+        }
+
+        public static void UnsetClickEvent(
+            NativeMenuItem item, EventHandler handler, ProtectedEventsTranslator translator)
+        {
+            item.Click -= translator.Release(item, handler);
+        }
+
+        public static void SetClickEvent(
+            MenuItem item, EventHandler<RoutedEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            item.Click += translator.Protect(item, handler);
+        }
+
+        public static void UnsetClickEvent(
+            MenuItem item, EventHandler<RoutedEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            item.Click -= translator.Release(item, handler);
+        }
+
+        public static void SetSelectionChangedEvent(
+            SelectingItemsControl control, EventHandler handler, ProtectedEventsTranslator translator)
+        {
+            control.SelectionChanged += new EventHandler<SelectionChangedEventArgs>(translator.Protect(control, handler));
+        }
+
+        public static void UnsetSelectionChangedEvent(
+            SelectingItemsControl control, EventHandler handler, ProtectedEventsTranslator translator)
+        {
+            EventHandler protectedHandler = translator.Release(control, handler);
+            if (protectedHandler != null)
+                control.SelectionChanged -= new EventHandler<SelectionChangedEventArgs>(protectedHandler);
+        }
+
+        public static void SetTemplateAppliedEvent(
+            TemplatedControl control, EventHandler<TemplateAppliedEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            control.TemplateApplied += translator.Protect(control, handler);
+        }
+
+        public static void UnsetTemplateAppliedEvent(
+            TemplatedControl control, EventHandler<TemplateAppliedEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            control.TemplateApplied -= translator.Release(control, handler);
+        }
+
+        public static void SetClosingEvent(
+            PopupFlyoutBase flyout, EventHandler<CancelEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            flyout.Closing += translator.Protect(flyout, handler);
+        }
+
+        public static void UnsetClosingEvent(
+            PopupFlyoutBase flyout, EventHandler<CancelEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            flyout.Closing -= translator.Release(flyout, handler);
         }
 
         public static void SetPointerMovedEvent(

@@ -20,7 +20,18 @@ namespace AppUiFramework.Theme
             CreateAccountDialogBackground,
             TextBox_Text_Error,
             Text,
-            ProviderGoogleBackground
+            ProviderGoogleBackground,
+            NotificationError,
+            NotificationInformation,
+            MessageInfoForeground,
+            MessageErrorForeground,
+            ErrorText,
+            DialogPanelBackground,
+            WelcomeWindowBackground,
+            InputBackground,
+            ForegroundLight,
+            EmptyStateImageForeground,
+            BorderUnfocused
         }
 
         /// <summary>
@@ -43,7 +54,18 @@ namespace AppUiFramework.Theme
             { Name.CreateAccountDialogBackground, new SolidColorBrush(Color.Parse("#FFFFFF")) },
             { Name.TextBox_Text_Error, new SolidColorBrush(Color.Parse("#C42B1C")) },
             { Name.Text, new SolidColorBrush(Color.Parse("#5C5C5C")) },
-            { Name.ProviderGoogleBackground, new SolidColorBrush(Color.Parse("#FFFFFF")) }
+            { Name.ProviderGoogleBackground, new SolidColorBrush(Color.Parse("#FFFFFF")) },
+            { Name.NotificationError, new SolidColorBrush(Color.Parse("#C42B1C")) },
+            { Name.NotificationInformation, new SolidColorBrush(Color.Parse("#0F7B0F")) },
+            { Name.MessageInfoForeground, new SolidColorBrush(Color.Parse("#0067C0")) },
+            { Name.MessageErrorForeground, new SolidColorBrush(Color.Parse("#C42B1C")) },
+            { Name.ErrorText, new SolidColorBrush(Color.Parse("#C42B1C")) },
+            { Name.DialogPanelBackground, new SolidColorBrush(Color.Parse("#FFFFFF")) },
+            { Name.WelcomeWindowBackground, new SolidColorBrush(Color.Parse("#FFFFFF")) },
+            { Name.InputBackground, new SolidColorBrush(Color.Parse("#FFFFFF")) },
+            { Name.ForegroundLight, new SolidColorBrush(Color.Parse("#8A8A8A")) },
+            { Name.EmptyStateImageForeground, new SolidColorBrush(Color.Parse("#8A8A8A")) },
+            { Name.BorderUnfocused, new SolidColorBrush(Color.Parse("#C8C8C8")) }
         };
     }
 
@@ -59,7 +81,11 @@ namespace AppUiFramework.Theme
 
     public static class ThemeFontSizes
     {
-        public enum Name { EntriesLabel, EntriesText, SigninPageInput, SigninPageButton, Small, Tiny }
+        public enum Name
+        {
+            EntriesLabel, EntriesText, SigninPageInput, SigninPageButton, Small, Tiny,
+            ControlSmall, ControlSmallSide, NotificationDetails
+        }
 
         public static double GetFontSize(Name name)
         {
@@ -69,12 +95,39 @@ namespace AppUiFramework.Theme
                 case Name.SigninPageButton:
                     return 15;
                 case Name.Small:
+                case Name.ControlSmall:
+                case Name.NotificationDetails:
                     return 12;
+                case Name.ControlSmallSide:
+                    return 11;
                 case Name.Tiny:
                     return 10;
                 default:
                     return 14;
             }
+        }
+    }
+
+    public static class ThemeFontFamilies
+    {
+        public enum Name { PlasticIconsFont }
+
+        /// <summary>
+        /// The icon font can't be had; the default font stands in for it.
+        /// </summary>
+        public static FontFamily GetFontFamily(Name name)
+        {
+            return FontFamily.Default;
+        }
+    }
+
+    public static class ThemeCornerRadius
+    {
+        public enum Name { Default }
+
+        public static CornerRadius GetCornerRadius(Name name)
+        {
+            return new CornerRadius(4);
         }
     }
 

@@ -4,8 +4,9 @@ namespace Codice.CM.Common
 {
     /// <summary>
     /// How a server authenticates: by the OS user's name only, by user and password, by a
-    /// browser sign-in (single sign-on), by email and password (cloud), or by a token exchanged
-    /// after a browser sign-in. The store's servers.txt names the first three.
+    /// browser sign-in (single sign-on), by email and password (cloud), by a token exchanged
+    /// after a browser sign-in, by a Unity ID (UTP, CLOUD), or by the web app's token. The
+    /// store's servers.txt names the first three.
     /// </summary>
     public enum SEIDWorkingMode
     {
@@ -14,6 +15,9 @@ namespace Codice.CM.Common
         SSOWorkingMode,
         EMAIL,
         EXCHANGE_TOKEN,
+        UTP,
+        CLOUD,
+        CloudWebAppAuthenticationMode,
         SEIDWorkingModeDefaultOnPremMode = UPWorkingMode
     }
 

@@ -134,6 +134,10 @@ namespace Codice.CM.Common
         {
             KeyMessage = keyMessage;
         }
+
+        public CmException(string keyMessage) : this(keyMessage, keyMessage)
+        {
+        }
     }
 
     /// <summary>
@@ -207,6 +211,49 @@ namespace Codice.CM.Common
                 Server = spec.Substring(index + 1)
             };
         }
+
+        /// <summary>
+        /// Parses a branch spec "br:/main/task@repository@server"; the resolver completes the
+        /// server. Any other kind of spec is an error.
+        /// </summary>
+        public object GetObjectSpec(string spec, IServerResolver serverResolver)
+        {
+            const string BRANCH_PREFIX = "br:";
+
+            int index = spec.StartsWith(BRANCH_PREFIX) ? spec.IndexOf('@') : -1;
+            RepositorySpec repSpec = index < 0 ? null : GenRepositorySpec(false, spec.Substring(index + 1), null);
+
+            if (repSpec == null || index == BRANCH_PREFIX.Length)
+                throw new FormatException(string.Format("'{0}' is not a branch spec.", spec));
+
+            repSpec.Server = serverResolver.ResolveServer(repSpec.Server);
+            return new BranchSpec { name = spec.Substring(BRANCH_PREFIX.Length, index - BRANCH_PREFIX.Length), repSpec = repSpec };
+        }
+    }
+
+    public static class CloudServer
+    {
+        /// <summary>
+        /// "organization@alias", e.g. "acme@cloud".
+        /// </summary>
+        public static string BuildFullyQualifiedName(string organization, string alias)
+        {
+            return organization + "@" + alias;
+        }
+    }
+
+    public class BranchSpec
+    {
+        public string name;
+        public RepositorySpec repSpec;
+    }
+
+    public interface IServerResolver
+    {
+        /// <summary>
+        /// The full name of a server a spec names, e.g. an organization's cloud server.
+        /// </summary>
+        string ResolveServer(string server);
     }
 
     [Flags]

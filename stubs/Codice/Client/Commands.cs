@@ -13,8 +13,10 @@ using Codice.Client.Commands.WkTree;
 using Codice.CM.Common;
 using Codice.CM.Common.Mount;
 using Codice.CM.Common.Workspaces;
+using Codice.CM.Interfaces;
 using Codice.CM.WorkspaceServer;
 using Codice.CM.WorkspaceServer.DataStore.Configuration;
+using PlasticGui;
 using PlasticPipe;
 using StandInServer;
 
@@ -50,7 +52,7 @@ namespace Codice.Client.Common
 
         static readonly UserInfo mInstance = new UserInfo();
 
-        const string USER_KEY = "user";
+        internal const string USER_KEY = "user";
     }
 
     public class CmConnection
@@ -68,6 +70,8 @@ namespace Codice.Client.Common
 
         public BuildPlasticServer GetBuildPlasticServer() { return mBuildPlasticServer; }
 
+        public IServerResolver UnityOrgResolver { get { return mUnityOrgResolver; } }
+
         public ICloudWorkspaceHandler GetCloudWorkspaceHandler(string server) { return new RepositoryServer(server); }
 
         public RepositoryServer GetRepositoryHandler(string server) { return new RepositoryServer(server); }
@@ -82,8 +86,46 @@ namespace Codice.Client.Common
         readonly WorkspaceTreeHandler mWorkspaceTreeHandler = new WorkspaceTreeHandler();
         readonly SelectorHandler mSelectorHandler = new SelectorHandler();
         readonly BuildPlasticServer mBuildPlasticServer = new BuildPlasticServer();
+        readonly UnityOrgResolver mUnityOrgResolver = new UnityOrgResolver();
 
         static readonly CmConnection mInstance = new CmConnection();
+    }
+
+    /// <summary>
+    /// A spec may name an organization alone: its server is the organization's cloud server.
+    /// </summary>
+    class UnityOrgResolver : IServerResolver
+    {
+        public string ResolveServer(string server)
+        {
+            return server.Contains('@') ? server : StandInAccounts.GetCloudServer(server);
+        }
+    }
+
+    /// <summary>
+    /// Finds what a spec names on its server; null when the server has no such object.
+    /// </summary>
+    public class SpecResolver
+    {
+        public RepositoryInfo GetRepInfo(RepositorySpec repSpec)
+        {
+            StandInRepositories.Repository repository = StandInRepositories.FindByName(
+                ServerOrganizationParser.GetOrganizationFromServer(repSpec.Server), repSpec.Name);
+
+            return repository == null ? null :
+                new RepositoryInfo(new RepId(repository.Id, 0), repository.Name, repSpec.Server);
+        }
+
+        public object GetObjectInfoFromSpec(BranchSpec branchSpec)
+        {
+            if (GetRepInfo(branchSpec.repSpec) == null)
+                return null;
+
+            StandInRepositories.Repository repository = RepositoryServer.GetRepository(branchSpec.repSpec);
+            return branchSpec.name == StandInRepositories.MAIN_BRANCH ?
+                StandInRepositories.GetMainBranch(repository) :
+                StandInRepositories.GetBranches(repository).Find(b => b.Name == branchSpec.name);
+        }
     }
 
     public class BuildPlasticServer
@@ -95,13 +137,6 @@ namespace Codice.Client.Common
 
             return new PlasticServer(server, ServerOrganizationParser.GetOrganizationFromServer(server));
         }
-    }
-
-    public interface ICloudWorkspaceHandler
-    {
-        List<WorkspaceShareInfo> GetWorkspaceSharesForCallingUser();
-        UvcsConnectionInfo GetUvcsConnection(RepId repId);
-        void SaveUvcsConnection(RepId repId, UvcsConnectionInfo connection);
     }
 
     /// <summary>
@@ -168,6 +203,33 @@ namespace Codice.Client.Common
         public ChangesetInfo GetChangesetInfo(RepId repId, long id)
         {
             return StandInRepositories.GetChangeset(GetRepository(repId), id);
+        }
+
+        /// <summary>
+        /// A drive workspace is a new repository of the organization, shared with the calling
+        /// user.
+        /// </summary>
+        public RepId CreateWorkspace(string name)
+        {
+            StandInRepositories.Repository repository = StandInRepositories.CreateRepository(mOrganization, name);
+            StandInRepositories.ShareRepository(mOrganization, name, UserInfo.Get().GetCurrentUserName());
+            return new RepId(repository.Id, 0);
+        }
+
+        public void CreateUvcsConnection(RepId repId, string name, string path, string targetServer,
+            RepId targetRepId, int targetId, UvcsConnectionTargetType targetType)
+        {
+            SaveUvcsConnection(repId, new UvcsConnectionInfo(
+                Guid.NewGuid(), name, path, targetServer, targetRepId, targetId, targetType, -1));
+        }
+
+        /// <summary>
+        /// Shares the workspace with a user, by the user's SEID.
+        /// </summary>
+        public void ShareWorkspace(RepId repId, string path, SEID user)
+        {
+            StandInRepositories.ShareRepository(
+                mOrganization, GetRepository(repId).Name, Plastic.API.GetUserName(mServer, user));
         }
 
         public UvcsConnectionInfo GetUvcsConnection(RepId repId)
@@ -483,5 +545,19 @@ namespace Codice.Client.Commands
         }
 
         static readonly Dictionary<Guid, object> mLocks = new Dictionary<Guid, object>();
+    }
+}
+
+namespace Codice.CM.Interfaces
+{
+    public interface ICloudWorkspaceHandler
+    {
+        List<WorkspaceShareInfo> GetWorkspaceSharesForCallingUser();
+        RepId CreateWorkspace(string name);
+        void CreateUvcsConnection(RepId repId, string name, string path, string targetServer,
+            RepId targetRepId, int targetId, UvcsConnectionTargetType targetType);
+        void ShareWorkspace(RepId repId, string path, SEID user);
+        UvcsConnectionInfo GetUvcsConnection(RepId repId);
+        void SaveUvcsConnection(RepId repId, UvcsConnectionInfo connection);
     }
 }

@@ -95,9 +95,25 @@ namespace Codice.Client.Common
             }
         }
 
+        /// <summary>
+        /// The value for this run when one is set (not saved), else the file's.
+        /// </summary>
         internal string GetValue(string key)
         {
+            if (mOverrides.TryGetValue(key, out string overridden))
+                return overridden;
+
             return mValues.TryGetValue(key, out string value) ? value : null;
+        }
+
+        internal void SetOverride(string key, string value)
+        {
+            mOverrides[key] = value;
+        }
+
+        internal void ClearOverrides()
+        {
+            mOverrides.Clear();
         }
 
         internal void SetValue(string key, string value)
@@ -112,6 +128,7 @@ namespace Codice.Client.Common
         }
 
         readonly Dictionary<string, string> mValues = new Dictionary<string, string>();
+        readonly Dictionary<string, string> mOverrides = new Dictionary<string, string>();
         readonly string mFile;
 
         const string CLOUD_DRIVE_WK_CONFIG_DIR_KEY = "clouddrivewkconfigdir";
@@ -125,6 +142,29 @@ namespace Codice.Client.Common
         public static void UseCloudDriveWorkingDir()
         {
             mConfigFile = UserConfigFolder.GetConfigFile(CLIENT_CONF);
+            mInstance = null;
+        }
+
+        /// <summary>
+        /// Works with the cloud server as the user for this run, until Reset.
+        /// </summary>
+        public static void InitForCloudDrive(string server, string user)
+        {
+            Get().mData.SetOverride(SERVER_KEY, server);
+            Get().mData.SetOverride(UserInfo.USER_KEY, user);
+        }
+
+        public static void Reset()
+        {
+            Get().mData.ClearOverrides();
+        }
+
+        /// <summary>
+        /// Reads the client configuration from another file from now on.
+        /// </summary>
+        public static void UseConfigFile(string file)
+        {
+            mConfigFile = file;
             mInstance = null;
         }
 
@@ -196,6 +236,11 @@ namespace Codice.Client.Common.Threading
                 GuiMessage.ShowError(GetCorrectExceptionMessage(ex));
         }
 
+        public static void DisplayException(Exception ex)
+        {
+            HandleException("Display", ex);
+        }
+
         public static void LogException(string source, Exception ex)
         {
             mLog.ErrorFormat("{0}: {1}{2}{3}", source, ex.Message, Environment.NewLine, ex.StackTrace);
@@ -210,5 +255,55 @@ namespace Codice.Client.Common.Threading
         }
 
         static readonly ILog mLog = LogManager.GetLogger("ExceptionsHandler");
+    }
+}
+
+namespace Codice.Client.Common
+{
+    /// <summary>
+    /// The client configuration given on the command line: another client.conf, tokens and cloud
+    /// regions files, and the working mode, user, password, token, server and cache server for
+    /// this run (not saved).
+    /// </summary>
+    public static class ClientConfigurationArguments
+    {
+        public static bool TryProcess(
+            string clientConf, string workingMode,
+            string user, string password, string token,
+            string server, string cacheServer,
+            string tokensConf, string cloudRegionsConf, string profile, out string error)
+        {
+            error = null;
+
+            foreach (string file in new[] { clientConf, tokensConf, cloudRegionsConf })
+            {
+                if (file != null && !File.Exists(file))
+                    error = string.Format("The file '{0}' can't be read.", file);
+            }
+
+            if (workingMode != null && !Enum.TryParse(workingMode, out Codice.CM.Common.SEIDWorkingMode _))
+                error = string.Format("'{0}' is not a working mode.", workingMode);
+
+            if (error != null)
+                return false;
+
+            if (clientConf != null)
+                ClientConfig.UseConfigFile(clientConf);
+
+            ClientConfigData data = ClientConfig.Get().GetClientConfigData();
+            string[,] values =
+            {
+                { "workingmode", workingMode }, { "user", user }, { "password", password },
+                { "token", token }, { "server", server }, { "cacheserver", cacheServer }
+            };
+
+            for (int i = 0; i < values.GetLength(0); i++)
+            {
+                if (values[i, 1] != null)
+                    data.SetOverride(values[i, 0], values[i, 1]);
+            }
+
+            return true;
+        }
     }
 }

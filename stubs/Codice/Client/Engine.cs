@@ -697,8 +697,16 @@ namespace Codice.Client.GameUI.Update
 
 namespace Codice.Client.GameUI.Checkin
 {
+    /// <summary>
+    /// How far a checkin is: the contents to upload and those uploaded so far.
+    /// </summary>
     public class CheckinProgress
     {
+        public long TotalSize;
+        public long UploadedSize;
+        public int TotalFiles;
+        public int UploadedFiles;
+        public string CurrentFile;
     }
 
     /// <summary>
@@ -711,6 +719,7 @@ namespace Codice.Client.GameUI.Checkin
         public CheckinOperation(WorkspaceInfo wkInfo, CheckinProgress progress, bool bKeepLock, bool bIsGluon)
         {
             mWkInfo = wkInfo;
+            mProgress = progress ?? new CheckinProgress();
         }
 
         public void Checkin(
@@ -725,8 +734,15 @@ namespace Codice.Client.GameUI.Checkin
             List<ChangeInfo> changes = metadata.Pending.Where(c => paths.Any(
                 p => PathHelper.IsContainedOn(GetFullPath(c.Path), p))).ToList();
 
+            List<FileInfo> contents = changes.Where(c => c.ChangeType != ChangeTypes.Deleted)
+                .Select(c => new FileInfo(GetFullPath(c.Path))).Where(f => f.Exists).ToList();
+            mProgress.TotalFiles = contents.Count;
+            mProgress.TotalSize = contents.Sum(f => f.Length);
+
             for (int attempt = 0; ; attempt++)
             {
+                mProgress.UploadedFiles = 0;
+                mProgress.UploadedSize = 0;
                 long head = StandInRepositories.GetMainBranch(repository).Changeset;
                 Dictionary<string, RevisionInfo> tree = StandInRepositories.ReadTree(repository, head);
                 Dictionary<string, FileLocalInfo> checkedIn = new Dictionary<string, FileLocalInfo>();
@@ -801,6 +817,7 @@ namespace Codice.Client.GameUI.Checkin
 
             string fullPath = GetFullPath(change.Path);
             FileInfo info = new FileInfo(fullPath);
+            mProgress.CurrentFile = fullPath;
             DateTime writeTime = info.LastWriteTimeUtc;
             string hash = StandInRepositories.ComputeHash(fullPath);
 
@@ -813,6 +830,8 @@ namespace Codice.Client.GameUI.Checkin
                     "'{0}' was changed on the server since it was downloaded; update it first.", change.Path));
 
             StandInRepositories.WriteContent(repository, hash, fullPath);
+            mProgress.UploadedFiles++;
+            mProgress.UploadedSize += info.Length;
             tree[change.Path] = RevisionInfo.ForFile(hash, info.Length);
             checkedIn[change.Path] = new FileLocalInfo(writeTime, info.Length, hash);
         }
@@ -829,6 +848,7 @@ namespace Codice.Client.GameUI.Checkin
         }
 
         readonly WorkspaceInfo mWkInfo;
+        readonly CheckinProgress mProgress;
     }
 }
 

@@ -12,6 +12,12 @@ namespace Codice.Client.Common.Threading
         Exception Exception { get; }
 
         void Execute(Action work, Action afterWork);
+
+        /// <summary>
+        /// As Execute, and while the work runs the progress action is run on the UI thread now
+        /// and then.
+        /// </summary>
+        void Execute(Action work, Action afterWork, Action updateProgress);
     }
 
     public interface IPlasticTimer
@@ -23,6 +29,14 @@ namespace Codice.Client.Common.Threading
     public static class ThreadWaiter
     {
         public static IThreadWaiter GetWaiter()
+        {
+            return new BackgroundWaiter();
+        }
+
+        /// <summary>
+        /// The stand-in's waiters don't block input, so a modal waiter is a plain one.
+        /// </summary>
+        public static IThreadWaiter GetModalWaiter()
         {
             return new BackgroundWaiter();
         }
@@ -57,7 +71,21 @@ namespace Codice.Client.Common.Threading
                 });
             }
 
+            public void Execute(Action work, Action afterWork, Action updateProgress)
+            {
+                IPlasticTimer timer = new UiTimer(PROGRESS_INTERVAL_MS, updateProgress);
+                timer.Start();
+
+                Execute(work, () =>
+                {
+                    timer.Stop();
+                    afterWork();
+                });
+            }
+
             volatile Exception mException;
+
+            const int PROGRESS_INTERVAL_MS = 100;
         }
 
         class UiTimer : IPlasticTimer

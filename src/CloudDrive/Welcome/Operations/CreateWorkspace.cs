@@ -4,6 +4,7 @@ using Codice.Client.Common.EventTracking;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 using Codice.CM.Common.Workspaces;
+using Codice.Client.Common;
 using Codice.CM.Interfaces;
 
 using PlasticGui;
