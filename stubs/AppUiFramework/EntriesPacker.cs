@@ -22,8 +22,8 @@ namespace AppUiFramework
         }
 
         /// <summary>
-        /// An entry row: the first control (the label) in a column of the given width, the
-        /// others after it, the last one filling the rest of the row.
+        /// An entry row: the first control (the label) in a column of the given width, the entry
+        /// after it filling the rest of the row, and the others (buttons) at their own widths.
         /// </summary>
         public static Panel CreateEntriesHPanel(int firstColumnWidth, params Control[] controls)
         {
@@ -33,7 +33,7 @@ namespace AppUiFramework
             {
                 result.ColumnDefinitions.Add(new ColumnDefinition(
                     i == 0 ? new GridLength(firstColumnWidth) :
-                    i == controls.Length - 1 ? GridLength.Star : GridLength.Auto));
+                    i == 1 ? GridLength.Star : GridLength.Auto));
                 Grid.SetColumn(controls[i], i);
                 result.Children.Add(controls[i]);
             }

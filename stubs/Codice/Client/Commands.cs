@@ -180,14 +180,24 @@ namespace Codice.Client.Common
             return StandInRepositories.GetMainBranch(GetRepository(repId));
         }
 
+        /// <summary>
+        /// Found among the branches, the main one included while it has no changeset yet.
+        /// </summary>
         public BranchInfo GetBranchInfo(RepId repId, long id)
         {
-            return StandInRepositories.GetBranches(GetRepository(repId)).Find(b => b.Id == id);
+            return FindBranch(repId, b => b.Id == id);
         }
 
         public BranchInfo GetBranchInfoByName(RepId repId, string name)
         {
-            return StandInRepositories.GetBranches(GetRepository(repId)).Find(b => b.Name == name);
+            return FindBranch(repId, b => b.Name == name);
+        }
+
+        BranchInfo FindBranch(RepId repId, Predicate<BranchInfo> match)
+        {
+            StandInRepositories.Repository repository = GetRepository(repId);
+            BranchInfo main = StandInRepositories.GetMainBranch(repository);
+            return match(main) ? main : StandInRepositories.GetBranches(repository).Find(match);
         }
 
         public MarkerInfo GetMarkerInfo(RepId repId, long id)
