@@ -41,6 +41,22 @@ namespace AppUiFramework
             return result;
         }
 
+        /// <summary>
+        /// An entry row with no label: the control starts where the entries of a row with a label
+        /// of that width start.
+        /// </summary>
+        public static Panel CreateEntryHPanel(int firstColumnWidth, Control control)
+        {
+            return CreateEntriesHPanel(firstColumnWidth, new Panel(), control);
+        }
+
+        public static Panel CreateLeftAlignedButtonsPanel(params Button[] buttons)
+        {
+            Panel result = CreateHPanel(8, buttons);
+            result.HorizontalAlignment = HorizontalAlignment.Left;
+            return result;
+        }
+
         public static Panel CreateVPanel(params Control[] controls)
         {
             return CreateVPanel(0, controls);
@@ -60,6 +76,16 @@ namespace AppUiFramework
             return result;
         }
     }
+
+}
+
+// The callers reach the DockPanel filler through the Avalonia.Controls namespace alone.
+namespace Avalonia.Controls
+{
+    /// <summary>
+    /// NonClient: the docked children are added first, then the center one.
+    /// </summary>
+    public enum DockPanelChildrenOrder { NonClient }
 
     public static class DockPanelExtensions
     {
@@ -83,6 +109,34 @@ namespace AppUiFramework
             Control top, Control left, Control center, Control right, Control bottom)
         {
             panel.AddChildren(new[] { top }, new[] { left }, center, new[] { right }, new[] { bottom });
+        }
+
+        public static DockPanel AddChildren(this DockPanel panel,
+            Control top, Control left, Control center, Control right, Control bottom, DockPanelChildrenOrder order)
+        {
+            panel.AddChildren(top, left, center, right, bottom);
+            return panel;
+        }
+
+        public static void AddChildren<T>(this DockPanel panel,
+            T[] top, T[] left, T center, T[] right, T[] bottom) where T : Control
+        {
+            panel.AddChildren((Control[])top, (Control[])left, (Control)center, (Control[])right, (Control[])bottom);
+        }
+
+        public static void AddChildren(this DockPanel panel, Control top, Control left, Control center)
+        {
+            panel.AddChildren(top, left, center, null, null);
+        }
+
+        public static void AddChildren(this DockPanel panel, Control[] top, Control[] left, Control center)
+        {
+            panel.AddChildren(top, left, center, null, null);
+        }
+
+        public static void AddChildren(this DockPanel panel, Control top, Control left, Control center, Control right)
+        {
+            panel.AddChildren(new[] { top }, new[] { left }, center, new[] { right });
         }
 
         public static void AddChildren(this DockPanel panel,

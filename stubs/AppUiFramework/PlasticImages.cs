@@ -26,7 +26,16 @@ namespace AppUiFramework
             ProviderUnityLogin,
             ProviderGoogleLogin,
             ProviderEmailLogin,
-            Folder
+            Folder,
+            Calendar,
+            TitleMenu,
+            ButtonOk,
+            ButtonCancel,
+            Branch,
+            Changeset,
+            CodeReviewPending,
+            CodeReviewReviewed,
+            CodeReviewReworkRequired
         }
 
         public static WindowIcon GetApplicationWindowIcon()
@@ -43,6 +52,15 @@ namespace AppUiFramework
         public static IImage GetImage(Name name)
         {
             return GetImage(name, ThemeBrushes.Name.Normal);
+        }
+
+        /// <summary>
+        /// The image with the mark of the current object at its bottom right; a blank image has
+        /// nothing to mark.
+        /// </summary>
+        public static IImage GetCurrentBottomRightIcon(IImage image)
+        {
+            return image;
         }
 
         /// <summary>

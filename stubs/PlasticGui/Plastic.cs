@@ -79,12 +79,12 @@ namespace PlasticGui
         /// </summary>
         public ViewQueryResult FindQuery(WorkspaceInfo wkInfo, string query)
         {
-            StandInQueries.BranchesResult branches = StandInQueries.FindBranches(
+            StandInQueries.Result found = StandInQueries.Find(
                 query, wkInfo == null ? null : GetRepositorySpec(wkInfo));
 
             ViewQueryResult result = new ViewQueryResult();
-            foreach (BranchInfo branch in branches.Branches)
-                result.Objects.Add(new ViewQueryResult.ExtendedRepObjectInfo(branch, branches.RepSpec));
+            foreach (RepObjectInfo info in found.Objects)
+                result.Objects.Add(new ViewQueryResult.ExtendedRepObjectInfo(info, found.RepSpec));
 
             return result;
         }

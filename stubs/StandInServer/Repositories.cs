@@ -99,14 +99,27 @@ namespace StandInServer
             };
         }
 
+        public static List<ChangesetInfo> GetChangesets(Repository repository)
+        {
+            return ReadRecords(repository, "changesets.txt").Select(r => new ChangesetInfo
+            {
+                Id = long.Parse(r[0]),
+                ChangesetId = long.Parse(r[0]),
+                BranchId = long.Parse(r[1]),
+                LocalTimeStamp = ParseDate(r[3]),
+                Owner = StandInUsers.GetOwner(r[4]),
+                Comment = r.Length > 5 ? r[5] : string.Empty
+            }).ToList();
+        }
+
         public static ChangesetInfo GetChangeset(Repository repository, long id)
         {
-            string[] record = ReadRecords(repository, "changesets.txt").Find(r => long.Parse(r[0]) == id);
+            ChangesetInfo changeset = GetChangesets(repository).Find(c => c.ChangesetId == id);
 
-            if (record != null)
-                return new ChangesetInfo { Id = id, BranchId = long.Parse(record[1]) };
+            if (changeset != null)
+                return changeset;
 
-            return id == 0 ? new ChangesetInfo { Id = 0, BranchId = GetMainBranch(repository).Id } : null;
+            return id == 0 ? new ChangesetInfo { Id = 0, ChangesetId = 0, BranchId = GetMainBranch(repository).Id } : null;
         }
 
         public static List<MarkerInfo> GetLabels(Repository repository)

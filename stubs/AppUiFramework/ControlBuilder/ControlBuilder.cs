@@ -16,6 +16,9 @@ namespace AppUiFramework.ControlBuilder
         public static readonly Thickness DefaultBottom = new Thickness(0, 0, 0, 10);
         public static readonly Thickness DefaultVertical = new Thickness(0, 10, 0, 10);
         public static readonly Thickness DefaultLeft = new Thickness(10, 0, 0, 0);
+        public static readonly Thickness DefaultRight = new Thickness(0, 0, 10, 0);
+        public static readonly Thickness DefaultHorizontal = new Thickness(5, 0, 5, 0);
+        public static readonly Thickness DialogButtonsMargin = new Thickness(10);
     }
 
     public static class TextBoxes
@@ -53,6 +56,11 @@ namespace AppUiFramework.ControlBuilder
         {
             return new TextBox { PasswordChar = '\u2022', Text = string.Empty };
         }
+
+        public static AppUiFramework.Controls.DropDownTextBox CreateDropDownTextBox(string text, ContextMenu contextMenu)
+        {
+            return new AppUiFramework.Controls.DropDownTextBox(text, contextMenu);
+        }
     }
 
     public static class TextBlocks
@@ -70,6 +78,25 @@ namespace AppUiFramework.ControlBuilder
         public static TextBlock CreateMultilineTextBlock(string text)
         {
             return new TextBlock { Text = text, TextWrapping = TextWrapping.Wrap };
+        }
+
+        public static TextBlock CreateMultilineLabelTextBlock(string text)
+        {
+            return CreateLabelTextBlock(text);
+        }
+
+        /// <summary>
+        /// A text block whose tooltip is its text, for texts that may be cut.
+        /// </summary>
+        public static TextBlock CreateTextBlockAutoTooltip()
+        {
+            TextBlock result = CreateTextBlock();
+            result.PropertyChanged += (sender, e) =>
+            {
+                if (e.Property == TextBlock.TextProperty)
+                    ToolTip.SetTip(result, result.Text);
+            };
+            return result;
         }
 
         public static TextBlock CreateBoldTextBlock(string text)
@@ -166,6 +193,24 @@ namespace AppUiFramework.ControlBuilder
         }
 
         /// <summary>
+        /// A small borderless button that shows an image, with a tooltip.
+        /// </summary>
+        public static Button CreateSmallFlatButton(IImage image, string tooltip)
+        {
+            Button result = CreateButton(image, tooltip);
+            result.Padding = new Thickness(2);
+            result.MinWidth = 0;
+            result.Background = Brushes.Transparent;
+            result.BorderThickness = new Thickness(0);
+            return result;
+        }
+
+        public static RadioButton CreateRadioButton(string text)
+        {
+            return new RadioButton { Content = text };
+        }
+
+        /// <summary>
         /// A button that looks like a link: no border or background, link colour, hand cursor.
         /// </summary>
         public static Button CreateLinkLabel(string text)
@@ -234,9 +279,17 @@ namespace AppUiFramework.ControlBuilder
 
     public static class Checkboxes
     {
-        public static CheckBox CreateCheckBox(string text)
+        public static CheckBox CreateCheckBox(object content = null)
         {
-            return new CheckBox { Content = text };
+            return new CheckBox { Content = content };
+        }
+    }
+
+    public static class ToggleSwitches
+    {
+        public static ToggleSwitch CreateToggleSwitch()
+        {
+            return new ToggleSwitch();
         }
     }
 
@@ -252,9 +305,9 @@ namespace AppUiFramework.ControlBuilder
             };
         }
 
-        public static Control CreateVerticalSeparator()
+        public static Panel CreateVerticalSeparator()
         {
-            return new Border
+            return new Panel
             {
                 Width = 1,
                 Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.BorderTextEdit),

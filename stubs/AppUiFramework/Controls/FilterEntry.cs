@@ -38,6 +38,15 @@ namespace AppUiFramework
             mTextBox.Text = string.Empty;
         }
 
+        /// <summary>
+        /// The box takes the width its container gives it, however narrow.
+        /// </summary>
+        public void EnableDynamicWidth()
+        {
+            mTextBox.MinWidth = 0;
+            HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Stretch;
+        }
+
         public void SetFocus()
         {
             mTextBox.Focus();

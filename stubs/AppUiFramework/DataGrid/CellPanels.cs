@@ -10,12 +10,18 @@ namespace AppUiFramework.DataGrid.CellPanels
 {
     public class PlasticTableCell
     {
-        public enum StyleType { Normal, Primary, Highlighted, ListViewLabel, ListViewLabelNameColumn }
+        /// <summary>
+        /// BranchOrigin: the name column of a query view; Dimmed: its other columns.
+        /// </summary>
+        public enum StyleType { Normal, Primary, Highlighted, ListViewLabel, ListViewLabelNameColumn, BranchOrigin, Dimmed }
+
+        public enum ColorType { None }
 
         public readonly string Text;
         public readonly object Tooltip;
         public readonly IImage Image;
         public readonly StyleType Style;
+        public readonly ColorType Color;
 
         public PlasticTableCell(string text)
             : this(text, null, null, StyleType.Normal) { }
@@ -36,22 +42,29 @@ namespace AppUiFramework.DataGrid.CellPanels
             Image = image;
             Style = style;
         }
+
+        public PlasticTableCell(string text, IImage image, StyleType style, ColorType color)
+            : this(text, null, image, style)
+        {
+            Color = color;
+        }
     }
 
     public static class PlasticTableCellBuilder
     {
         /// <summary>
-        /// The cells of one column of a row, side by side: each one's image (where the column
-        /// shows images) and text.
+        /// The cells of one column of a row, side by side, centered or from the left: each one's
+        /// image (where the column shows images) and text.
         /// </summary>
-        public static Control Build(PlasticTableCell[] cells, bool showImages)
+        public static Control Build(PlasticTableCell[] cells, bool showImages, bool bCentered = false)
         {
             StackPanel result = new StackPanel
             {
                 Orientation = Orientation.Horizontal,
                 Spacing = 4,
                 Margin = new Avalonia.Thickness(4, 2),
-                VerticalAlignment = VerticalAlignment.Center
+                VerticalAlignment = VerticalAlignment.Center,
+                HorizontalAlignment = bCentered ? HorizontalAlignment.Center : HorizontalAlignment.Left
             };
 
             foreach (PlasticTableCell cell in cells)
@@ -70,7 +83,7 @@ namespace AppUiFramework.DataGrid.CellPanels
                 {
                     Text = cell.Text,
                     VerticalAlignment = VerticalAlignment.Center,
-                    Foreground = GetTextBlockForeground(cell.Style),
+                    Foreground = GetTextBlockForeground(cell.Style, cell.Color),
                     FontWeight = GetTextBlockFontWeight(cell.Style)
                 });
             }
@@ -80,7 +93,16 @@ namespace AppUiFramework.DataGrid.CellPanels
 
         public static IBrush GetTextBlockForeground(PlasticTableCell.StyleType style)
         {
-            return ThemeBrushes.GetBrush(ThemeBrushes.Name.Normal);
+            return GetTextBlockForeground(style, PlasticTableCell.ColorType.None);
+        }
+
+        /// <summary>
+        /// Dimmed cells are grey, the rest in the normal colour.
+        /// </summary>
+        public static IBrush GetTextBlockForeground(PlasticTableCell.StyleType style, PlasticTableCell.ColorType color)
+        {
+            return ThemeBrushes.GetBrush(style == PlasticTableCell.StyleType.Dimmed ?
+                ThemeBrushes.Name.InactiveDialogText : ThemeBrushes.Name.Normal);
         }
 
         /// <summary>

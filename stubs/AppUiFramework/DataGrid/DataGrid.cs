@@ -43,6 +43,17 @@ namespace AppUiFramework.DataGrid
         }
     }
 
+    public static class DataGridOperations
+    {
+        /// <summary>
+        /// The object shown in a row of the grid, by the row's index.
+        /// </summary>
+        public static T GetNodeAtRow<T>(TreeDataGrid tree, int rowIndex)
+        {
+            return (T)tree.Rows[rowIndex].Model;
+        }
+    }
+
     internal static class DataGridColumns
     {
         /// <summary>
@@ -104,7 +115,8 @@ namespace AppUiFramework.DataGrid
                 result.Add(new TemplateColumn<TModel>(
                     column.Name,
                     new FuncDataTemplate<TModel>((model, scope) => model == null ? null :
-                        PlasticTableCellBuilder.Build(getCells(column.Name, model), column.ShowsImages())),
+                        PlasticTableCellBuilder.Build(getCells(column.Name, model), column.ShowsImages(),
+                            column.CellsAlignment == PlasticTableColumn.Alignment.Center)),
                     null,
                     column.Width == int.MaxValue ? GridLength.Star :
                         new GridLength(column.Width, GridUnitType.Pixel),

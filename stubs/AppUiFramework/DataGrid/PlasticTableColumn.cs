@@ -8,30 +8,37 @@ namespace AppUiFramework
     public class PlasticTableColumn
     {
         /// <summary>
-        /// What a column's cells show: Icon and IconAndText show the cell's image, the others
-        /// only its text.
+        /// What a column's cells show: Icon, IconAndText and Name (an object's name with its
+        /// icon) show the cell's image, the others (NamesList: a list of names) only its text.
         /// </summary>
-        public enum Render { Icon, Text, CenterText, IconAndText, Image = IconAndText }
+        public enum Render { Icon, Text, CenterText, IconAndText, Image = IconAndText, Name, NamesList }
+
+        public enum Alignment { Left, Center }
 
         /// <summary>
         /// How a column's values compare: as text (ignoring case), as dates or as numbers.
         /// </summary>
-        public enum Type { String, Date, text = String, Text = String, Numeric }
+        public enum Type { String, Date, text = String, Text = String, Numeric, Int = Numeric }
 
         public readonly string Name;
         public readonly int Width;
+        public readonly Alignment CellsAlignment;
         public readonly Render[] Renders;
 
         public PlasticTableColumn(string name, int width, params Render[] renders)
+            : this(name, width, Alignment.Left, renders) { }
+
+        public PlasticTableColumn(string name, int width, Alignment alignment, params Render[] renders)
         {
             Name = name;
             Width = width;
+            CellsAlignment = alignment;
             Renders = renders;
         }
 
         public bool ShowsImages()
         {
-            return Array.Exists(Renders, r => r == Render.Icon || r == Render.IconAndText);
+            return Array.Exists(Renders, r => r == Render.Icon || r == Render.IconAndText || r == Render.Name);
         }
 
         public static List<string> GetColumnNames(PlasticTableColumn[] columns)

@@ -6,6 +6,7 @@ using System.ComponentModel;
 
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Selection;
 using Avalonia.Input;
 using Avalonia.Interactivity;
@@ -195,6 +196,128 @@ namespace AppUiFramework.Exceptions
         {
             if (translator.Take(textBox, onTextChanged) is EventHandler<AvaloniaPropertyChangedEventArgs> protectedHandler)
                 textBox.PropertyChanged -= protectedHandler;
+        }
+
+        public static void SetClickEvent(
+            MenuItem menuItem, EventHandler<RoutedEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            menuItem.Click += translator.Protect(menuItem, handler);
+        }
+
+        public static void UnsetClickEvent(
+            MenuItem menuItem, EventHandler<RoutedEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            menuItem.Click -= translator.Release(menuItem, handler);
+        }
+
+        public static void SetClearFilterClickEvent(
+            FilterButton button, EventHandler<RoutedEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            button.ClearFilterClick += translator.Protect(button, handler);
+        }
+
+        public static void UnsetClearFilterClickEvent(
+            FilterButton button, EventHandler<RoutedEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            button.ClearFilterClick -= translator.Release(button, handler);
+        }
+
+        public static void SetFlyoutOpenedEvent(
+            FlyoutBase flyout, EventHandler<EventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            flyout.Opened += new EventHandler(translator.Protect(flyout, handler));
+        }
+
+        public static void UnsetFlyoutOpenedEvent(
+            FlyoutBase flyout, EventHandler<EventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            EventHandler<EventArgs> protectedHandler = translator.Release(flyout, handler);
+            if (protectedHandler != null)
+                flyout.Opened -= new EventHandler(protectedHandler);
+        }
+
+        public static void SetContainerClearingEvent(
+            ItemsControl items, EventHandler<ContainerClearingEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            items.ContainerClearing += translator.Protect(items, handler);
+        }
+
+        public static void UnsetContainerClearingEvent(
+            ItemsControl items, EventHandler<ContainerClearingEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            items.ContainerClearing -= translator.Release(items, handler);
+        }
+
+        public static void SetTextChangedEvent(
+            TextBox textBox, EventHandler<TextChangedEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            textBox.TextChanged += translator.Protect(textBox, handler);
+        }
+
+        public static void UnsetTextChangedEvent(
+            TextBox textBox, EventHandler<TextChangedEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            textBox.TextChanged -= translator.Release(textBox, handler);
+        }
+
+        public static void SetSelectedDatesChangedEvent(
+            Calendar calendar, EventHandler<SelectionChangedEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            calendar.SelectedDatesChanged += translator.Protect(calendar, handler);
+        }
+
+        public static void UnsetSelectedDatesChangedEvent(
+            Calendar calendar, EventHandler<SelectionChangedEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            calendar.SelectedDatesChanged -= translator.Release(calendar, handler);
+        }
+
+        public static void SetGotFocusEvent(
+            InputElement element, EventHandler<GotFocusEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            element.GotFocus += translator.Protect(element, handler);
+        }
+
+        public static void UnsetGotFocusEvent(
+            InputElement element, EventHandler<GotFocusEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            element.GotFocus -= translator.Release(element, handler);
+        }
+
+        public static void SetLostFocusEvent(
+            InputElement element, EventHandler<RoutedEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            element.LostFocus += translator.Protect(element, handler);
+        }
+
+        public static void UnsetLostFocusEvent(
+            InputElement element, EventHandler<RoutedEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            element.LostFocus -= translator.Release(element, handler);
+        }
+
+        public static void SetPointerEnteredEvent(
+            InputElement element, EventHandler<PointerEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            element.PointerEntered += translator.Protect(element, handler);
+        }
+
+        public static void UnsetPointerEnteredEvent(
+            InputElement element, EventHandler<PointerEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            element.PointerEntered -= translator.Release(element, handler);
+        }
+
+        public static void SetPointerExitedEvent(
+            InputElement element, EventHandler<PointerEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            element.PointerExited += translator.Protect(element, handler);
+        }
+
+        public static void UnsetPointerExitedEvent(
+            InputElement element, EventHandler<PointerEventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            element.PointerExited -= translator.Release(element, handler);
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
-// Stand-in for the maker's AppUiFramework.Theme: the theme's brushes and paddings as plain values.
+// Stand-in for the maker's AppUiFramework.Theme: the theme's brushes, paddings and corners as plain
+// values.
 using System.Collections.Generic;
 
 using Avalonia;
@@ -20,7 +21,17 @@ namespace AppUiFramework.Theme
             CreateAccountDialogBackground,
             TextBox_Text_Error,
             Text,
-            ProviderGoogleBackground
+            ProviderGoogleBackground,
+            GlyphsNormal,
+            InactiveDialogText,
+            HighlightAlternative,
+            DialogText,
+            SupportiveText,
+            ActivityBarIcon,
+            CodeReview,
+            CodeReviewReviewed,
+            CodeReviewReworkRequired,
+            Visual
         }
 
         /// <summary>
@@ -43,8 +54,40 @@ namespace AppUiFramework.Theme
             { Name.CreateAccountDialogBackground, new SolidColorBrush(Color.Parse("#FFFFFF")) },
             { Name.TextBox_Text_Error, new SolidColorBrush(Color.Parse("#C42B1C")) },
             { Name.Text, new SolidColorBrush(Color.Parse("#5C5C5C")) },
-            { Name.ProviderGoogleBackground, new SolidColorBrush(Color.Parse("#FFFFFF")) }
+            { Name.ProviderGoogleBackground, new SolidColorBrush(Color.Parse("#FFFFFF")) },
+            { Name.GlyphsNormal, new SolidColorBrush(Color.Parse("#5C5C5C")) },
+            { Name.InactiveDialogText, new SolidColorBrush(Color.Parse("#8A8A8A")) },
+            { Name.HighlightAlternative, new SolidColorBrush(Color.Parse("#0067C0")) },
+            { Name.DialogText, new SolidColorBrush(Color.Parse("#1F1F1F")) },
+            { Name.SupportiveText, new SolidColorBrush(Color.Parse("#6E6E6E")) },
+            { Name.ActivityBarIcon, new SolidColorBrush(Color.Parse("#5C5C5C")) },
+            { Name.CodeReview, new SolidColorBrush(Color.Parse("#9D5D00")) },
+            { Name.CodeReviewReviewed, new SolidColorBrush(Color.Parse("#0F7B0F")) },
+            { Name.CodeReviewReworkRequired, new SolidColorBrush(Color.Parse("#C42B1C")) },
+            { Name.Visual, new SolidColorBrush(Color.Parse("#5C5C5C")) }
         };
+    }
+
+    /// <summary>
+    /// Corner_6 rounds all corners; Corner_8 only the left ones and Corner_7 only the right ones,
+    /// for two boxes that join side by side.
+    /// </summary>
+    public static class ThemeCornerRadius
+    {
+        public enum Name { Corner_6, Corner_7, Corner_8 }
+
+        public static CornerRadius GetCornerRadius(Name name)
+        {
+            switch (name)
+            {
+                case Name.Corner_7:
+                    return new CornerRadius(0, 4, 4, 0);
+                case Name.Corner_8:
+                    return new CornerRadius(4, 0, 0, 4);
+                default:
+                    return new CornerRadius(4);
+            }
+        }
     }
 
     public static class ThemePaddings

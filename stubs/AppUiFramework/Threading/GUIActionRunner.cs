@@ -1,4 +1,5 @@
-// Stand-in for the maker's AppUiFramework GUI action runner: runs an action on the UI thread.
+// Stand-in for the maker's AppUiFramework GUI action runner and dispatcher: run an action on the UI
+// thread, now or queued.
 using System;
 
 using Avalonia.Threading;
@@ -20,6 +21,20 @@ namespace AppUiFramework
             }
 
             Dispatcher.UIThread.Invoke(action);
+        }
+    }
+}
+
+namespace AppUiFramework.Threading
+{
+    public static class PlasticDispatcher
+    {
+        /// <summary>
+        /// Queues the action on the UI thread, to run after what the thread is doing now.
+        /// </summary>
+        public static void InvokeAsync(Action action)
+        {
+            Dispatcher.UIThread.Post(action);
         }
     }
 }

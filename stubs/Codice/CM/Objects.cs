@@ -84,17 +84,76 @@ namespace Codice.CM.Common
         public long Changeset;
     }
 
-    public class ChangesetInfo
+    public class ChangesetInfo : RepObjectInfo
     {
-        public long Id;
+        public long ChangesetId;
         public long BranchId;
     }
 
-    public class MarkerInfo
+    /// <summary>
+    /// A label, on a changeset.
+    /// </summary>
+    public class MarkerInfo : RepObjectInfo
     {
-        public long Id;
         public string Name;
         public long Changeset;
+    }
+
+    public class MarkerExtendedInfo : MarkerInfo
+    {
+        public string BranchName;
+    }
+
+    public class AttributeInfo : RepObjectInfo
+    {
+        public string Name;
+    }
+
+    [Flags]
+    public enum CodeReviewStatus { UnderReview = 1, Reviewed = 2, ReworkRequired = 4 }
+
+    public static class CodeReviewStatusExtensions
+    {
+        public static bool HasAllFlags(this CodeReviewStatus status, CodeReviewStatus flags)
+        {
+            return (status & flags) == flags;
+        }
+    }
+
+    public class CodeReviewerInfo
+    {
+        public SEID Reviewer;
+    }
+
+    /// <summary>
+    /// A code review: its title, its status (a CodeReviewStatus value), the reviewers, the counts
+    /// of its comments and the date it last changed.
+    /// </summary>
+    public class ReviewInfo : RepObjectInfo
+    {
+        public string Title;
+        public int StatusId;
+        public int UserCommentsCount;
+        public int UnansweredQuestionsCount;
+        public int UnresolvedChangesCount;
+        public DateTime LocalModifiedTimeStamp;
+        public List<CodeReviewerInfo> Reviewers;
+    }
+
+    /// <summary>
+    /// An item deleted from the repository: its path and the revision of the directory it was
+    /// deleted from.
+    /// </summary>
+    public class RemovedRealizationInfo : RepObjectInfo
+    {
+        public class DirRevision
+        {
+            public long Changeset;
+            public long BranchId;
+        }
+
+        public string CmPath;
+        public DirRevision DirRev;
     }
 
     public class ErrorMessage

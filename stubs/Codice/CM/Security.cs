@@ -1,6 +1,7 @@
 // Stand-in for the maker's Codice.CM.Common security types: a user's or group's server id (SEID)
 // and the users and groups the server lists. Only the members the project calls.
 using System;
+using System.Text.Json.Serialization;
 
 namespace Codice.CM.Common
 {
@@ -18,6 +19,7 @@ namespace Codice.CM.Common
         /// </summary>
         public readonly string Password;
 
+        [JsonConstructor]
         public SEID(string data, bool isGroup)
         {
             Data = data;

@@ -23,16 +23,8 @@ using AppUiFramework.Threading;
 using Codice.Client.Common;
 using Codice.CM.Common;
 using PlasticGui;
-using PlasticGui.WorkspaceWindow.BranchExplorer;
-using PlasticGui.WorkspaceWindow.Diff;
-using PlasticGui.WorkspaceWindow.Items;
-using PlasticGui.WorkspaceWindow.Merge;
-using PlasticGui.WorkspaceWindow.PendingChanges;
-using PlasticGui.WorkspaceWindow.PendingChanges.Changelists;
-using PlasticGui.WorkspaceWindow.Properties;
 using PlasticGui.WorkspaceWindow.QueryViews;
 using PlasticGui.WorkspaceWindow.QueryViews.Branches;
-using PlasticGui.WorkspaceWindow.Repositories;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
 {
@@ -110,7 +102,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
 
             if (dropDownIndex == COULD_NOT_FIND_ITEM)
             {
-                ViewQueryStorer.Get(mWkInfo).AddQuery(mViewType, mCurrentQuery);
+                ViewQueryStorer.Get(mWkInfo).AddQuery(mViewType, customQuery);
                 ReloadQueryHistory();
 
                 // The index is read again after the history reload. If the query is still absent

@@ -109,19 +109,24 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.Date
                 return dateFilter.FilterName;
             }
 
-            // A filter with no name is labelled by its time type; a Specific filter shows its date
-            // range, and an unknown type throws rather than leaving the button blank.
+            // A filter with no name is labelled by its time type; a Specific or Custom filter shows
+            // its date range, and an unknown type throws rather than leaving the button blank.
             switch(dateFilter.SinceTimeType)
             {
                 case Codice.Client.BaseCommands.LayoutFilters.SinceTimeType.Today:
                     return PlasticLocalization.GetString(PlasticLocalization.Name.FilterToday);
                 case Codice.Client.BaseCommands.LayoutFilters.SinceTimeType.Week:
                     return PlasticLocalization.GetString(PlasticLocalization.Name.FilterThisWeek);
+                case Codice.Client.BaseCommands.LayoutFilters.SinceTimeType.FifteenDays:
+                    return PlasticLocalization.GetString(PlasticLocalization.Name.Last15Days);
                 case Codice.Client.BaseCommands.LayoutFilters.SinceTimeType.Month:
                     return PlasticLocalization.GetString(PlasticLocalization.Name.FilterThisMonth);
+                case Codice.Client.BaseCommands.LayoutFilters.SinceTimeType.ThreeMonths:
+                    return PlasticLocalization.GetString(PlasticLocalization.Name.Last3Months);
                 case Codice.Client.BaseCommands.LayoutFilters.SinceTimeType.Year:
                     return PlasticLocalization.GetString(PlasticLocalization.Name.FilterThisYear);
                 case Codice.Client.BaseCommands.LayoutFilters.SinceTimeType.Specific:
+                case Codice.Client.BaseCommands.LayoutFilters.SinceTimeType.Custom:
                     return GetEffectiveFilterText(dateFilter);
                 default:
                     throw new ArgumentOutOfRangeException("SinceTimeType", dateFilter.SinceTimeType, null);

@@ -12,15 +12,15 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.Date
     /// configuration, persisting after every change. Writes are silently dropped while the
     /// configuration or workspace info is missing.
     /// </summary>
-    public class DateFilterConfig : PlasticAvalonia.WorkspaceWindow.Views.Filters.Date.IFilterConfig<Codice.Client.BaseCommands.LayoutFilters.DateFilter>
+    public class DateFilterConfig : IFilterConfig<Codice.Client.BaseCommands.LayoutFilters.DateFilter>
     {
-        void PlasticAvalonia.WorkspaceWindow.Views.Filters.Date.IFilterConfig<Codice.Client.BaseCommands.LayoutFilters.DateFilter>.SetWorkspaceUIConfiguration(
+        void IFilterConfig<Codice.Client.BaseCommands.LayoutFilters.DateFilter>.SetWorkspaceUIConfiguration(
             WorkspaceUIConfiguration config)
         {
             mConfig = config;
         }
 
-        Codice.Client.BaseCommands.LayoutFilters.DateFilter PlasticAvalonia.WorkspaceWindow.Views.Filters.Date.IFilterConfig<Codice.Client.BaseCommands.LayoutFilters.DateFilter>.GetCurrentFilter()
+        Codice.Client.BaseCommands.LayoutFilters.DateFilter IFilterConfig<Codice.Client.BaseCommands.LayoutFilters.DateFilter>.GetCurrentFilter()
         {
             if (mViewType == FilterableViewType.MainView)
             {
@@ -63,7 +63,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.Date
             return null;
         }
 
-        void PlasticAvalonia.WorkspaceWindow.Views.Filters.Date.IFilterConfig<Codice.Client.BaseCommands.LayoutFilters.DateFilter>.SetCurrentFilter(
+        void IFilterConfig<Codice.Client.BaseCommands.LayoutFilters.DateFilter>.SetCurrentFilter(
             Codice.Client.BaseCommands.LayoutFilters.DateFilter newFilter)
         {
             // Without a configuration there is nothing to write, and without workspace info it
@@ -112,7 +112,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.Date
             mConfig.Save(mWkInfo);
         }
 
-        void PlasticAvalonia.WorkspaceWindow.Views.Filters.Date.IFilterConfig<Codice.Client.BaseCommands.LayoutFilters.DateFilter>.RenameCurrentFilter(
+        void IFilterConfig<Codice.Client.BaseCommands.LayoutFilters.DateFilter>.RenameCurrentFilter(
             string newName)
         {
             if (mConfig == null || mWkInfo == null)
@@ -160,7 +160,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.Date
             mConfig.Save(mWkInfo);
         }
 
-        void PlasticAvalonia.WorkspaceWindow.Views.Filters.Date.IFilterConfig<Codice.Client.BaseCommands.LayoutFilters.DateFilter>.SaveFilter(
+        void IFilterConfig<Codice.Client.BaseCommands.LayoutFilters.DateFilter>.SaveFilter(
             Codice.Client.BaseCommands.LayoutFilters.DateFilter filter)
         {
             if (mConfig == null || mWkInfo == null)
@@ -175,7 +175,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.Date
             mConfig.Save(mWkInfo);
         }
 
-        void PlasticAvalonia.WorkspaceWindow.Views.Filters.Date.IFilterConfig<Codice.Client.BaseCommands.LayoutFilters.DateFilter>.RemoveSavedFilter(
+        void IFilterConfig<Codice.Client.BaseCommands.LayoutFilters.DateFilter>.RemoveSavedFilter(
             Codice.Client.BaseCommands.LayoutFilters.DateFilter filter)
         {
             if (mConfig == null || mWkInfo == null)
@@ -190,7 +190,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.Date
             mConfig.Save(mWkInfo);
         }
 
-        void PlasticAvalonia.WorkspaceWindow.Views.Filters.Date.IFilterConfig<Codice.Client.BaseCommands.LayoutFilters.DateFilter>.RenameSavedFilter(
+        void IFilterConfig<Codice.Client.BaseCommands.LayoutFilters.DateFilter>.RenameSavedFilter(
             Codice.Client.BaseCommands.LayoutFilters.DateFilter filter,
             string newName)
         {
@@ -213,7 +213,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.Date
             mConfig.Save(mWkInfo);
         }
 
-        List<Codice.Client.BaseCommands.LayoutFilters.DateFilter> PlasticAvalonia.WorkspaceWindow.Views.Filters.Date.IFilterConfig<Codice.Client.BaseCommands.LayoutFilters.DateFilter>.GetSavedFilters()
+        List<Codice.Client.BaseCommands.LayoutFilters.DateFilter> IFilterConfig<Codice.Client.BaseCommands.LayoutFilters.DateFilter>.GetSavedFilters()
         {
             // Null until a configuration is supplied, so callers must handle a missing list.
             return mConfig?.DateFilters;

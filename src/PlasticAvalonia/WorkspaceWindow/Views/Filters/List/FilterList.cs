@@ -192,6 +192,21 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.List
             return itemToFocus != null;
         }
 
+        void FilterListItem<TModel>.IListOperations.SelectOnly(TModel model)
+        {
+            if (mModels == null)
+                return;
+
+            foreach (TModel other in mModels)
+            {
+                other.IsSelected = object.Equals(other, model);
+            }
+
+            mFilterPopup.UpdateButtonsEnabled(default(TFilter));
+            mFilterPopup.ApplyFilterFromSelectedModels();
+            RedrawRealizedItems();
+        }
+
         void FilterListItem<TModel>.IListOperations.Select(TModel model)
         {
             model.IsSelected = true;

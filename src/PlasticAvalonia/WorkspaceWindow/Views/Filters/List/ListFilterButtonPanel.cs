@@ -9,7 +9,7 @@ using AppUiFramework.Controls;
 using AppUiFramework.Exceptions;
 using Codice.CM.Common;
 using Codice.Client.BaseCommands.LayoutFilters;
-using PlasticAvalonia.WorkspaceWindow.Views.Filters.FiltersPanel;
+using static PlasticAvalonia.WorkspaceWindow.Views.Filters.FiltersPanel;
 using PlasticGui.WorkspaceWindow.Configuration;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.List
@@ -67,6 +67,16 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.List
             mConfig.SetWorkspaceUIConfiguration(config);
         }
 
+        /// <summary>
+        /// Loads the popup's saved and current filters; the button shows the current one's name.
+        /// </summary>
+        internal void LoadFilters()
+        {
+            mFilterPopup.LoadFilters();
+
+            ((ListFilterPopup<TModel, TFilter>.IFilterButton)this).UpdateText(mConfig.GetCurrentFilter());
+        }
+
         internal void SetData(List<TModel> models, TModel currentModel)
         {
             mFilterPopup.SetData(models, currentModel);
@@ -89,6 +99,11 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.List
                 mEventsTranslator);
 
             mFilterPopup.Dispose();
+        }
+
+        void ListFilterPopup<TModel, TFilter>.IFilterButton.UpdateText(TFilter filter)
+        {
+            mFilterButton.FilterText = filter == null ? string.Empty : filter.FilterName;
         }
 
         void ListFilterPopup<TModel, TFilter>.IFilterButton.ClosePopup()

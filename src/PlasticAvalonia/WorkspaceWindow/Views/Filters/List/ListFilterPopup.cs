@@ -15,8 +15,6 @@ using Codice.Client.Common.EventTracking;
 using Codice.CM.Common;
 
 using PlasticGui;
-using PlasticGui.WorkspaceWindow.Views.DialogWindow;
-using PlasticGui.WorkspaceWindow.Views.Inconsistencies;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.List
 {
@@ -117,6 +115,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.List
             // listed models.
             mCurrentModel = current;
             mFilterList.SetData(models);
+            mFilterList.UpdateCurrent(current);
         }
 
         internal void UpdateCurrentModel(TModel current)
@@ -212,6 +211,23 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.List
             mFilterList.SetFilter(filter);
             ApplyFilter(filter);
             mFilterButton.ClosePopup();
+        }
+
+        void SavedFiltersPanel<TFilter>.ISavedFiltersOperations.RenameFilter(TFilter filter, string newName)
+        {
+            TrackFeatureUseEvent.For(mRepSpec, mListFilterOperations.RenameSavedFilterButtonFeature);
+
+            // As in the date popup: the check runs before the rename, and renaming the current
+            // filter renames the button too.
+            if (filter.Equals(mConfig.GetCurrentFilter()))
+            {
+                mConfig.RenameCurrentFilter(newName);
+                mFilterNameChangeListener.OnFilterNameChanged(newName);
+            }
+
+            mConfig.RenameSavedFilter(filter, newName);
+
+            mSavedFiltersPanel.LoadConfiguration(mConfig.GetSavedFilters());
         }
 
         void SavedFiltersPanel<TFilter>.ISavedFiltersOperations.DeleteFilter(TFilter filter)

@@ -12,7 +12,7 @@ using AppUiFramework.Theme;
 using Codice.CM.Common;
 using Codice.Client.BaseCommands.LayoutFilters;
 using Codice.Client.Common.EventTracking;
-using PlasticAvalonia.WorkspaceWindow.Views.Filters.FiltersPanel;
+using static PlasticAvalonia.WorkspaceWindow.Views.Filters.FiltersPanel;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.Configuration;
 
