@@ -24,6 +24,7 @@ using PlasticAvalonia.NewVersion;
 using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow.ExplorerDialogs;
 using PlasticAvalonia.WorkspaceWindow.Security;
+using PlasticAvalonia.WorkspaceWindow.Views.Filters;
 
 namespace LibraryExample
 {
@@ -127,6 +128,22 @@ namespace LibraryExample
             Console.WriteLine(server == null ? "cancelled" : server.Address + ":" + server.Port + " " + server.Version);
         }
 
+        /// <summary>
+        /// The argument is "REPOSITORY [VIEW TYPE]", e.g. "docs@acme@cloud BranchesView"; the view
+        /// type (ChangesetsView by default) chooses the filter bar's buttons.
+        /// </summary>
+        static async Task ShowQueryView(Window owner, string argument)
+        {
+            string[] words = (argument ?? string.Empty).Split(' ');
+            QueryViewWindow window = new QueryViewWindow(
+                new SpecGenerator().GenRepositorySpec(false, words[0], null),
+                words.Length > 1 ? Enum.Parse<FilterableViewType>(words[1]) : FilterableViewType.ChangesetsView);
+
+            await window.ShowDialog(owner);
+
+            Console.WriteLine(window.Query + ": " + string.Join(" ", window.ShownChangesets.ConvertAll(c => c.ChangesetId)));
+        }
+
         static readonly Dictionary<string, Func<Window, string, Task>> DIALOGS =
             new Dictionary<string, Func<Window, string, Task>>
             {
@@ -145,6 +162,7 @@ namespace LibraryExample
                 { "account", ShowCreateAccount },
                 { "credentials", AskForCredentials },
                 { "discover", DiscoverServers },
+                { "filters", ShowQueryView },
             };
 
         class App : Application

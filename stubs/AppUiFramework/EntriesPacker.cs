@@ -118,9 +118,13 @@ namespace Avalonia.Controls
             return panel;
         }
 
+        /// <summary>
+        /// With no center child, the docked children keep to their sides.
+        /// </summary>
         public static void AddChildren<T>(this DockPanel panel,
             T[] top, T[] left, T center, T[] right, T[] bottom) where T : Control
         {
+            panel.LastChildFill = center != null;
             panel.AddChildren((Control[])top, (Control[])left, (Control)center, (Control[])right, (Control[])bottom);
         }
 

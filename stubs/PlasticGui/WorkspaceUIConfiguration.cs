@@ -3,6 +3,7 @@
 // in the user config folder, views/<workspace id>.conf.
 using System.Collections.Generic;
 using System.IO;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
@@ -83,7 +84,9 @@ namespace PlasticGui.WorkspaceWindow.Configuration
         {
             WriteIndented = true,
             IncludeFields = true,
-            DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull
+            DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
+            Converters = { new JsonStringEnumConverter() },
+            Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping
         };
     }
 }

@@ -22,7 +22,7 @@ namespace AppUiFramework.Controls
             ContextMenu = contextMenu;
 
             mList = new ListBox { MinWidth = 300, MaxHeight = 300 };
-            mList.SelectionChanged += List_SelectionChanged;
+            mList.Tapped += List_Tapped;
 
             mFlyout = new Flyout { Content = mList, Placement = PlacementMode.BottomEdgeAlignedRight };
             InnerRightContent = new Button
@@ -44,9 +44,12 @@ namespace AppUiFramework.Controls
             return mItems.IndexOf(item);
         }
 
-        void List_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        /// <summary>
+        /// A tap on an item, selected or not, picks it.
+        /// </summary>
+        void List_Tapped(object sender, Avalonia.Input.TappedEventArgs e)
         {
-            if (!mFlyout.IsOpen || mList.SelectedItem is not string item)
+            if (mList.SelectedItem is not string item)
                 return;
 
             Text = item;

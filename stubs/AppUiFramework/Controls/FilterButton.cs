@@ -2,9 +2,11 @@
 // shows its title and the filter it applies, opens its flyout, and has a clear button while a
 // filter is shown.
 using System;
+using System.Linq;
 
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
@@ -78,6 +80,43 @@ namespace AppUiFramework.Controls
             mFilterText.Margin = new Thickness(6, 0, 0, 0);
 
             Content = content;
+            Margin = new Thickness(2, 0);
+        }
+
+        /// <summary>
+        /// The filter popups are wider than a flyout's default width: the flyout shows them at
+        /// their own size.
+        /// </summary>
+        protected override void OnPropertyChanged(AvaloniaPropertyChangedEventArgs change)
+        {
+            base.OnPropertyChanged(change);
+
+            if (change.Property == FlyoutProperty && change.NewValue is Flyout flyout)
+                flyout.Opened += (sender, e) =>
+                {
+                    if ((flyout.Content as Control)?.Parent is FlyoutPresenter presenter)
+                        presenter.MaxWidth = presenter.MaxHeight = double.PositiveInfinity;
+                };
+        }
+
+        /// <summary>
+        /// The filter popups' fixed heights are made for the framework's compact calendars: a
+        /// month's days take 6 rows of 28 pixels.
+        /// </summary>
+        static FilterButton()
+        {
+            TemplateAppliedEvent.AddClassHandler<CalendarItem>((item, e) =>
+            {
+                if (e.NameScope.Find<Grid>("PART_MonthView") is not Grid monthView)
+                    return;
+
+                monthView.MinHeight = 0;
+                foreach (CalendarDayButton day in monthView.Children.OfType<CalendarDayButton>())
+                {
+                    day.MinHeight = 28;
+                    day.MinWidth = 32;
+                }
+            });
         }
 
         void ClearButton_Click(object sender, RoutedEventArgs e)

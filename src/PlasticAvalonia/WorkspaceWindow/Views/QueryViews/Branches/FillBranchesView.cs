@@ -6,6 +6,7 @@ using Avalonia.Threading;
 
 using AppUiFramework.DataGrid.Tree;
 
+using Codice.Client.BaseCommands.LayoutFilters;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 using Codice.LogWrapper;
@@ -66,15 +67,15 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches
 
         /// <summary>
         /// Loads the query's branches: the hidden ones are left out, or are the only ones shown
-        /// in hidden-branches mode; createdSince and owners (null: any) narrow the list further.
-        /// afterFill runs once the table is filled.
+        /// in hidden-branches mode; the filter bar's date filter and users (null: any) narrow the
+        /// list further. afterFill runs once the table is filled.
         /// </summary>
         internal void FillView(
             string query,
             List<long> hiddenBranchIds,
             ViewMode viewMode,
             bool showHiddenBranches,
-            DateTime? createdSince,
+            DateFilter dateFilter,
             List<SEID> owners,
             Action afterFill)
         {
@@ -117,7 +118,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches
                     if (bIsHidden != showHiddenBranches)
                         continue;
 
-                    if (createdSince.HasValue && branch.LocalTimeStamp < createdSince.Value)
+                    if (dateFilter != null && (branch.LocalTimeStamp < dateFilter.StartDate ||
+                            (dateFilter.EndDateEnabled && branch.LocalTimeStamp > dateFilter.EndDate)))
                         continue;
 
                     if (owners != null && !owners.Contains(branch.Owner))
