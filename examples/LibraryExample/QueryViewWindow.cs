@@ -171,7 +171,6 @@ namespace LibraryExample
         /// </summary>
         static WorkspaceInfo CreateExampleWorkspace(RepositorySpec repSpec)
         {
-            WorkspaceConfigFile.EnableWorkspaceMetadataOutsideWorkspaceFolder(UserConfigFolder.GetSubFolder("wkspaces"));
             WorkspaceInfo result = new WorkspaceInfo(
                 "example", UserConfigFolder.GetSubFolder("example-workspace"), EXAMPLE_WORKSPACE_ID);
 

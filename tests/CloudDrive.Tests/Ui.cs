@@ -11,12 +11,12 @@ using Xunit;
 namespace CloudDrive.Tests
 {
     /// <summary>
-    /// What the headless UI tests do to a window: find and click buttons, read its texts and let
-    /// the dispatcher run until a condition holds.
+    /// What the headless UI tests do to a window or a panel: find and click buttons, read its
+    /// texts and let the dispatcher run until a condition holds.
     /// </summary>
     static class Ui
     {
-        internal static Button FindButton(Window window, string text)
+        internal static Button FindButton(Control window, string text)
         {
             return window.GetLogicalDescendants().OfType<Button>().Single(b => (b.Content as string) == text);
         }

@@ -18,7 +18,7 @@ namespace AppUiFramework
         /// <summary>
         /// How a column's values compare: as text (ignoring case), as dates or as numbers.
         /// </summary>
-        public enum Type { String, Date, text = String, Text = String, Numeric, Int = Numeric }
+        public enum Type { String, Date, Numeric, text = String, Text = String, Int = Numeric }
 
         public readonly string Name;
         public readonly int Width;

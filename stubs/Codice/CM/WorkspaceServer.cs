@@ -34,11 +34,15 @@ namespace Codice.CM.WorkspaceServer
 
         /// <summary>
         /// The metadata folder of a workspace is the prefix, a dash and the workspace id, inside
-        /// the base folder.
+        /// the base folder; with no base folder (metadata not kept outside the workspaces), the
+        /// prefix inside the workspace's folder.
         /// </summary>
         public static string GetMetadataFolderPathForWorkspace(
             WorkspaceInfo wkInfo, string prefix, string baseDir)
         {
+            if (baseDir == null)
+                return Path.Combine(wkInfo.ClientPath, prefix);
+
             return Path.Combine(baseDir, prefix + "-" + wkInfo.Id);
         }
 
