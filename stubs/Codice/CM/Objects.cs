@@ -1,6 +1,7 @@
 // Stand-in for the maker's Codice.CM.Common library: the repository objects (repositories,
-// branches, changesets, labels), server names, errors, file stamps, local change kinds, workspace
-// shares, selectors and mount points. Only the members the project calls.
+// branches, changesets, labels, attributes, code reviews, deleted items), server names, errors,
+// file stamps, local change kinds, workspace shares, selectors and mount points. Only the members
+// the project calls.
 using System;
 using System.Collections.Generic;
 using System.IO;
