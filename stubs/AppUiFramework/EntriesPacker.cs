@@ -41,6 +41,22 @@ namespace AppUiFramework
             return result;
         }
 
+        /// <summary>
+        /// An entry row with no label: the control starts where the entries of a row with a label
+        /// of that width start.
+        /// </summary>
+        public static Panel CreateEntryHPanel(int firstColumnWidth, Control control)
+        {
+            return CreateEntriesHPanel(firstColumnWidth, new Panel(), control);
+        }
+
+        public static Panel CreateLeftAlignedButtonsPanel(params Button[] buttons)
+        {
+            Panel result = CreateHPanel(8, buttons);
+            result.HorizontalAlignment = HorizontalAlignment.Left;
+            return result;
+        }
+
         public static Panel CreateVPanel(params Control[] controls)
         {
             return CreateVPanel(0, controls);
@@ -76,10 +92,16 @@ namespace AppUiFramework
         }
     }
 
+}
+
+// The callers reach the DockPanel filler through the Avalonia.Controls namespace alone.
+namespace Avalonia.Controls
+{
     /// <summary>
     /// The order the sides are docked in; the center always comes last and fills what is left.
+    /// NonClient and LastAddedToCenter dock top, left, right, bottom.
     /// </summary>
-    public enum DockPanelChildrenOrder { LastAddedToCenter, LeftRightTopBottom }
+    public enum DockPanelChildrenOrder { NonClient, LastAddedToCenter, LeftRightTopBottom }
 
     public static class DockPanelExtensions
     {
@@ -100,13 +122,20 @@ namespace AppUiFramework
                 panel.Children.Add(center);
         }
 
+
         public static void AddChildren(this DockPanel panel,
+            Control top, Control left, Control center, Control right, Control bottom)
+        {
+            panel.AddChildren(new[] { top }, new[] { left }, center, new[] { right }, new[] { bottom });
+        }
+
+        public static DockPanel AddChildren(this DockPanel panel,
             Control top, Control left, Control center, Control right, Control bottom, DockPanelChildrenOrder order)
         {
-            if (order == DockPanelChildrenOrder.LastAddedToCenter)
+            if (order != DockPanelChildrenOrder.LeftRightTopBottom)
             {
                 panel.AddChildren(top, left, center, right, bottom);
-                return;
+                return panel;
             }
 
             Dock(panel, new[] { left }, Avalonia.Controls.Dock.Left);
@@ -116,12 +145,33 @@ namespace AppUiFramework
 
             if (center != null)
                 panel.Children.Add(center);
+
+            return panel;
         }
 
-        public static void AddChildren(this DockPanel panel,
-            Control top, Control left, Control center, Control right, Control bottom)
+        /// <summary>
+        /// With no center child, the docked children keep to their sides.
+        /// </summary>
+        public static void AddChildren<T>(this DockPanel panel,
+            T[] top, T[] left, T center, T[] right, T[] bottom) where T : Control
         {
-            panel.AddChildren(new[] { top }, new[] { left }, center, new[] { right }, new[] { bottom });
+            panel.LastChildFill = center != null;
+            panel.AddChildren((Control[])top, (Control[])left, (Control)center, (Control[])right, (Control[])bottom);
+        }
+
+        public static void AddChildren(this DockPanel panel, Control top, Control left, Control center)
+        {
+            panel.AddChildren(top, left, center, null, null);
+        }
+
+        public static void AddChildren(this DockPanel panel, Control[] top, Control[] left, Control center)
+        {
+            panel.AddChildren(top, left, center, null, null);
+        }
+
+        public static void AddChildren(this DockPanel panel, Control top, Control left, Control center, Control right)
+        {
+            panel.AddChildren(new[] { top }, new[] { left }, center, new[] { right });
         }
 
         public static void AddChildren(this DockPanel panel,

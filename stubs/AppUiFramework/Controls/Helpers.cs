@@ -1,13 +1,10 @@
 // Stand-in for the maker's AppUiFramework control helpers: uniform widths, finding a parent in the
-// visual tree, raising a window, "time ago" texts and a user's avatar (the user's initial in a
-// circle; the pictures can't be had).
+// visual tree, raising a window and "time ago" texts.
 using System;
 using System.Linq;
 
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Layout;
-using Avalonia.Media;
 using Avalonia.VisualTree;
 
 namespace AppUiFramework.Controls
@@ -30,34 +27,6 @@ namespace AppUiFramework.Controls
             foreach (Control control in controls)
                 control.MinWidth = width;
         }
-    }
-
-    public class AvatarImage : Border
-    {
-        public string UserName
-        {
-            get { return mUserName; }
-            set
-            {
-                mUserName = value;
-                mInitial.Text = string.IsNullOrEmpty(value) ? string.Empty : value.Substring(0, 1).ToUpperInvariant();
-            }
-        }
-
-        public AvatarImage()
-        {
-            CornerRadius = new CornerRadius(12);
-            Background = Brushes.LightGray;
-            mInitial = new TextBlock
-            {
-                HorizontalAlignment = HorizontalAlignment.Center,
-                VerticalAlignment = VerticalAlignment.Center
-            };
-            Child = mInitial;
-        }
-
-        string mUserName;
-        readonly TextBlock mInitial;
     }
 }
 
