@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 
@@ -8,6 +9,8 @@ using Avalonia.Threading;
 using Codice.Client.Common;
 using Codice.CM.Common;
 using Codice.LogWrapper;
+
+using PlasticGui;
 
 namespace CloudDrive.Monitoring
 {
@@ -124,6 +127,10 @@ namespace CloudDrive.Monitoring
                         MonitorCloudDriveWorkspace.Monitor(
                             driveWk, updateWorkspaceContentPeriod, workspaceToOpen, syncStatus, cancelToken);
                     }
+
+                    // A drive link's workspace opens once its list and its content are synced.
+                    if (workspaceToOpen != null && Directory.Exists(workspaceToOpen.WorkspacePath))
+                        FileSystemOperation.OpenInExplorer(workspaceToOpen.WorkspacePath);
 
                     cancelToken.WaitHandle.WaitOne(LOOP_INTERVAL);
                 }
