@@ -106,8 +106,7 @@ namespace CloudDrive
                     continue;
 
                 string key = ReadArgumentKey(args[i]);
-                // Only the text between the first and second '=' is kept: "--token=ab=c" gives
-                // "ab".
+                // The value is all after the first '=': "--token=ab=c" gives "ab=c".
                 string value = ReadArgumentValue(args[i]);
                 if (key == CLIENT_CONF_ARG)
                 {
@@ -229,7 +228,7 @@ namespace CloudDrive
 
         static string ReadArgumentValue(string argument)
         {
-            return argument.Split(EQUALS)[1];
+            return argument.Substring(argument.IndexOf(EQUALS) + 1);
         }
 
         string mClientConf = null;

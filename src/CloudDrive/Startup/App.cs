@@ -104,7 +104,8 @@ namespace CloudDrive.Startup
             catch (CmException ex)
             {
                 // The workspace is not created; the drive starts as usual.
-                mLog.ErrorFormat("Cannot create the workspace {0}: {1}", mArgs.WorkspaceNameToCreate, ex.Message);
+                mLog.ErrorFormat("Cannot create the workspace {0} connected to '{1}': {2}",
+                    mArgs.WorkspaceNameToCreate, mArgs.UVCSConnectionTarget, ex.KeyMessage);
                 StartCloudDrive(GetOrganizations.FromWorkspacesConfig());
             }
         }
