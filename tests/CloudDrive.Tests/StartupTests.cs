@@ -109,7 +109,7 @@ namespace CloudDrive.Tests
             }
         }
 
-        static string ReadShared(string file)
+        internal static string ReadShared(string file)
         {
             using (FileStream stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (StreamReader reader = new StreamReader(stream))

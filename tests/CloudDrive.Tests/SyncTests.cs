@@ -153,7 +153,7 @@ namespace CloudDrive.Tests
             StandInRepositories.Checkin(mRepository, head, tree, "carol", "files");
         }
 
-        static void WriteStoreFile(string text, params string[] path)
+        internal static void WriteStoreFile(string text, params string[] path)
         {
             List<string> relativePath = new List<string> { "organizations", "acme" };
             relativePath.AddRange(path);
@@ -172,9 +172,9 @@ namespace CloudDrive.Tests
         /// drive path. Each run sets the process-wide config as the program's start does, then
         /// runs the monitor until the condition holds and pauses it.
         /// </summary>
-        class Drive
+        internal class Drive
         {
-            internal readonly string DrivePath;
+            internal string DrivePath;
             internal SyncStatus Status;
 
             internal Drive(string root, string user)
@@ -194,14 +194,18 @@ namespace CloudDrive.Tests
                 return result;
             }
 
-            internal SyncStatus RunUntil(Func<bool> condition)
+            internal void Use()
             {
                 UserConfigFolder.Initialize(mConfigFolder);
                 ClientConfig.UseCloudDriveWorkingDir();
                 WorkspacesFile.SetName(Constants.CLOUD_DRIVE_WORKSPACES_FILE);
                 WorkspaceConfigFile.EnableWorkspaceMetadataOutsideWorkspaceFolder(
                     UserConfigFolder.GetSubFolder("wkspaces"));
+            }
 
+            internal SyncStatus RunUntil(Func<bool> condition, OpenWorkspaceLinkToProcess link = null)
+            {
+                Use();
                 Status = new SyncStatus();
 
                 using (CancellationTokenSource cancelTokenSource = new CancellationTokenSource())
@@ -209,7 +213,7 @@ namespace CloudDrive.Tests
                 {
                     MonitorCloudDrive.Start(
                         DrivePath, PERIOD, PERIOD, PERIOD, cancelTokenSource.Token, null,
-                        new OpenWorkspaceLinkToProcess(), Status, finishedEvent);
+                        link ?? new OpenWorkspaceLinkToProcess(), Status, finishedEvent);
 
                     bool bConditionMet;
                     DateTime limit = DateTime.UtcNow.AddSeconds(30);
