@@ -134,6 +134,8 @@ namespace CloudDrive.Welcome
         void FillCreateUGOSubscriptionPanel.INotify.Error(string message)
         {
             mProgressControls.ShowError(message);
+            mGetUnityOrganizationsRetryButton.IsVisible = true;
+            mGetDatacentersRetryButton.IsVisible = true;
         }
 
         void GetUnityOrganizations.INotify.Success(

@@ -49,6 +49,9 @@ namespace CloudDrive.Welcome.Operations
             CmConnection cmConnection,
             IOpenBrowser browser)
         {
+            lock (mSyncLock)
+                mbStop = false;
+
             // A new random id per attempt ties the browser authorization to this poll loop only.
             string sessionId = Guid.NewGuid().ToString();
 
