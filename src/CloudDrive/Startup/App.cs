@@ -56,7 +56,7 @@ namespace CloudDrive.Startup
             base.OnFrameworkInitializationCompleted();
         }
 
-        void Start(IClassicDesktopStyleApplicationLifetime desktop)
+        internal void Start(IClassicDesktopStyleApplicationLifetime desktop)
         {
             TraceTimer.Span startupTimer = TraceTimer.Create("App");
 
