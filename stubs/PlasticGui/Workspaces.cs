@@ -1,7 +1,8 @@
 // Stand-in for the maker's PlasticGui workspace-creation helpers: the proposed workspace name, the
-// input checks of names and paths, the short branch name, and saving a sign-in's profile, token
-// and client configuration (profiles.conf and tokens.conf in the user config folder: server,
-// working mode or user, user or token, tab-separated, one line per server).
+// input checks of names and paths, the short branch name, and saving a sign-in's profile (read
+// back for the user a server is signed in to as), token and client configuration (profiles.conf
+// and tokens.conf in the user config folder: server, working mode or user, user or token,
+// tab-separated, one line per server).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -125,6 +126,17 @@ namespace PlasticGui
         public static void SaveProfile(string server, SEIDWorkingMode mode, string user, string token)
         {
             ConfigFiles.Save(PROFILES_FILE, server, mode.ToString(), user);
+        }
+
+        /// <summary>
+        /// The user of the server's profile, or null when it has none.
+        /// </summary>
+        public static string GetUser(string server)
+        {
+            string file = UserConfigFolder.GetConfigFile(PROFILES_FILE);
+            string[] profile = File.Exists(file) ? File.ReadAllLines(file).Select(l => l.Split('\t'))
+                .FirstOrDefault(p => p.Length > 2 && p[0] == server) : null;
+            return profile?[2];
         }
 
         const string PROFILES_FILE = "profiles.conf";

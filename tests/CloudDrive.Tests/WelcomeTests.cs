@@ -51,21 +51,25 @@ namespace CloudDrive.Tests
         }
 
         [AvaloniaFact]
-        public void SignInWithTwoOrganizationsAsksForOneAndGoesBack()
+        public void SignInAsksForOneOfTwoOrganizationsOrGoesOnWithTheOneSharingAWorkspace()
         {
             WriteStoreFile("acme\teu\tann\nbeta\tus\tann", "organizations.txt");
-            Directory.CreateDirectory(StandInStore.GetPath("organizations", "beta"));
+            WriteStoreFile("1\t" + Guid.NewGuid(), "organizations", "beta", "repositories", "site", "repository.txt");
             Window wizard = SignIn(StartWizard(), "Continue");
-
-            Click(Visible(wizard, "Go back").Single());
-            SignIn(wizard, "Continue");
 
             ComboBox organizations = wizard.GetLogicalDescendants().OfType<ComboBox>().Single();
             Assert.Equal(new[] { "acme", "beta" }, organizations.Items.Cast<string>());
             organizations.SelectedIndex = 1;
             Click(Visible(wizard, "Continue").Single());
-
             RunJobsUntil(() => Texts(wizard).Contains("Create a workspace in beta"));
+
+            Click(Visible(wizard, "Go back").Single());
+            Click(Visible(wizard, "Go back").Single());
+            WriteStoreFile("site\tbob,ann", "organizations", "beta", "shares.txt");
+            SignIn(wizard, "OK");
+
+            Assert.Equal(new[] { "user=ann", "server=beta@cloud" },
+                File.ReadAllLines(UserConfigFolder.GetConfigFile("client.conf")));
         }
 
         [AvaloniaFact]

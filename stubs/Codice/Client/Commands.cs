@@ -159,7 +159,7 @@ namespace Codice.Client.Common
             List<WorkspaceShareInfo> result = new List<WorkspaceShareInfo>();
 
             foreach (string name in StandInRepositories.GetSharedRepositories(
-                mOrganization, UserInfo.Get().GetCurrentUserName() ?? string.Empty))
+                mOrganization, GetCallingUser() ?? string.Empty))
             {
                 StandInRepositories.Repository repository = StandInRepositories.FindByName(mOrganization, name);
                 if (repository != null)
@@ -222,8 +222,17 @@ namespace Codice.Client.Common
         public RepId CreateWorkspace(string name)
         {
             StandInRepositories.Repository repository = StandInRepositories.CreateRepository(mOrganization, name);
-            StandInRepositories.ShareRepository(mOrganization, name, UserInfo.Get().GetCurrentUserName());
+            StandInRepositories.ShareRepository(mOrganization, name, GetCallingUser());
             return new RepId(repository.Id, 0);
+        }
+
+        /// <summary>
+        /// The user the client signs in to this server as: the server's profile, which sign-in
+        /// saves, else client.conf's user.
+        /// </summary>
+        string GetCallingUser()
+        {
+            return ProfilesConfig.GetUser(mServer) ?? UserInfo.Get().GetCurrentUserName();
         }
 
         public void CreateUvcsConnection(RepId repId, string name, string path, string targetServer,
