@@ -107,6 +107,7 @@ namespace CloudDrive.Tests
         {
             WriteStoreFile(string.Empty, "organizations.txt");
             WriteStoreFile("acmegames\tg1", "unityorganizations.txt");
+            // A datacenters file that can't be read fails the step's first load.
             File.CreateSymbolicLink(StandInStore.GetPath("datacenters.txt"), StandInStore.GetPath("missing.txt"));
             Window wizard = SignIn(StartWizard(), "Retry");
 
