@@ -227,12 +227,12 @@ namespace Codice.Client.Common
         }
 
         /// <summary>
-        /// The user the client signs in to this server as: the server's profile, which sign-in
-        /// saves, else client.conf's user.
+        /// The user the client works as (client.conf's, or the one given for this run), else the
+        /// user of the server's profile, which sign-in saves before client.conf has a user.
         /// </summary>
         string GetCallingUser()
         {
-            return ProfilesConfig.GetUser(mServer) ?? UserInfo.Get().GetCurrentUserName();
+            return UserInfo.Get().GetCurrentUserName() ?? ProfilesConfig.GetUser(mServer);
         }
 
         public void CreateUvcsConnection(RepId repId, string name, string path, string targetServer,
