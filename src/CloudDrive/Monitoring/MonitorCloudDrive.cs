@@ -6,6 +6,8 @@ using System.Threading;
 using Avalonia.Threading;
 
 using Codice.Client.Common;
+using Codice.Client.Common.WebApi;
+using Codice.Client.Common.WebApi.Responses;
 using Codice.CM.Common;
 using Codice.LogWrapper;
 
@@ -143,8 +145,9 @@ namespace CloudDrive.Monitoring
         }
 
         /// <summary>
-        /// The servers to sync: the one client.conf names and those of the registered
-        /// workspaces, so a workspace is never dropped for want of its server.
+        /// The servers to sync: the one client.conf names, the user's cloud servers that the web
+        /// services list, and those of the registered workspaces, so a workspace is never dropped
+        /// for want of its server.
         /// </summary>
         static HashSet<string> GetCloudServers(List<DriveWorkspaceInfo> driveWks)
         {
@@ -154,6 +157,8 @@ namespace CloudDrive.Monitoring
             if (!string.IsNullOrEmpty(server))
                 result.Add(server);
 
+            result.UnionWith(GetUserCloudServers());
+
             foreach (DriveWorkspaceInfo driveWk in driveWks)
             {
                 if (driveWk.RepositoryInfo != null)
@@ -161,6 +166,20 @@ namespace CloudDrive.Monitoring
             }
 
             return result;
+        }
+
+        static List<string> GetUserCloudServers()
+        {
+            IPlasticWebRestApi restApi = new PlasticWebRestApi();
+            restApi.SetToken(BuildWebApiToken.FromUserPassword(UserInfo.Get().GetCurrentUserName(), null));
+
+            OrganizationsResponse response = restApi.GetCloudServers();
+
+            if (response.Error == null)
+                return response.CloudServers;
+
+            mLog.WarnFormat("Cannot get the cloud servers: {0}", response.Error.Message);
+            return new List<string>();
         }
 
         static void UpdateOrganizations(IAppTrayIcon appTrayIcon, HashSet<string> cloudServers)

@@ -42,6 +42,8 @@ namespace CloudDrive.Startup
             {
                 Source = new Uri("avares://AvaloniaEdit/Themes/Fluent/AvaloniaEdit.xaml")
             });
+            // The activity flyout is wider than the theme lets a flyout be.
+            Resources["FlyoutThemeMaxWidth"] = double.PositiveInfinity;
         }
 
         public override void OnFrameworkInitializationCompleted()
@@ -56,7 +58,7 @@ namespace CloudDrive.Startup
             base.OnFrameworkInitializationCompleted();
         }
 
-        void Start(IClassicDesktopStyleApplicationLifetime desktop)
+        internal void Start(IClassicDesktopStyleApplicationLifetime desktop)
         {
             TraceTimer.Span startupTimer = TraceTimer.Create("App");
 

@@ -136,8 +136,8 @@ namespace Codice.Client.Common.WebApi
         }
 
         /// <summary>
-        /// The cloud organizations of the token's user and their servers; a "UserNotFound" error
-        /// when the store doesn't know the user.
+        /// The cloud organizations of the token's user and the servers of those available; a
+        /// "UserNotFound" error when the store doesn't know the user.
         /// </summary>
         public OrganizationsResponse GetCloudServers()
         {
@@ -150,6 +150,7 @@ namespace Codice.Client.Common.WebApi
             {
                 Organizations = organizations,
                 CloudServers = organizations.ConvertAll(StandInAccounts.GetCloudServer)
+                    .FindAll(server => StandInAccounts.FindServer(server) != null)
             };
         }
 

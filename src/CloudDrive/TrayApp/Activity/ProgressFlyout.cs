@@ -64,7 +64,7 @@ namespace CloudDrive.TrayApp.Activity
 
         void Dispose()
         {
-            ((Panel)mDownloadNewVersionBar.Parent).Children.Remove(mDownloadNewVersionBar);
+            ((Panel)mDownloadNewVersionBar?.Parent)?.Children.Remove(mDownloadNewVersionBar);
 
             EventExceptionsCatcher.UnsetClosingEvent(
                 this,

@@ -43,6 +43,11 @@ namespace CloudDrive.TrayApp.SyncIssues
         }
 
         /// <summary>
+        /// Styled as an Expander, so the theme gives it the expander's header and body.
+        /// </summary>
+        protected override System.Type StyleKeyOverride { get { return typeof(Expander); } }
+
+        /// <summary>
         /// Forwards disposal to the actions button so its menu click handlers are detached; call it
         /// when the panel is discarded.
         /// </summary>
