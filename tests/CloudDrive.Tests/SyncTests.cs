@@ -138,19 +138,27 @@ namespace CloudDrive.Tests
 
         void Checkin(Dictionary<string, string> files)
         {
-            long head = GetHead();
-            Dictionary<string, RevisionInfo> tree = StandInRepositories.ReadTree(mRepository, head);
-            string tmpFile = Path.Combine(mRoot, "content.tmp");
+            Checkin(mRepository, files);
+        }
+
+        /// <summary>
+        /// Another user's changeset on the main branch: the files' new contents by path.
+        /// </summary>
+        internal static void Checkin(StandInRepositories.Repository repository, Dictionary<string, string> files)
+        {
+            long head = StandInRepositories.GetMainBranch(repository).Changeset;
+            Dictionary<string, RevisionInfo> tree = StandInRepositories.ReadTree(repository, head);
+            string tmpFile = Path.Combine(StartupTests.NewFolder(), "content.tmp");
 
             foreach (KeyValuePair<string, string> file in files)
             {
                 File.WriteAllText(tmpFile, file.Value);
                 string hash = StandInRepositories.ComputeHash(tmpFile);
-                StandInRepositories.WriteContent(mRepository, hash, tmpFile);
+                StandInRepositories.WriteContent(repository, hash, tmpFile);
                 tree[file.Key] = RevisionInfo.ForFile(hash, new FileInfo(tmpFile).Length);
             }
 
-            StandInRepositories.Checkin(mRepository, head, tree, "carol", "files");
+            StandInRepositories.Checkin(repository, head, tree, "carol", "files");
         }
 
         static void WriteStoreFile(string text, params string[] path)

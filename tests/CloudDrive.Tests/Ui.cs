@@ -37,6 +37,8 @@ namespace CloudDrive.Tests
             DateTime limit = DateTime.UtcNow.AddSeconds(10);
             while (!condition() && DateTime.UtcNow < limit)
             {
+                // Due timers are only run after a job.
+                Dispatcher.UIThread.Post(() => { });
                 Dispatcher.UIThread.RunJobs();
                 Thread.Sleep(20);
             }

@@ -58,7 +58,7 @@ namespace CloudDrive.Startup
             base.OnFrameworkInitializationCompleted();
         }
 
-        internal void Start(IClassicDesktopStyleApplicationLifetime desktop)
+        void Start(IClassicDesktopStyleApplicationLifetime desktop)
         {
             TraceTimer.Span startupTimer = TraceTimer.Create("App");
 
