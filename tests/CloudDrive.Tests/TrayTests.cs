@@ -8,6 +8,7 @@ using System.Threading;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input.Platform;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
 using Avalonia.VisualTree;
@@ -137,7 +138,7 @@ namespace CloudDrive.Tests
             Assert.Contains("Opening '" + docs + "'", LogMessages());
 
             Click(actions, "Copy to clipboard");
-            RunJobsUntil(() => TopLevel.GetTopLevel(dialog).Clipboard.GetTextAsync().Result?.Contains("readme.txt") == true);
+            RunJobsUntil(() => TopLevel.GetTopLevel(dialog).Clipboard.TryGetTextAsync().Result?.Contains("readme.txt") == true);
             Ui.Click(FindButton(dialog, "Close"));
         }
 
