@@ -42,6 +42,8 @@ namespace CloudDrive.Startup
             {
                 Source = new Uri("avares://AvaloniaEdit/Themes/Fluent/AvaloniaEdit.xaml")
             });
+            // The activity flyout is wider than the theme lets a flyout be.
+            Resources["FlyoutThemeMaxWidth"] = double.PositiveInfinity;
         }
 
         public override void OnFrameworkInitializationCompleted()
