@@ -180,6 +180,18 @@ namespace CloudDrive.Tests
         /// drive path. Each run sets the process-wide config as the program's start does, then
         /// runs the monitor until the condition holds and pauses it.
         /// </summary>
+        /// <summary>
+        /// The config folder as the program's start sets it up before the UI starts.
+        /// </summary>
+        internal static void UseConfigFolder(string configFolder)
+        {
+            UserConfigFolder.Initialize(configFolder);
+            ClientConfig.UseCloudDriveWorkingDir();
+            WorkspacesFile.SetName(Constants.CLOUD_DRIVE_WORKSPACES_FILE);
+            WorkspaceConfigFile.EnableWorkspaceMetadataOutsideWorkspaceFolder(
+                UserConfigFolder.GetSubFolder("wkspaces"));
+        }
+
         internal class Drive
         {
             internal string DrivePath;
@@ -204,11 +216,7 @@ namespace CloudDrive.Tests
 
             internal void Use()
             {
-                UserConfigFolder.Initialize(mConfigFolder);
-                ClientConfig.UseCloudDriveWorkingDir();
-                WorkspacesFile.SetName(Constants.CLOUD_DRIVE_WORKSPACES_FILE);
-                WorkspaceConfigFile.EnableWorkspaceMetadataOutsideWorkspaceFolder(
-                    UserConfigFolder.GetSubFolder("wkspaces"));
+                UseConfigFolder(mConfigFolder);
             }
 
             internal SyncStatus RunUntil(Func<bool> condition, OpenWorkspaceLinkToProcess link = null)

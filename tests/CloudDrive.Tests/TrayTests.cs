@@ -61,12 +61,7 @@ namespace CloudDrive.Tests
                 "updateworkspacecontentperiod=00:00:00.05"
             });
 
-            // As the program's start does before the UI starts.
-            UserConfigFolder.Initialize(configFolder);
-            ClientConfig.UseCloudDriveWorkingDir();
-            WorkspacesFile.SetName(Constants.CLOUD_DRIVE_WORKSPACES_FILE);
-            WorkspaceConfigFile.EnableWorkspaceMetadataOutsideWorkspaceFolder(
-                UserConfigFolder.GetSubFolder("wkspaces"));
+            SyncTests.UseConfigFolder(configFolder);
         }
 
         [AvaloniaFact]

@@ -43,11 +43,7 @@ namespace CloudDrive.Tests
 
             mLifetime.Exit += (sender, e) => mIsShutDown = true;
 
-            UserConfigFolder.Initialize(Path.Combine(mRoot, "config"));
-            ClientConfig.UseCloudDriveWorkingDir();
-            WorkspacesFile.SetName(Constants.CLOUD_DRIVE_WORKSPACES_FILE);
-            WorkspaceConfigFile.EnableWorkspaceMetadataOutsideWorkspaceFolder(
-                UserConfigFolder.GetSubFolder("wkspaces"));
+            SyncTests.UseConfigFolder(Path.Combine(mRoot, "config"));
         }
 
         [AvaloniaFact]
