@@ -119,7 +119,7 @@ namespace LibraryExample
             mFiltersPanel.SetData(
                 users, users.Find(u => u.FullName == me),
                 branches, branches.Find(b => workingBranch != null && b.Guid == workingBranch.GUID),
-                users);
+                users.ConvertAll(u => new UserFilterModel(u.ResolvedUser)));
             mFiltersPanel.LoadConfiguration();
 
             ApplyFilter();

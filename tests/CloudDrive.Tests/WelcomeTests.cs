@@ -181,6 +181,29 @@ namespace CloudDrive.Tests
         }
 
         [AvaloniaFact]
+        public void ModeChosenAfterARefusedNameIsTheOnlyOneCheckedAndTheOneCreated()
+        {
+            Window wizard = SignIn(StartWizard(), "Create workspace");
+            RunJobsUntil(() => Editable(wizard).Text == "docs");
+            RadioButton withConnection = (RadioButton)Visible(wizard, "Workspace with UVCS connection").Single();
+            RadioButton withoutConnection = (RadioButton)Visible(wizard, "Workspace without connection").Single();
+
+            withoutConnection.IsChecked = true;
+            Click(withoutConnection);
+            Click(Visible(wizard, "Create workspace").Single());
+            RunJobsUntil(() => Texts(wizard).Contains("The workspace name can't be empty."));
+            withConnection.IsChecked = true;
+            Click(withConnection);
+            Assert.False(withoutConnection.IsChecked);
+
+            Editable(wizard).Text = "notes";
+            Click(Visible(wizard, "Create workspace").Single());
+            RunJobsUntil(() => Visible(wizard, "OK").Length == 1);
+
+            Assert.True(File.Exists(StandInStore.GetPath("organizations", "acme", "repositories", "notes", "uvcsconnection.txt")));
+        }
+
+        [AvaloniaFact]
         public void ChosenFolderStartsTheDriveOnTheNewWorkspace()
         {
             string configFile = UserConfigFolder.GetConfigFile(Constants.CLOUD_DRIVE_CONFIG_FILE);

@@ -1,6 +1,7 @@
 // Stand-in for the maker's AppUiFramework radio selector: a radio button with a tip below it. The
-// owner checks and unchecks the selectors itself; a click that checks one tells the owner.
+// selectors that one owner builds are one choice; a click that checks one tells the owner.
 using System;
+using System.Runtime.CompilerServices;
 
 using Avalonia.Controls;
 using Avalonia.Interactivity;
@@ -17,7 +18,7 @@ namespace AppUiFramework.Controls
         {
             mOnSelected = onSelected;
 
-            RadioButton = new RadioButton { Content = text, GroupName = Guid.NewGuid().ToString() };
+            RadioButton = new RadioButton { Content = text, GroupName = GetGroupName(onSelected) };
             RadioButton.Click += RadioButton_Click;
 
             TextBlock tipText = TextBlocks.CreateMultilineTextBlock(tip);
@@ -48,6 +49,13 @@ namespace AppUiFramework.Controls
                 mOnSelected(this);
         }
 
+        static string GetGroupName(Action<RadioButtonSelectorPanel> onSelected)
+        {
+            return mGroupNames.GetValue(onSelected.Target ?? onSelected.Method, owner => Guid.NewGuid().ToString());
+        }
+
         readonly Action<RadioButtonSelectorPanel> mOnSelected;
+
+        static readonly ConditionalWeakTable<object, string> mGroupNames = new ConditionalWeakTable<object, string>();
     }
 }
