@@ -85,8 +85,9 @@ namespace CloudDrive
             List<NativeMenuItem> result = new List<NativeMenuItem>(menuItems.Count);
             foreach (NativeMenuItem item in menuItems)
             {
-                // The match is case-sensitive, and any header containing this text is dropped.
-                if (item.Header.Contains("Avalonia"))
+                // The match is case-sensitive, and any header containing this text is dropped,
+                // but for the Quit item, which is renamed below.
+                if (item.Header.Contains("Avalonia") && !item.Header.Contains("Quit"))
                     // Item: "About Avalonia" would appear without this test.
                     continue;
 

@@ -182,9 +182,9 @@ namespace CloudDrive
 
                 if (key == SLEEP_DEBUG_ARG)
                 {
-                    // int.Parse throws on a non-numeric value, and that exception escapes the
-                    // constructor.
-                    mSleepInMilliseconds = int.Parse(value);
+                    // A non-numeric value is ignored.
+                    if (int.TryParse(value, out int sleepInMilliseconds))
+                        mSleepInMilliseconds = sleepInMilliseconds;
                     continue;
                 }
             }

@@ -23,7 +23,7 @@ namespace CloudDrive
             string organizationName = GetSegmentValue(uri.Segments[1]);
             string workspaceName = GetSegmentValue(uri.Segments[2]);
 
-            // An empty segment passes the folder-name check, so the returned names can be null.
+            // An empty segment fails the folder-name check, so the returned names are never empty.
             if (!IsFolderName(organizationName) || !IsFolderName(workspaceName))
                 return null;
 
@@ -33,7 +33,7 @@ namespace CloudDrive
         static bool IsFolderName(string value)
         {
             if (string.IsNullOrEmpty(value))
-                return true;
+                return false;
 
             if (value == "." || value == "..")
                 return false;

@@ -71,7 +71,8 @@ namespace CloudDrive
                     if (string.IsNullOrEmpty(plasticServer.Organization))
                         continue;
 
-                    organizations.Add(plasticServer.Organization);
+                    if (!organizations.Contains(plasticServer.Organization))
+                        organizations.Add(plasticServer.Organization);
                 }
                 catch (Exception ex)
                 {

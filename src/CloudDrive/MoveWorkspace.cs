@@ -30,9 +30,17 @@ namespace CloudDrive
 
                 Directory.Move(wkInfo.ClientPath, newPath);
 
-                // If this step throws after the move, the folder is already at newPath, yet the
-                // method still returns false.
-                newWkInfo = workspaceHandler.ChangeWorkspaceLocation(wkInfo, newPath);
+                // If this step throws after the move, the folder is moved back to where the
+                // registration still points, and the method returns false.
+                try
+                {
+                    newWkInfo = workspaceHandler.ChangeWorkspaceLocation(wkInfo, newPath);
+                }
+                catch
+                {
+                    Directory.Move(newPath, wkInfo.ClientPath);
+                    throw;
+                }
 
                 return true;
             }

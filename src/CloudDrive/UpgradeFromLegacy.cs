@@ -66,7 +66,7 @@ namespace CloudDrive
             {
                 mLog.Debug("Upgrade cannot be completed and the workspace is deleted.");
 
-                wkHandler.DeleteWorkspace(existingWkInfo, false);
+                wkHandler.DeleteWorkspace(tempWkInfo, false);
                 SafeDirectoryDeleteRecursive.Delete(tempWkInfo.ClientPath);
                 return false;
             }

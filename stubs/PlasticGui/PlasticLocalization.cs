@@ -180,7 +180,6 @@ namespace PlasticGui
             Port,
             PrivacyPolicy,
             PrivacyPolicyAndToS,
-            PrivacyPolicyAndToSUrl,
             ProgressLoadingBranchForRepo,
             ProgressReadingRepositories,
             ProxyDoesNotExistErrorMessageFormat,

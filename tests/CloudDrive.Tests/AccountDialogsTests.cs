@@ -14,11 +14,13 @@ using Xunit;
 
 using static CloudDrive.Tests.Ui;
 
+using AppUiFramework.Controls;
 using Codice.Client.Common;
 using Codice.Client.Common.Connection.AskCredentialsToUser;
 using Codice.Client.Common.WebApi;
 using Codice.CM.Common;
 using Codice.Utils;
+using PlasticGui;
 using PlasticGui.WorkspaceWindow.Home;
 using PlasticAvalonia.Home.Repositories.Accounts.CreateAccount;
 using PlasticAvalonia.Ui;
@@ -48,9 +50,18 @@ namespace CloudDrive.Tests
         {
             Task<CreateAccountDialog.CreateAccountResult> result = OpenAccountDialog(out Window dialog);
 
+            TrayTests.LogMessages();
+            MultiLinkLabel statement = dialog.GetLogicalDescendants().OfType<MultiLinkLabel>()
+                .Single(l => l.TextBlocks.Any(t => t.Text.StartsWith("We use your email")));
+            Click(statement.Buttons.Single(b => (string)b.Content == "Terms of Service"));
+            Assert.Contains("Opening '" + UnityUrl.DevOps.GetTermsOfService() + "'", TrayTests.LogMessages());
+
             Box(dialog, "Email address").Text = "cat@acme.com";
             Box(dialog, "Password").Text = "pw";
             Click(FindButton(dialog, "Sign in"));
+            // The fields can't be edited while the organizations are looked up.
+            Assert.False(Box(dialog, "Email address").IsEnabled);
+            Assert.False(Box(dialog, "Password").IsEnabled);
             RunJobsUntil(() => result.IsCompleted);
 
             Assert.Equal(UserAccount.Type.Cloud, result.Result.Type);

@@ -76,6 +76,7 @@ namespace CloudDrive.Tests
             Assert.Null(mView.Date);
             Assert.Null(mConfig.BranchesViewFilters.DateFilter);
             Assert.Empty(date.FilterButton.FilterText);
+            Assert.Null(date.FilterButton.FilterTooltipText);
         }
 
         [AvaloniaFact]
@@ -98,6 +99,7 @@ namespace CloudDrive.Tests
             Click(branch.FilterPopup.FilterCurrentObjectButton);
             Assert.Equal(new[] { 1L }, panel.GetSelectedBranches());
             Assert.Equal("Working branch", mConfig.BranchesViewFilters.BranchFilter.FilterName);
+            Assert.False(Rows(branch.FilterPopup)[0].CheckBox.IsChecked);
 
             Click(FindButton(branch.FilterPopup, "Reset"));
             Assert.Equal(new[] { 1L, 5L }, panel.GetSelectedBranches());

@@ -42,6 +42,9 @@ namespace CloudDrive.Tests
             ClickLater(parent, "Yes");
             Assert.Equal(GuiMessage.GuiMessageResponseButton.Positive, messages.ShowYesNoCancelQuestion("t", "Save?"));
 
+            ClickLater(parent, "No");
+            Assert.Equal(GuiMessage.GuiMessageResponseButton.Neutral, messages.ShowYesNoCancelQuestion("t", "Save?"));
+
             ClickLater(parent, "Keep both");
             Assert.Equal(GuiMessage.GuiMessageResponseButton.Neutral,
                 messages.ShowQuestion("t", "Replace?", "Replace", "Keep both", "Skip"));
@@ -121,6 +124,7 @@ namespace CloudDrive.Tests
         {
             Assert.False(PlatformIdentifier.IsMac());
             Assert.Equal(new KeyGesture(Key.S, KeyModifiers.Control), GetPlasticShortcut.ForSave());
+            Assert.Equal(new KeyGesture(Key.F5), GetPlasticShortcut.ForMainMenuAction(MainMenuAction.Refresh));
 
             string macText = PlasticLocalization.GetString(PlasticLocalization.Name.ShortcutSaveMac);
             Assert.Equal(new KeyGesture(Key.S, KeyModifiers.Meta), GetPlasticShortcut.TryBuildKeyGesture(macText));

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 
+using Codice.Client.Commands;
 using Codice.Client.Common;
 using Codice.CM.Common;
 using Codice.CM.WorkspaceServer;
@@ -58,6 +59,20 @@ namespace CloudDrive.Tests
 
             Assert.Empty(WorkspaceDataStore.Get().GetWorkspaces());
             Assert.False(Directory.Exists(Path.Combine(mAlice.DrivePath, "acme")));
+        }
+
+        [Fact]
+        public void WorkspaceThatCannotBeMovedIsMadeAgainAtItsPlace()
+        {
+            string wkPath = mAlice.SyncDocs();
+
+            // Registered at another folder of the drive, which is gone, as is the workspace's own.
+            WorkspaceInfo wk = WorkspaceDataStore.Get().GetWorkspaces().Single();
+            CmConnection.Get().GetWorkspaceHandler().ChangeWorkspaceLocation(wk, Path.Combine(mAlice.DrivePath, "Personal"));
+            Directory.Delete(wkPath, true);
+
+            mAlice.RunUntil(() => File.Exists(Path.Combine(wkPath, "readme.txt")));
+            Assert.Equal(wkPath, WorkspaceDataStore.Get().GetWorkspaces().Single().ClientPath);
         }
 
         [Fact]

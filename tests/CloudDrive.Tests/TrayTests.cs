@@ -240,6 +240,15 @@ namespace CloudDrive.Tests
         }
 
         [AvaloniaFact]
+        public void AppMenuPutsAboutAndWebsiteBeforeTheDefaultQuitItemRenamed()
+        {
+            Start(new NativeMenu { new NativeMenuItem("About Avalonia"), new NativeMenuItem("Quit Avalonia") });
+
+            Assert.Equal(new[] { "About BranoMex", "BranoMex Website...", "Quit BranoMex" },
+                NativeMenu.GetMenu(mApp).Items.OfType<NativeMenuItem>().Select(i => i.Header));
+        }
+
+        [AvaloniaFact]
         public void AboutOpensTheAboutDialogAndQuitStopsSyncingAndEnds()
         {
             Start();
@@ -278,18 +287,21 @@ namespace CloudDrive.Tests
                 log4net.LogManager.GetRepository(typeof(Codice.LogWrapper.LogManager).Assembly), mLog);
         }
 
-        static string[] LogMessages()
+        internal static string[] LogMessages()
         {
             return mLog.GetEvents().Select(e => e.RenderedMessage).ToArray();
         }
 
         /// <summary>
         /// As the desktop starts the application; message boxes are owned by its hidden window.
+        /// The desktop may give the application its default menu.
         /// </summary>
-        void Start()
+        void Start(NativeMenu appMenu = null)
         {
             mLifetime = TestLifetime.Create(out IClassicDesktopStyleApplicationLifetime lifetime);
             mApp = new App { ApplicationLifetime = lifetime };
+            if (appMenu != null)
+                NativeMenu.SetMenu(mApp, appMenu);
             mApp.OnFrameworkInitializationCompleted();
 
             mTrayIcon = TrayIcon.GetIcons(mApp).Single();

@@ -41,14 +41,13 @@ namespace CloudDrive.Monitoring
             if (cancelToken.IsCancellationRequested)
                 return false;
 
-            // The short-circuit means the organization cleanup runs only when the first pass
-            // reported no changes. It is skipped for this round whenever any organization was
-            // updated.
-            hasChanges = hasChanges || DeleteForOutOfDateCloudServers(
+            // The organization cleanup runs every round, whether or not the first pass reported
+            // changes.
+            hasChanges = DeleteForOutOfDateCloudServers(
                 driveWks,
                 cloudServers,
                 cloudDriveRootPath,
-                cancelToken);
+                cancelToken) || hasChanges;
 
             SortWorkspacesIfNeeded(driveWks, workspaceToOpen);
 
@@ -359,7 +358,8 @@ namespace CloudDrive.Monitoring
 
                     TryDeleteOrganizationFolderIfEmpty(previousWorkspacePath, cloudDriveRootPath);
 
-                    BackupExistingDirectory(wkPath);
+                    if (Directory.Exists(wkPath))
+                        BackupExistingDirectory(wkPath);
 
                     newWkInfo = CreateNewCloudDriveWorkspace(wkPath, wkInfo.RepositoryInfo);
 

@@ -133,9 +133,9 @@ namespace CloudDrive.Monitoring
                 }
                 else
                 {
-                    // Suffixes stack on the previous result: "wk" becomes "wk-clouddrive", then
-                    // "wk-clouddrive-clouddrive-1" if both are taken.
-                    result = result + "-" + suffix + "-" + curTry;
+                    // Each try starts from the base name: "wk" becomes "wk-clouddrive", then
+                    // "wk-clouddrive-1" if both are taken.
+                    result = wkName + "-" + suffix + "-" + curTry;
                 }
 
                 curTry++;

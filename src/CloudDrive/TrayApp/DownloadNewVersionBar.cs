@@ -230,10 +230,6 @@ namespace CloudDrive.TrayApp
             mStatusButton.Padding = AppUiFramework.ControlBuilder.Margin.DefaultLeft;
 
             mTooltipTextBlock = TextBlocks.CreateTextBlock(string.Empty);
-            // The tooltip uses the icon font, matching the glyph style of the status icon it
-            // belongs to.
-            mTooltipTextBlock.FontFamily = ThemeFontFamilies.GetFontFamily(
-                ThemeFontFamilies.Name.PlasticIconsFont);
 
             ToolTip.SetTip(mStatusButton, mTooltipTextBlock);
 

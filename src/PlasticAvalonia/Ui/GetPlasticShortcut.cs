@@ -903,7 +903,8 @@ namespace PlasticAvalonia.Ui
         /// </summary>
         private static readonly Dictionary<MainMenuAction, PlasticLocalization.Name>
             mMainMenuActionShortcuts = new() {
-                {MainMenuAction.Refresh, PlasticLocalization.Name.ShortcutRefreshMac},
+                {MainMenuAction.Refresh, PlatformIdentifier.IsWindows() ? PlasticLocalization.Name.ShortcutRefreshWin :
+                    PlatformIdentifier.IsMac() ? PlasticLocalization.Name.ShortcutRefreshMac : PlasticLocalization.Name.ShortcutRefreshLinux},
                 {MainMenuAction.NewAction, PlasticLocalization.Name.MainMenuShortcutNew},
                 {MainMenuAction.OpenAction, PlasticLocalization.Name.MainMenuShortcutOpen},
                 {MainMenuAction.OpenInNewWindow, PlasticLocalization.Name.MainMenuShortcutOpenInNewWindow},

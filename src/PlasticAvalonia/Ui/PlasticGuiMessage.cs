@@ -248,7 +248,7 @@ namespace PlasticAvalonia.Ui
         }
 
         /// <summary>
-        /// Yes maps to Positive, and both No and Cancel map to Cancel. None maps to Neutral, which
+        /// Yes maps to Positive, No to Neutral and Cancel to Cancel. None maps to Neutral too, which
         /// is what a custom neutral button is read as here. Any other result falls back to
         /// Positive.
         /// </summary>
@@ -265,7 +265,7 @@ namespace PlasticAvalonia.Ui
                     response = GuiMessageResponseButton.Positive;
                     break;
                 case DialogResult.No:
-                    response = GuiMessageResponseButton.Cancel;
+                    response = GuiMessageResponseButton.Neutral;
                     break;
                 case DialogResult.None:
                     response = GuiMessageResponseButton.Neutral;

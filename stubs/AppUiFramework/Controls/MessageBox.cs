@@ -50,8 +50,8 @@ namespace AppUiFramework.Controls
         }
 
         /// <summary>
-        /// The positive button answers Yes, the neutral one None and the negative one No; a null
-        /// text leaves its button out.
+        /// The positive button answers Yes, the neutral one None and the negative one Cancel; a
+        /// null text leaves its button out.
         /// </summary>
         public static DialogResult ShowCustomMessage(
             Window parent, string title, string message,
@@ -99,7 +99,7 @@ namespace AppUiFramework.Controls
             if (neutral != null)
                 result.Add((neutral, DialogResult.None));
             if (negative != null)
-                result.Add((negative, DialogResult.No));
+                result.Add((negative, DialogResult.Cancel));
 
             return result;
         }

@@ -151,19 +151,6 @@ namespace AppUiFramework.Theme
         }
     }
 
-    public static class ThemeFontFamilies
-    {
-        public enum Name { PlasticIconsFont }
-
-        /// <summary>
-        /// The icon font can't be had; the default font stands in for it.
-        /// </summary>
-        public static FontFamily GetFontFamily(Name name)
-        {
-            return FontFamily.Default;
-        }
-    }
-
     public static class ThemeMetrics
     {
         public enum Name { LinkLabel_HeightOneLine, LinkLabelFontSize, TextBlockMinHeight }

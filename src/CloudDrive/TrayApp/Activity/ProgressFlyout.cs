@@ -196,15 +196,14 @@ namespace CloudDrive.TrayApp.Activity
             // below it.
             if (PlatformIdentifier.IsMac())
             return new PixelPoint(
-                workingArea.Width - 1,
+                workingArea.Right - 1,
                 workingArea.Y);
 
             // Elsewhere the anchor is the bottom-right, offset left by the window width, and the
-            // flyout opens above it. Width and Height of the working area are used without its X
-            // and Y offset.
+            // flyout opens above it. The working area's edges include its X and Y offset.
             return new PixelPoint(
-                workingArea.Width - (int)window.Width - 1,
-                workingArea.Height - 1);
+                workingArea.Right - (int)window.Width - 1,
+                workingArea.Bottom - 1);
         }
 
         static PlacementMode GetFlyoutPlacement()

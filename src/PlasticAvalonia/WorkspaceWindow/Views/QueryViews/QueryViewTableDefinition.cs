@@ -416,7 +416,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
                         PlasticLocalization.Name.HeaderBranch),
                     BuildPlasticTableComparer<object>.Build(
                         PlasticTableColumn.Type.String,
-                        delegate(object objectInfo) { return GetBranch(objectInfo); }));
+                        delegate(object objectInfo) { return GetBranch(getRepositorySpec.Get(), objectInfo); }));
 
                 comparers.Add(
                     PlasticLocalization.GetString(
@@ -441,11 +441,12 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
                 return ((ChangesetInfo)GetRepObjectInfo(objectInfo)).ChangesetId;
             }
 
-            static string GetBranch(object objectInfo)
+            static string GetBranch(RepositorySpec repSpec, object objectInfo)
             {
-                // The branch id is turned into text, so this column sorts as strings and not by
-                // number.
-                return ((ChangesetInfo)GetRepObjectInfo(objectInfo)).BranchId.ToString();
+                // The branch is sorted by the name the column shows, resolved through
+                // BranchInfoCache.
+                return BranchInfoCache.GetBranch(
+                    repSpec, ((ChangesetInfo)GetRepObjectInfo(objectInfo)).BranchId)?.Name;
             }
 
         

@@ -186,7 +186,7 @@ namespace PlasticAvalonia.Home.Repositories.Accounts.CreateAccount
             EventExceptionsCatcher.UnsetClosingEvent(
                 this, Window_Closing, mEventsTranslator);
 
-            EventExceptionsCatcher.SetKeyDownEvent(
+            EventExceptionsCatcher.UnsetKeyDownEvent(
                 this, Dialog_KeyDown, mEventsTranslator);
         }
 

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 using Avalonia.Controls;
 using Avalonia.Layout;
 
@@ -20,20 +22,24 @@ namespace PlasticAvalonia.Home.Repositories.Accounts.CreateAccount
         internal static Control Create()
         {
             // The order matters: the MultiLinkLabel constructor below takes, in turn, the
-            // localized text, its link string, and the privacy policy address.
+            // localized text, its link strings, and the privacy policy and terms of service
+            // addresses.
             string[] texts = new string[]
             {
                 PlasticLocalization.GetString(
                     PlasticLocalization.Name.PrivacyPolicyAndToS),
                 PlasticLocalization.GetString(
-                    PlasticLocalization.Name.PrivacyPolicyAndToSUrl),
-                UnityUrl.DevOps.GetPrivacyPolicy()
+                    PlasticLocalization.Name.PrivacyPolicy),
+                UnityUrl.DevOps.GetPrivacyPolicy(),
+                PlasticLocalization.GetString(
+                    PlasticLocalization.Name.TermsOfService),
+                UnityUrl.DevOps.GetTermsOfService()
             };
 
             MultiLinkLabel label = new(
                 texts[0],
-                texts[1],
-                texts[2]);
+                new List<string> { texts[1], texts[3] },
+                new List<string> { texts[2], texts[4] });
 
             SetLinkLabelStyle(label);
 

@@ -285,9 +285,8 @@ namespace PlasticAvalonia.Home.Repositories.Accounts.CreateAccount
                     break;
             }
 
-            // The password error label is only visible in SignIn. In server mode password
-            // validation messages are set but not shown.
-            mPasswordNotificationLabel.IsVisible = mode == Mode.SignIn;
+            // The password error label is visible in both modes, so a refused password is shown.
+            mPasswordNotificationLabel.IsVisible = true;
             mForgotPasswordLink.IsVisible = mode != Mode.SignInToSpecificServer;
             mSignInTermsAndPrivacyArea.IsVisible = mode != Mode.SignInToSpecificServer;
 
@@ -341,6 +340,10 @@ namespace PlasticAvalonia.Home.Repositories.Accounts.CreateAccount
 
             mValidationArea = new ValidationArea();
 
+            // The text boxes are made before the array below takes them.
+            Panel userNameArea = CreateUserNameArea(userName);
+            Panel passwordArea = CreatePasswordArea();
+
             // These controls are the ones the progress controls work with while an operation is
             // running. Both progress objects share the same validation area, so errors from either
             // appear in one place.
@@ -370,8 +373,8 @@ namespace PlasticAvalonia.Home.Repositories.Accounts.CreateAccount
             Children.Add(CreateSwitchViewArea());
             Children.Add(mSSOSeparator);
 
-            Children.Add(CreateUserNameArea(userName));
-            Children.Add(CreatePasswordArea());
+            Children.Add(userNameArea);
+            Children.Add(passwordArea);
             Children.Add(mSignInButton);
 
             Children.Add(mSignInTermsAndPrivacyArea);
@@ -436,7 +439,7 @@ namespace PlasticAvalonia.Home.Repositories.Accounts.CreateAccount
                 CreateMultilineTextBlock(string.Empty);
             mPasswordNotificationLabel.Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.TextBox_Text_Error);
             mPasswordNotificationLabel.MinHeight = NOTIFICATION_LABEL_HEIGHT;
-            // Hidden until SwitchMode decides visibility by mode.
+            // Hidden until SwitchMode shows it.
             mPasswordNotificationLabel.IsVisible = false;
 
             mForgotPasswordLink = ControlBuilder.Buttons.CreateLinkLabel(

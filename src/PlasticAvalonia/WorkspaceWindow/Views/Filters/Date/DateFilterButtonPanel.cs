@@ -95,6 +95,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.Date
                 mConfig.SetCurrentFilter(lastFilter);
                 return;
             }
+
+            mFilterButton.FilterText = GetFilterText(mConfig.GetCurrentFilter());
+            mFilterButton.FilterTooltipText = GetEffectiveFilterText(mConfig.GetCurrentFilter());
         }
 
         string GetFilterText(Codice.Client.BaseCommands.LayoutFilters.DateFilter dateFilter)

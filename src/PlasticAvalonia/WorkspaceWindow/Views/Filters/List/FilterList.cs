@@ -80,6 +80,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.List
             }
 
             mFilterPopup.UpdateButtonsEnabled(filter);
+            RedrawRealizedItems();
         }
 
         internal IEnumerable<TModel> GetSelected()

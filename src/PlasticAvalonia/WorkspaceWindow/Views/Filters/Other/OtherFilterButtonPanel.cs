@@ -84,8 +84,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.Other
     }
 
     /// <summary>
-    /// Clearing turns every display option off; then it saves, syncs the popup checkboxes and
-    /// refreshes the view, in that order.
+    /// Clearing turns every display option off; then it saves, syncs the popup checkboxes and the
+    /// button text and refreshes the view, in that order.
     /// </summary>
     void FilterButton_OnClearFilterClick(object sender, RoutedEventArgs e)
     {
@@ -96,6 +96,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.Other
       mConfig.Save(mWkInfo);
 
       mFilterPopup.ResetFilterSelection();
+      UpdateFilterButtonText();
 
       mFilterableView.ApplyFilter();
     }
