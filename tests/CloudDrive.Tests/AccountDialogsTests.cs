@@ -50,11 +50,14 @@ namespace CloudDrive.Tests
         {
             Task<CreateAccountDialog.CreateAccountResult> result = OpenAccountDialog(out Window dialog);
 
-            TrayTests.LogMessages();
+            log4net.Appender.MemoryAppender log = new log4net.Appender.MemoryAppender();
+            log4net.Config.BasicConfigurator.Configure(
+                log4net.LogManager.GetRepository(typeof(Codice.LogWrapper.LogManager).Assembly), log);
             MultiLinkLabel statement = dialog.GetLogicalDescendants().OfType<MultiLinkLabel>()
                 .Single(l => l.TextBlocks.Any(t => t.Text.StartsWith("We use your email")));
             Click(statement.Buttons.Single(b => (string)b.Content == "Terms of Service"));
-            Assert.Contains("Opening '" + UnityUrl.DevOps.GetTermsOfService() + "'", TrayTests.LogMessages());
+            Assert.Contains("Opening '" + UnityUrl.DevOps.GetTermsOfService() + "'",
+                log.GetEvents().Select(e => e.RenderedMessage));
 
             Box(dialog, "Email address").Text = "cat@acme.com";
             Box(dialog, "Password").Text = "pw";

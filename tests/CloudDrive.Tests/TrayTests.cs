@@ -287,7 +287,7 @@ namespace CloudDrive.Tests
                 log4net.LogManager.GetRepository(typeof(Codice.LogWrapper.LogManager).Assembly), mLog);
         }
 
-        internal static string[] LogMessages()
+        static string[] LogMessages()
         {
             return mLog.GetEvents().Select(e => e.RenderedMessage).ToArray();
         }
