@@ -293,7 +293,7 @@ namespace PlasticAvalonia.WorkspaceWindow.ExplorerDialogs
                     SelectionType.Multiple : SelectionType.Single,
                 PlasticLocalization.GetString(PlasticLocalization.Name.NoItemsToShow),
                 true,
-                "BranchesTable",
+                BranchesViewTreeDefinition.NAME,
                 new Thickness(),
                 null,
                 null);

@@ -335,13 +335,13 @@ namespace PlasticAvalonia.WorkspaceWindow.Security
         readonly string mServer;
         readonly ProtectedEventsTranslator mEventsTranslator;
 
-        /// <summary>
-        /// Index values match the order of the segments added in CreateButtonGroupAndFilterArea.
-        /// </summary>
         const int DIALOG_WIDTH = 730;
         const int SELECTED_AREA_HORIZONTAL_ALIGNMENT = 250;
         const int TABLE_DEFAULT_HEIGHT = 225;
 
+        /// <summary>
+        /// Index values match the order of the segments added in CreateButtonGroupAndFilterArea.
+        /// </summary>
         const int USERS_ONLY_INDEX = 0;
         const int GROUPS_ONLY_INDEX = 1;
         const int USERS_AND_GROUPS_INDEX = 2;

@@ -271,14 +271,14 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
             bool bDisplayReviewerFilter = viewType == FilterableViewType.CodeReviewsView;
             bool bDisplayReviewersStatusFilter = viewType == FilterableViewType.CodeReviewsView;
 
-            // The date panel's apply-to-me option is offered everywhere except incoming changes
-            // and changesets.
-            bool bDisplayApplyToMeFilter =
+            // The date button's clear action is offered everywhere except incoming changes and
+            // changesets.
+            bool bAllowClearDateFilter =
                     viewType != FilterableViewType.IncomingChangesView &&
                     viewType != FilterableViewType.ChangesetsView;
-            // Despite its name, this flag goes to the branch, user and reviewer panels alike, and
-            // is false only for the incoming changes view.
-            bool bReduceBranchTextWhenNoDate =
+            // The branch, user and reviewer panels apply a selection at once everywhere except
+            // in the incoming changes view.
+            bool bApplyOnSelectionChanged =
                     viewType != FilterableViewType.IncomingChangesView;
 
             // Keeps the bar at a fixed minimum height, so it does not collapse when it wraps or
@@ -301,7 +301,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
                     viewType == FilterableViewType.CodeReviewsView ?
                         GetString(PlasticLocalization.Name.MODIFICATION_DATE_LABEL) :
                         GetString(PlasticLocalization.Name.DATE_CAPITAL_LABEL),
-                    bDisplayApplyToMeFilter);
+                    bAllowClearDateFilter);
 
                 filterControlsWrapPanel.Children.Add(dateFilterButtonPanel);
             }
@@ -319,7 +319,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
                     filterableView,
                     new BranchFilterOperations(),
                     new BranchFilterConfig(wkInfo, viewType),
-                    bReduceBranchTextWhenNoDate);
+                    bApplyOnSelectionChanged);
 
                 filterControlsWrapPanel.Children.Add(branchFilterButtonPanel);
             }
@@ -341,7 +341,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
                 filterableView,
                 new UserFilterOperations(),
                 new UserFilterConfig(wkInfo, viewType),
-                bReduceBranchTextWhenNoDate);
+                bApplyOnSelectionChanged);
 
             filterControlsWrapPanel.Children.Add(userFilterButtonPanel);
 
@@ -383,7 +383,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
                     filterableView,
                     new UserFilterOperations(),
                     new ReviewerFilterConfig(wkInfo),
-                    bReduceBranchTextWhenNoDate);
+                    bApplyOnSelectionChanged);
 
                 filterControlsWrapPanel.Children.Add(reviewerFilterButtonPanel);
             }

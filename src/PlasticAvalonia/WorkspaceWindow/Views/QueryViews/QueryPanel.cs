@@ -149,8 +149,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
         /// </summary>
         internal void ReloadQueryHistory(string customQuery)
         {
-            string[] queryItems = new string[] { customQuery };
-            mQueryDropDownTextBox.FillItems(queryItems);
+            mQueryDropDownTextBox.FillItems(new string[] { customQuery });
         }
 
         internal void UpdateQuery()

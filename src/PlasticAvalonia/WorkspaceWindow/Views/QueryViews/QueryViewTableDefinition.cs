@@ -126,7 +126,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
             Func<object> getObjectInfoToHighlightFunc = null,
             Func<string, object, IImage> getColumnImageFunc = null)
         {
-            Func<string, object, PlasticTableCell[]> getCellFunc = delegate(string columnName, object objectInfo)
+            return delegate(string columnName, object objectInfo)
             {
                 // The primary column is matched by its header text, so primaryColumnName must
                 // equal one of the localized names from BuildColumns.
@@ -140,8 +140,6 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
                         PlasticTableCell.ColorType.None)
                 };
             };
-
-            return getCellFunc;
         }
 
         /// <summary>
@@ -312,11 +310,11 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
             string columnName,
             bool isPrimaryColumn,
             object objectInfo,
-            PlasticImages.Name primaryCoumnIconName,
+            PlasticImages.Name primaryColumnIconName,
             Func<string, object, IImage> getColumnImageFunc)
         {
             if (isPrimaryColumn)
-                return PlasticImages.GetImage(primaryCoumnIconName, ThemeBrushes.Name.Visual);
+                return PlasticImages.GetImage(primaryColumnIconName, ThemeBrushes.Name.Visual);
 
             return getColumnImageFunc == null ?
                 null : getColumnImageFunc(columnName, objectInfo);
@@ -569,14 +567,14 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
 
             static string GetName(object objectInfo)
             {
-                // Casts to MarkerExtendedInfo and then to MarkerInfo to read the label's name. A
-                // row of another type throws here.
-                return ((MarkerInfo)(MarkerExtendedInfo)GetRepObjectInfo(objectInfo)).Name;
+                // Casts to MarkerExtendedInfo to read the label's name. A row of another type
+                // throws here.
+                return ((MarkerExtendedInfo)GetRepObjectInfo(objectInfo)).Name;
             }
 
             static long GetChangeset(object objectInfo)
             {
-                return ((MarkerInfo)(MarkerExtendedInfo)GetRepObjectInfo(objectInfo)).Changeset;
+                return ((MarkerExtendedInfo)GetRepObjectInfo(objectInfo)).Changeset;
             }
 
             static string GetBranch(object objectInfo)
@@ -631,7 +629,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
                     new PlasticTableColumn(
                         PlasticLocalization.GetString(
                             PlasticLocalization.Name.ModificationDateHeader),
-                        CREATION_DATE_WIDTH,
+                        MODIFICATION_DATE_WIDTH,
                         PlasticTableColumn.Render.Text),
                     new PlasticTableColumn(
                         PlasticLocalization.GetString(
@@ -687,8 +685,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
                         }));
 
 
-                // The date column sorts by modification time, even though the width constant is
-                // named after the creation date.
+                // The date column sorts by modification time.
                 comparers.Add(
                     PlasticLocalization.GetString(
                         PlasticLocalization.Name.ModificationDateHeader),
@@ -726,7 +723,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
             /// null. Each reviewer's name is resolved against the server of the given repository
             /// spec.
             /// </summary>
-            static System.Collections.Generic.IEnumerable<string> GetReviewers(RepositorySpec getRepositorySpec, ReviewInfo reviewInfo)
+            static System.Collections.Generic.IEnumerable<string> GetReviewers(RepositorySpec repSpec, ReviewInfo reviewInfo)
             {
                 if(reviewInfo.Reviewers == null)
                 {
@@ -734,13 +731,13 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
                 }
 
                 return reviewInfo.Reviewers.ConvertAll<string>(delegate (CodeReviewerInfo reviewerInfo) 
-                    { return Plastic.API.GetUserName(getRepositorySpec.Server, reviewerInfo.Reviewer); });
+                    { return Plastic.API.GetUserName(repSpec.Server, reviewerInfo.Reviewer); });
             }
 
             const int TITLE_WIDTH = 600;
             const int STATUS_WIDTH = 160;
             const int CREATED_BY_WIDTH = 260;
-            const int CREATION_DATE_WIDTH = 190;
+            const int MODIFICATION_DATE_WIDTH = 190;
             const int REVIEWERS_WIDTH = 310;
             const int COMMENTS_WIDTH = 100;
         }
@@ -862,7 +859,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
                     new PlasticTableColumn(
                         PlasticLocalization.GetString(
                             PlasticLocalization.Name.CreationDateHeader),
-                        170,
+                        CREATION_DATE_COLUMN_WIDTH,
                         PlasticTableColumn.Render.Text),
                     new PlasticTableColumn(
                         PlasticLocalization.GetString(
@@ -872,7 +869,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
                     new PlasticTableColumn(
                         PlasticLocalization.GetString(
                             PlasticLocalization.Name.Repository),
-                        170,
+                        REPOSITORY_COLUMN_WIDTH,
                         PlasticTableColumn.Render.Text),
                     new PlasticTableColumn(
                         PlasticLocalization.GetString(

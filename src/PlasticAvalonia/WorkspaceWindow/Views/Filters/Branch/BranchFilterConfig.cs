@@ -125,11 +125,11 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.Branch
 
             // Only the first saved filter that Equals the given one is renamed; the settings are
             // saved even when none matches.
-            foreach (BranchFilter user in mConfig.BranchFilters)
+            foreach (BranchFilter savedFilter in mConfig.BranchFilters)
             {
-                if (user.Equals(filter))
+                if (savedFilter.Equals(filter))
                 {
-                    user.FilterName = newName;
+                    savedFilter.FilterName = newName;
                     break;
                 }
             }

@@ -48,8 +48,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.Branch
         {
             // Models is enumerated twice; an empty selection gives a filter with two empty lists.
             List<System.Guid> guids = new List<System.Guid>(
-                models.Select(u => u.Guid));
-            List<string> names = new List<string>(models.Select(u => u.FullName));
+                models.Select(branch => branch.Guid));
+            List<string> names = new List<string>(models.Select(branch => branch.FullName));
 
             return new BranchFilter(guids, names, filterName);
         }

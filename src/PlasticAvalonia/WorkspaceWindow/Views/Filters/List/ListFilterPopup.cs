@@ -418,7 +418,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.List
                 out filterCurrentModelButton,
                 out filterEmptyModelButton);
 
-            Panel savedFiltersPanel1 = BuildSavedFiltersPanel(
+            Panel savedFiltersContainer = BuildSavedFiltersPanel(
                 out savedFiltersPanel);
 
             DockPanel panel = new();
@@ -427,7 +427,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.List
             panel.AddChildren(
                 builtInFiltersPanel,
                 null,
-                savedFiltersPanel1);
+                savedFiltersContainer);
             
             return panel;
         }

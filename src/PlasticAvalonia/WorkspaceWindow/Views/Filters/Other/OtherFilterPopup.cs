@@ -234,11 +234,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.Other
 
             // The button is passed in the docked slot, so it sits beside the title and explanation
             // block.
-            Panel result = new DockPanel().AddChildren(
+            return new DockPanel().AddChildren(
                 titleTextBlock, null, explanationTextBlock, button, null,
                 DockPanelChildrenOrder.NonClient);
-
-            return result;
         }
 
         WorkspaceUIConfiguration mConfig;
