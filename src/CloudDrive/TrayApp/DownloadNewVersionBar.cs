@@ -160,12 +160,12 @@ namespace CloudDrive.TrayApp
         static void UpdateStatusIconAsError(
             Button statusButton,
             TextBlock tooltipTextBlock,
-            string infoText)
+            string errorText)
         {
             statusButton.Content = Buttons.CreateSmallButtonImage(PlasticImages.GetImage(
                 PlasticImages.Name.IcoError,
                 ThemeBrushes.Name.MessageErrorForeground));
-            tooltipTextBlock.Text = infoText;
+            tooltipTextBlock.Text = errorText;
         }
 
         void BuildComponents()

@@ -575,9 +575,9 @@ namespace CloudDrive.Welcome
         {
             DockPanel result = new DockPanel();
 
-            TextBlock repLabel = TextBlocks.CreateLabelTextBlock(PlasticLocalization.GetString(
+            TextBlock branchLabel = TextBlocks.CreateLabelTextBlock(PlasticLocalization.GetString(
                 PlasticLocalization.Name.ChoosePanelBranch));
-            repLabel.VerticalAlignment = VerticalAlignment.Center;
+            branchLabel.VerticalAlignment = VerticalAlignment.Center;
 
             mBranchNameTextBox = TextBoxes.CreateTextBox();
             // The branch box is display only; a branch is changed through the choose button or a
@@ -592,7 +592,7 @@ namespace CloudDrive.Welcome
 
             EventExceptionsCatcher.SetClickEvent(mChooseBranchButton, ChooseBranchButton_Click, mEventsTranslator);
 
-            DockPanelExtensions.AddChildren(result, null, repLabel, mBranchNameTextBox,
+            DockPanelExtensions.AddChildren(result, null, branchLabel, mBranchNameTextBox,
                 mChooseBranchButton, null);
 
             return result;
@@ -602,7 +602,7 @@ namespace CloudDrive.Welcome
         {
             mWorkspaceNameTextBox = TextBoxes.CreateTextBox();
 
-            return CreateEntriesHPanel(180,
+            return CreateEntriesHPanel(HORIZONTAL_ALIGNMENT,
                 TextBlocks.CreateLabelTextBlock(
                     PlasticLocalization.GetString(PlasticLocalization.Name.NewWorkspaceName)),
                 mWorkspaceNameTextBox);

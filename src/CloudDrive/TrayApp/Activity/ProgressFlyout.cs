@@ -236,8 +236,6 @@ namespace CloudDrive.TrayApp.Activity
                 CreateTopPanel(downloadNewVersionBar),
                 mProgressContainerPanel);
 
-            // Star rows above and below an Auto row: the header takes the first star row and the
-            // progress view sits in the auto-sized middle row.
             Placement = GetFlyoutPlacement();
         }
 
@@ -262,11 +260,11 @@ namespace CloudDrive.TrayApp.Activity
             mTitle.VerticalAlignment = VerticalAlignment.Center;
             mTitle.Margin = new Thickness(10, 0);
 
-            Image procLogo = Images.CreateImage(
+            Image unityLogo = Images.CreateImage(
                 PlasticImages.GetImage(PlasticImages.Name.UnityLogo), IMAGE_SIZE, IMAGE_SIZE);
 
             headerPanel.AddChildren(
-                leftChildren: new Control[] { procLogo, mTitle },
+                leftChildren: new Control[] { unityLogo, mTitle },
                 rightChildren: new Control[] { downloadNewVersionBar });
 
             return headerPanel;

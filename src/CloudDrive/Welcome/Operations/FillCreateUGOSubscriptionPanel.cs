@@ -43,8 +43,8 @@ namespace CloudDrive.Welcome.Operations
             string progressText = "Getting Unity organizations ...";
             progressControls.ShowProgress(progressText);
 
-            UnityJWTTokenResponse result = null;
-            UnityOrganizationsResponse response = null;
+            UnityJWTTokenResponse unityJWTTokenResponse = null;
+            UnityOrganizationsResponse unityOrganizationsResponse = null;
             AvailableRegionsResponse datacentersResponse = null;
             string proposedOrganizationName = null;
 
@@ -55,13 +55,13 @@ namespace CloudDrive.Welcome.Operations
                     var request = new UnityJWTTokenRequest();
                     request.Token = authAccessToken;
 
-                    result = unityServicesRestApi.CreateUnityJWTToken(request);
+                    unityJWTTokenResponse = unityServicesRestApi.CreateUnityJWTToken(request);
 
                     // The token returned by the previous call is required here; if it throws, the
                     // rest is skipped and the exception is reported.
-                    response = unityServicesRestApi.GetUnityOrganizations(result.Token);
+                    unityOrganizationsResponse = unityServicesRestApi.GetUnityOrganizations(unityJWTTokenResponse.Token);
 
-                    response.Organizations.Sort(new UnityOrganizationByNameComparer());
+                    unityOrganizationsResponse.Organizations.Sort(new UnityOrganizationByNameComparer());
 
                     progressText = PlasticLocalization.GetString(PlasticLocalization.Name.GettingDatacenters);
 
@@ -69,8 +69,8 @@ namespace CloudDrive.Welcome.Operations
 
                     // The first organization after the name sort is used as the base. With no
                     // organizations, the fixed name "new_organization" is used instead.
-                    proposedOrganizationName = response.Organizations.Count > 0
-                        ? response.Organizations[0].Name
+                    proposedOrganizationName = unityOrganizationsResponse.Organizations.Count > 0
+                        ? unityOrganizationsResponse.Organizations[0].Name
                         : "new_organization";
 
                     proposedOrganizationName = GetNonExistingOrganizationName(
@@ -95,8 +95,8 @@ namespace CloudDrive.Welcome.Operations
                     }
 
                     notify.Success(
-                       result.Token,
-                       response.Organizations,
+                       unityJWTTokenResponse.Token,
+                       unityOrganizationsResponse.Organizations,
                        proposedOrganizationName,
                        datacentersResponse.RegionDetails,
                        datacentersResponse.DefaultRegionIndex);
@@ -126,7 +126,7 @@ namespace CloudDrive.Welcome.Operations
         /// <summary>
         /// Tries the base name, then base_2 through base_6. Example: if "acme" and "acme_2" are
         /// taken, the result is "acme_3". After MAX_SEARCH_ATTEMPTS failures the last name tried is
-        /// returned without being checked.
+        /// returned whatever the server answers for it.
         /// </summary>
         static string GetNonExistingOrganizationName(
             string proposedOrganizationName, string user, string accessToken, IPlasticWebRestApi plasticWebRestApi)

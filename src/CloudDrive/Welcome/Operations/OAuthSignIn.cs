@@ -275,13 +275,13 @@ namespace CloudDrive.Welcome.Operations
         }
 
         static OrganizationsResponse GetUserOrganizations(
-            string user, string accesToken, IPlasticWebRestApi restApi)
+            string user, string accessToken, IPlasticWebRestApi restApi)
         {
             // The token is set only for this call and always cleared, even on failure, so the
             // shared client keeps no user credentials.
             try
             {
-                restApi.SetToken(BuildWebApiToken.FromUserPassword(user, accesToken));
+                restApi.SetToken(BuildWebApiToken.FromUserPassword(user, accessToken));
                 return restApi.GetCloudServers();
             }
             finally
