@@ -273,8 +273,8 @@ namespace PlasticAvalonia.Ui
         }
 
         /// <summary>
-        /// Main-menu actions use a single table for every operating system. Any platform difference
-        /// must therefore live in the localized text itself rather than in this lookup. An action
+        /// Main-menu actions use one table, built once. Most entries have one localization name for
+        /// every platform; Refresh is picked per platform when the table is built. An action
         /// missing from the table returns null.
         /// </summary>
         public static KeyGesture ForMainMenuAction(MainMenuAction action)

@@ -16,11 +16,11 @@ namespace PlasticAvalonia.Ui
     {
         internal ProgressControlsForAuthentication(
             ProgressBar progressBar,
-            TextBox notificationLavel,
+            TextBox notificationLabel,
             params Control[] actionControls)
         {
             mProgressBar = progressBar;
-            mNotificationLabel = notificationLavel;
+            mNotificationLabel = notificationLabel;
             mActionControls = actionControls;
         }
 

@@ -154,17 +154,17 @@ namespace PlasticAvalonia.Home.Repositories.Accounts.CreateAccount
             // The link text doubles as the toggle state: if it still offers "connect to
             // on-premises", switch to that view and relabel the link to go back. Otherwise return
             // to cloud sign-in. Changing these localized strings changes the toggle.
-            if ((string)((ContentControl)mConnectToOnPremisesServerLink).Content ==
+            if ((string)mConnectToOnPremisesServerLink.Content ==
                 PlasticLocalization.GetString(PlasticLocalization.Name.ConnectToOnPremisesServer))
             {
-                ((ContentControl)mConnectToOnPremisesServerLink).Content =
+                mConnectToOnPremisesServerLink.Content =
                     PlasticLocalization.GetString(PlasticLocalization.Name.ConnectToOnPremisesServerDialogSignIn);
 
                 SwitchToOnPremisesView();
                 return;
             }
 
-            ((ContentControl)mConnectToOnPremisesServerLink).Content =
+            mConnectToOnPremisesServerLink.Content =
                 PlasticLocalization.GetString(PlasticLocalization.Name.ConnectToOnPremisesServer);
 
             SwitchToSignInSignUpView(string.Empty, string.Empty);
@@ -293,7 +293,7 @@ namespace PlasticAvalonia.Home.Repositories.Accounts.CreateAccount
             // Re-enabled here because SwitchToWaitingSignInView disables the link while a sign-in
             // is in flight.
             if (mConnectToOnPremisesServerLink != null)
-                ((InputElement)mConnectToOnPremisesServerLink).IsEnabled = true;
+                mConnectToOnPremisesServerLink.IsEnabled = true;
 
             SwitchToPreviousView(errorMessage);
         }
@@ -398,7 +398,7 @@ namespace PlasticAvalonia.Home.Repositories.Accounts.CreateAccount
                 mWaitingSignInView = new WaitingSignInView(this, this, mRestApi);
 
             if (mConnectToOnPremisesServerLink != null)
-                ((InputElement)mConnectToOnPremisesServerLink).IsEnabled = false;
+                mConnectToOnPremisesServerLink.IsEnabled = false;
 
             mContentPanel.Children.Clear();
             mContentPanel.Children.Add(mWaitingSignInView);

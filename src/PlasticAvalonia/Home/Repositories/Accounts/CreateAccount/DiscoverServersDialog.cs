@@ -136,7 +136,7 @@ namespace PlasticAvalonia.Home.Repositories.Accounts.CreateAccount
         }
 
         /// <summary>
-        /// The parameter is unused; it exists only so the method fits the table's refresh callback.
+        /// The parameter is unused; it exists only so the method fits the table's selection-changed callback.
         /// </summary>
         void UpdateIsEnabledOkButton(
             IEnumerable<DiscoveredServer> items = null)
@@ -245,7 +245,7 @@ namespace PlasticAvalonia.Home.Repositories.Accounts.CreateAccount
                 emptyText: PlasticLocalization.GetString(
                     PlasticLocalization.Name.DiscoverServersListEmpty),
                 hideHeaders: true,
-                "ServersTable",
+                ServersTableDefinition.NAME,
                 new Avalonia.Thickness(1),
                 UpdateIsEnabledOkButton);
 

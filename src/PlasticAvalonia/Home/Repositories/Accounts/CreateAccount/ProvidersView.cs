@@ -112,10 +112,8 @@ namespace PlasticAvalonia.Home.Repositories.Accounts.CreateAccount
 
             if (mSignInButtonsAboveSeparator.Count > 0)
             {
-                double margin = 10;
-
                 topButtonsPanel = EntriesPacker.CreateVPanel(
-                    margin,
+                    VERTICAL_CONTROL_MARGIN,
                     mSignInButtonsAboveSeparator.ToArray());
                 topButtonsPanel.Margin = new Avalonia.Thickness(0, 0, 0, 10);
             }
@@ -134,10 +132,8 @@ namespace PlasticAvalonia.Home.Repositories.Accounts.CreateAccount
 
             if (mSignInButtonsBelowSeparator.Count > 0)
             {
-                double margin = 10;
-
                 lowerButtonsPanel = EntriesPacker.CreateVPanel(
-                    margin,
+                    VERTICAL_CONTROL_MARGIN,
                     mSignInButtonsBelowSeparator.ToArray());
             }
 

@@ -629,7 +629,7 @@ namespace PlasticAvalonia.Home.Repositories.Accounts.CreateAccount
             mServerEntry.Watermark = PlasticLocalization.GetString(PlasticLocalization.Name.ServerEntryLabel);
 
             mServerEntry.SetObservableTextProperty(ServerEntry_Changed, mEventsTranslator);
-            mServerEntry.Height = 40;
+            mServerEntry.Height = CONTROLS_HEIGHT;
             mServerEntry.FontSize = ThemeFontSizes.GetFontSize(ThemeFontSizes.Name.SigninPageInput);
             mServerEntry.HorizontalAlignment = HorizontalAlignment.Stretch;
             // Focus is requested during construction. FocusFirstControl later requests it again
@@ -684,7 +684,7 @@ namespace PlasticAvalonia.Home.Repositories.Accounts.CreateAccount
             mConnectButton.HorizontalAlignment = HorizontalAlignment.Stretch;
             mConnectButton.SetClickEvent(ConnectButton_Click, mEventsTranslator);
             mConnectButton.Margin = ControlBuilder.Margin.DefaultVertical;
-            mConnectButton.Height = 40;
+            mConnectButton.Height = CONTROLS_HEIGHT;
 
             Children.Add(mServerEntry);
             Children.Add(sslPanel);
@@ -698,12 +698,12 @@ namespace PlasticAvalonia.Home.Repositories.Accounts.CreateAccount
 
             mUserNameEntry = ControlBuilder.TextBoxes.CreateTextBox();
             mUserNameEntry.Watermark = PlasticLocalization.GetString(PlasticLocalization.Name.UserNameEntryTip);
-            mUserNameEntry.Height = 40;
+            mUserNameEntry.Height = CONTROLS_HEIGHT;
             mUserNameEntry.FontSize = ThemeFontSizes.GetFontSize(ThemeFontSizes.Name.SigninPageInput);
 
             mPasswordEntry = ControlBuilder.TextBoxes.CreatePasswordTextBox();
             mPasswordEntry.Watermark = PlasticLocalization.GetString(PlasticLocalization.Name.PasswordEntryTip);
-            mPasswordEntry.Height = 40;
+            mPasswordEntry.Height = CONTROLS_HEIGHT;
             mPasswordEntry.FontSize = ThemeFontSizes.GetFontSize(ThemeFontSizes.Name.SigninPageInput);
             mPasswordEntry.Margin = new Thickness(0, VERTICAL_CONTROL_MARGIN, 0, 0);
 
@@ -714,7 +714,7 @@ namespace PlasticAvalonia.Home.Repositories.Accounts.CreateAccount
             mSignInButton.HorizontalAlignment = HorizontalAlignment.Stretch;
             mSignInButton.SetClickEvent(SignInButton_Click, mEventsTranslator);
             mSignInButton.Margin = new Thickness(0, VERTICAL_CONTROL_MARGIN, 0, 0);
-            mSignInButton.Height = 40;
+            mSignInButton.Height = CONTROLS_HEIGHT;
 
             Children.Add(mUserNameEntry);
             Children.Add(mPasswordEntry);
