@@ -50,8 +50,7 @@ namespace CloudDrive
                 GetEventCloudOrganization.Default(),
                 "click open cloud drive link");
 
-            // The workspace path is <drive>/<organization>/<workspace>. Null names from the link
-            // are dropped by Path.Combine.
+            // The workspace path is <drive>/<organization>/<workspace>.
             var openWk = new OpenWorkspaceLinkToProcess.Workspace(
                 workspace.OrganizationName,
                 workspace.WorkspaceName,

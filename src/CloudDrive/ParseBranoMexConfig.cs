@@ -184,8 +184,6 @@ namespace CloudDrive
                 return;
             }
 
-            lines = new List<string>(lines);
-
             // Keys not found in the file are appended at the end.
             foreach (KeyValuePair<string, string> setting in settingsToAdd)
             {
@@ -242,15 +240,14 @@ namespace CloudDrive
             if (line[0] == '#')
                 return false;
 
-            // IndexOf finds the first '=', despite the variable name; the check below rejects any
-            // further '='.
-            int lastEqualIndex = line.IndexOf("=".AsSpan());
+            // IndexOf finds the first '='; the check below rejects any further '='.
+            int equalIndex = line.IndexOf("=".AsSpan());
 
-            if (lastEqualIndex == -1)
+            if (equalIndex == -1)
                 return false;
 
-            key = line.Slice(0, lastEqualIndex).Trim();
-            value = line.Slice(lastEqualIndex + 1).Trim();
+            key = line.Slice(0, equalIndex).Trim();
+            value = line.Slice(equalIndex + 1).Trim();
 
             return !key.IsEmpty && !value.IsEmpty && value.IndexOf("=".AsSpan()) == -1;
         }

@@ -78,7 +78,7 @@ namespace CloudDrive.Monitoring
                 // This returns false only when the refresh throws. When there is nothing new to
                 // fetch it still returns true, so the upload below is skipped only after a failed
                 // refresh.
-                bool bContentDownloaded = TryUpdateUvcsConnectionMetadataFromServer(driveWkInfo);
+                bool bConnectionRefreshed = TryUpdateUvcsConnectionMetadataFromServer(driveWkInfo);
                 if (cancelToken.IsCancellationRequested)
                 {
                     syncStatus.SetWaitingStage();
@@ -96,7 +96,7 @@ namespace CloudDrive.Monitoring
                 // Local connection metadata is pushed only after a refresh from the server has
                 // succeeded. This avoids sending a snapshot that the server side has already moved
                 // past.
-                if (bContentDownloaded)
+                if (bConnectionRefreshed)
                     TryUploadVcsWorkspaceTreeChangesIfNeeded(driveWkInfo);
 
                 // The timestamp is set only after both directions have run. The same value is used

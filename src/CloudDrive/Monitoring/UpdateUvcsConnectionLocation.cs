@@ -9,10 +9,10 @@ namespace CloudDrive.Monitoring
 {
     internal static class UpdateUvcsConnectionLocation
     {
-        internal static bool IsLocallyChanged(FileStamp workspaceFileStamp, string uvcsWorkpsacePath)
+        internal static bool IsLocallyChanged(FileStamp workspaceFileStamp, string uvcsWorkspacePath)
         {
             FileStamp currentWorkspaceFileStamp = new FileStamp(
-                VcsWorkspaceFiles.GetWorkspaceFilePath(uvcsWorkpsacePath));
+                VcsWorkspaceFiles.GetWorkspaceFilePath(uvcsWorkspacePath));
 
             // Any stamp difference, in either direction, counts as a local change.
             return !workspaceFileStamp.Equals(currentWorkspaceFileStamp);
@@ -60,19 +60,19 @@ namespace CloudDrive.Monitoring
         }
 
         internal static LocationInfo ReadWorkspaceInfo(
-            string uvcsWorkpsacePath,
+            string uvcsWorkspacePath,
             string driveWkPath)
         {
-            WorkspaceInfo wkInfo = VcsWorkspaces.ReadVcsWorkspace(uvcsWorkpsacePath);
+            WorkspaceInfo wkInfo = VcsWorkspaces.ReadVcsWorkspace(uvcsWorkspacePath);
 
             FileStamp wkFileStamp = new FileStamp(
-                VcsWorkspaceFiles.GetWorkspaceFilePath(uvcsWorkpsacePath));
+                VcsWorkspaceFiles.GetWorkspaceFilePath(uvcsWorkspacePath));
 
             // The returned path is the repository-side form, converted from the client path
             // relative to driveWkPath.
-            string uvcsWorkspacePath = WorkspacePath.ClientToCM(uvcsWorkpsacePath, driveWkPath);
+            string cmPath = WorkspacePath.ClientToCM(uvcsWorkspacePath, driveWkPath);
 
-            return new LocationInfo(wkInfo.Name, uvcsWorkspacePath, wkFileStamp);
+            return new LocationInfo(wkInfo.Name, cmPath, wkFileStamp);
         }
 
         internal record LocationInfo(

@@ -50,12 +50,12 @@ namespace CloudDrive.Monitoring
 
         internal static bool IsLocallyChanged(
             FileStamp selectorFileStamp,
-            string uvcsWorkpsacePath)
+            string uvcsWorkspacePath)
         {
             // Any edit to the selector file since the stamp was taken, by this class or anything
             // else, reports a local change.
             FileStamp fileStamp = new FileStamp(
-                VcsWorkspaceFiles.GetSelectorFilePath(uvcsWorkpsacePath));
+                VcsWorkspaceFiles.GetSelectorFilePath(uvcsWorkspacePath));
 
             return !selectorFileStamp.Equals(fileStamp);
         }
@@ -99,7 +99,7 @@ namespace CloudDrive.Monitoring
 
         static RepositorySelector GetRepositorySelector(
             string selectorContent,
-            string uvcsWorkpsacePath)
+            string uvcsWorkspacePath)
         {
             WorkspaceSelector wkSelector =
                 SelectorManager.ParseSelector(selectorContent);
@@ -113,14 +113,14 @@ namespace CloudDrive.Monitoring
                 wkSelector.Selectors[0].items == null ||
                 wkSelector.Selectors[0].items.Length == 0)
                 throw new Exception(
-                    $"Not valid selector for '{uvcsWorkpsacePath}'");
+                    $"Not valid selector for '{uvcsWorkspacePath}'");
 
             return wkSelector.Selectors[0];
         }
 
         static RepositoryInfo GetRepository(
             RepositorySelector repositorySelector,
-            string uvcsWorkpsacePath)
+            string uvcsWorkspacePath)
         {
             // A repository name that does not form a valid spec gives null and is reported as an
             // invalid selector.
@@ -129,7 +129,7 @@ namespace CloudDrive.Monitoring
 
             if (repSpec == null)
                 throw new Exception(
-                    $"Not valid selector repository for '{uvcsWorkpsacePath}'");
+                    $"Not valid selector repository for '{uvcsWorkspacePath}'");
 
             RepositorySpecResolver resolver =
                 RepositorySpecResolverProvider.Get();
@@ -139,7 +139,7 @@ namespace CloudDrive.Monitoring
 
         static UvcsConnectionTargetType GetTargetType(
             ItemSelector[] items,
-            string uvcsWorkpsacePath)
+            string uvcsWorkspacePath)
         {
             foreach (ItemSelector item in items)
             {
@@ -159,14 +159,14 @@ namespace CloudDrive.Monitoring
 
             // Reached when no item has a branch, label or shelve rule.
             throw new Exception(
-                $"Not valid selector target for '{uvcsWorkpsacePath}'");
+                $"Not valid selector target for '{uvcsWorkspacePath}'");
         }
 
         static int GetTargetId(
             string server,
             RepId repId,
             ItemSelector[] items,
-            string uvcsWorkpsacePath)
+            string uvcsWorkspacePath)
         {
             // Items are checked shelve, label, then branch, the reverse of GetTargetType, so an
             // item carrying both a label and a branch yields a Branch type but a label id.
@@ -182,7 +182,7 @@ namespace CloudDrive.Monitoring
                         return shelveId;
 
                     throw new Exception(
-                        $"Not valid selector shelve for '{uvcsWorkpsacePath}'");
+                        $"Not valid selector shelve for '{uvcsWorkspacePath}'");
                 }
 
                 if (item.label != null)
@@ -194,7 +194,7 @@ namespace CloudDrive.Monitoring
 
                     if (markerInfo == null)
                         throw new Exception(
-                            $"Not valid selector label for '{uvcsWorkpsacePath}'");
+                            $"Not valid selector label for '{uvcsWorkspacePath}'");
 
                     return (int)markerInfo.Id;
                 }
@@ -211,7 +211,7 @@ namespace CloudDrive.Monitoring
                             return csetId;
 
                         throw new Exception(
-                            $"Not valid selector changeset for '{uvcsWorkpsacePath}'");
+                            $"Not valid selector changeset for '{uvcsWorkspacePath}'");
                     }
 
                     // Branches are stored by name; the id comes from the server, and a branch
@@ -221,14 +221,14 @@ namespace CloudDrive.Monitoring
 
                     if (brInfo == null)
                         throw new Exception(
-                            $"Not valid selector branch for '{uvcsWorkpsacePath}'");
+                            $"Not valid selector branch for '{uvcsWorkspacePath}'");
 
                     return (int)brInfo.Id;
                 }
             }
 
             throw new Exception(
-                $"Not valid selector target for '{uvcsWorkpsacePath}'");
+                $"Not valid selector target for '{uvcsWorkspacePath}'");
         }
 
         static string GetSelector(

@@ -193,8 +193,7 @@ namespace CloudDrive.Monitoring
                 if (wkInfo.RepositoryInfo == null)
                     continue;
 
-                // This check is case-sensitive. The per-server checks below compare with
-                // OrdinalIgnoreCase.
+                // The set compares case-insensitively, as the per-server checks below do.
                 if (cloudServers.Contains(wkInfo.RepositoryInfo.Server))
                     continue;
 
